@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace ECOPES.Engine.WordReporting.Utility
+{
+    /// <summary>
+    /// Returns a table of results and reports success or failure through status.
+    /// </summary>
+    public delegate object[,] Operation<T>(string sqlStatement, IList<T> dataSet, out (string, string) status);
+    public class Repository<T>
+    {
+        /// <summary>
+        /// Shared by every instance for the same T; it must be set before QueryResultSet is called.
+        /// </summary>
+        public static Operation<T> operation { get; set; }
+
+        public object[,] QueryResultSet(string sqlStatement, IList<T> dataSet, out (string, string) status)
+        {
+            var result = operation(sqlStatement, dataSet, out status);
+            return result ?? null;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace ECOPES.Entity
+{
+    /// <summary>
+    /// This attribute is for jsonTofromEntityMapper function in Model.Extension.GenericEntityStructure
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class StructureAttribute : Attribute
+    {
+        /// <summary>
+        /// The property names listed must match the _aes byte array properties on the class, since
+        /// the mapper goes by these names.
+        /// </summary>
+        public string[] propertyNames { get; set; }
+
+        public StructureAttribute(string[] propertyNames)
+        {
+            // The array is stored as given, not copied.
+            this.propertyNames = propertyNames;
+        }
+    }
+}

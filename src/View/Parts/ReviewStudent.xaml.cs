@@ -1,0 +1,21 @@
+using ECOPES.Entity;
+using ECOPES.Useful;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ECOPES.View.Parts
+{
+    /// <summary>
+    /// ReviewStudent.xaml 的 상호 작용 논리
+    /// </summary>
+    public partial class ReviewStudent : UserControl
+    {
+        public ReviewStudent()
+        {
+            this.InitializeComponent();
+            // Clears the resources the markup just loaded, as the other parts also do after
+            // initialising.
+            this.Resources = null;
+        }
+    }
+}
