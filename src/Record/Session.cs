@@ -15,11 +15,11 @@ namespace ECOPES.Record {
 
         public static byte[][]? allPublicKeys { get; set; } = null;
 
-        public static System.Collections.Generic.Dictionary<(int, int), byte[]> userKeys { get; set; } = new System.Collections.Generic.Dictionary<(int, int), byte[]>();
+        public static System.Collections.Generic.Dictionary<(int id, int sequence), byte[]> userKeys { get; set; } = new System.Collections.Generic.Dictionary<(int, int), byte[]>();
 
         public static System.Collections.Generic.Dictionary<int, ECOPES.Record.Users.UserBrief>? userBriefs { get; set; }
 
-        public static System.Collections.Generic.Dictionary<(int, int), byte[]> studentKeys { get; set; } = new System.Collections.Generic.Dictionary<(int, int), byte[]>();
+        public static System.Collections.Generic.Dictionary<(int id, int sequence), byte[]> studentKeys { get; set; } = new System.Collections.Generic.Dictionary<(int, int), byte[]>();
 
         public static System.Collections.Generic.Dictionary<int, ECOPES.Record.Student.StudentBrief>? studentBriefs { get; set; }
 

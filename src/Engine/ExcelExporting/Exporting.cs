@@ -3,6 +3,7 @@ using Microsoft.Office.Interop.Excel;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace ECOPES.Engine.ExcelExporting
 {

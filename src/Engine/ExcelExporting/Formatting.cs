@@ -1,6 +1,7 @@
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Runtime.InteropServices;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace ECOPES.Engine.ExcelExporting
 {

@@ -46,9 +46,9 @@ namespace ECOPES.Model.Coaching
         /// The filter comes from an earlier result set (index i - 1) of summary records and matches
         /// each student's latest session at small goal 0.
         /// </summary>
-        public static Command EnquiryYearlyCommand() => new Command(Manipulations.Find<CoachingEvaluation>, "", optional: new Option { fromPrevious = (r, i) => UsePreviousForId(r, i - 1) });
+        public static Command EnquiryYearlyCommand() => new Command(Manipulations.Find<CoachingEvaluation>, "", option: new Option { fromPrevious = (r, i) => UsePreviousForId(r, i - 1) });
         public static Command DeleteCommand(int studentId) => new Command(Manipulations.Delete<CoachingEvaluation>, $" $.studentId = {studentId} ");
-        public static Command DeleteBulkCommand(int studentsSetNumber) => new Command(Manipulations.Delete<CoachingEvaluation>, " $.studentId IN ", optional: new Option { fromPrevious = (p, _) => StudentDetailModel.UsePreviousStudents(p, studentsSetNumber) });
+        public static Command DeleteBulkCommand(int studentsSetNumber) => new Command(Manipulations.Delete<CoachingEvaluation>, " $.studentId IN ", option: new Option { fromPrevious = (p, _) => StudentDetailModel.UsePreviousStudents(p, studentsSetNumber) });
         private static string UsePreviousForId(List<object[]> previousResults, int resultSetNumber)
         {
             var ids = previousResults[resultSetNumber].Cast<CoachingSessionSummaryRecord>()
@@ -136,7 +136,7 @@ namespace ECOPES.Model.Coaching
                 // Goals with no stored scores still get a chart with every session slot set to -1
                 // (no point), so each chart has the same number of slots.
                 if (result.chartAttainments is null || result.chartAttainments.Count == 0) result.chartAttainments = new SortedList<int, int>(evaluationSessionIds.ToDictionary(id => id, id => -1));
-                if (hasCurrentSessionSubmitted && result.continuity == Continuity.None) result.continuity = Continuity.CONTINUING;  //  Use continuing for newly added small goals in case of incomplete session
+                if (hasCurrentSessionSubmitted && result.continuity == Continuity.NIL) result.continuity = Continuity.CONTINUING;  //  Use continuing for newly added small goals in case of incomplete session
             }
             return results.ToList();
         }
@@ -225,9 +225,9 @@ namespace ECOPES.Model.Coaching
                 }, PROPERTY_NAMES_REPORT);
             }).ToArray();
             string coachName = GetUserBrief(coachingSessionContext.studentBrief.coachId).name;
-            // Counts viewable sessions up to and including this one whose type is not NONE, giving
+            // Counts viewable sessions up to and including this one that are not REGULAR, giving
             // this evaluation's ordinal number.
-            int evaluationSessionNumber = coachingSessionContext.viewableSessionBriefs.Count(s => s.sessionId <= sessionId && s.sessionType != SessionType.NONE);
+            int evaluationSessionNumber = coachingSessionContext.viewableSessionBriefs.Count(s => s.sessionId <= sessionId && s.sessionType != SessionType.REGULAR);
             var periodStartDate = GetPeriodStartDate(coachingSessionContext, sessionType);
             // One timestamp is shared by every row, so all rows of a report carry the same report
             // date.

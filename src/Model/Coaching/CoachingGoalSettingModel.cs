@@ -69,7 +69,7 @@ namespace ECOPES.Model.Coaching
 		{
             return new Command(
                 Manipulations.Upsert<CoachingGoalSetting>,
-                args: new Lazy<IEnumerable<object>>(() => new[] { isSubmitting ? WithCurrentTime(coachingGoalSetting) : coachingGoalSetting })
+                null, new Lazy<IEnumerable<object>>(() => new[] { isSubmitting ? WithCurrentTime(coachingGoalSetting) : coachingGoalSetting })
             );
         }
 

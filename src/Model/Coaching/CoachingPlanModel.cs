@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using ECOPES.Repository;
-using ECOPES.Model.Admin;
 using ECOPES.Entity;
 using ECOPES.Record;
 using ECOPES.Record.Coaching;

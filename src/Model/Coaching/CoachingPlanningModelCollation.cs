@@ -6,6 +6,7 @@ using ECOPES.Entity;
 using ECOPES.Model.Extension;
 using ECOPES.Model.Rubric;
 using ECOPES.Record;
+using Common = ECOPES.Record.Common;
 using ECOPES.Record.Student;
 using ECOPES.Record._ViewModel;
 using ECOPES.Model.Student;

@@ -92,8 +92,8 @@ namespace ECOPES.Model.Coaching
 		public static (string coachingRewardPlanJSON, string coachingRewardPlanCYPHER) SavePartially(CoachingSessionContext coachingSessionContext)
 		{
 			int studentId = coachingSessionContext.studentBrief.id;
-			// Reward plans use the COACH_REWARD key, separate from the coach key used for goals.
-			var keys = (studentId, (int)PasscodeRole.COACH_REWARD); var exactKey = Session.studentKeys[keys];
+			// Reward plans use their own key sequence, separate from the small goals' one.
+			var keys = (studentId, CoachingRewardPlan.KEY_SEQUENCE); var exactKey = Session.studentKeys[keys];
 
 			var coachingRewardPlan = new CoachingRewardPlan { studentId = studentId, sessionId = coachingSessionContext.sessionId }
 				.EncryptFrom(coachingSessionContext, exactKey);

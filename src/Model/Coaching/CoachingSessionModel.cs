@@ -376,7 +376,7 @@ namespace ECOPES.Model.Coaching
         /// Returns the previous session, its date and the date of the last session of the other
         /// kind (regular against interim or final) before it. The first session gets empty values.
         /// </summary>
-        public (CoachingSessionRecord, DateTime?, DateTime?) GetPreviousSessionDate()
+        public (CoachingSessionRecord lastSession, DateTime? lastRegularCoaching, DateTime? lastInterimEvaluation) GetPreviousSessionDate()
         {
             if ((data == null) || data.Length < 2 || (currentId == 0))
             {
@@ -480,7 +480,7 @@ namespace ECOPES.Model.Coaching
                 DeleteCommand(studentId, futureCoachingSessions, skipCurrent: true),
                 UpsertCommand(futureCoachingSessions)
             });
-            var errors = agent.Execute(showLoading: false);
+            var errors = agent.Execute(readOnly: false);
             return errors;
         }
 

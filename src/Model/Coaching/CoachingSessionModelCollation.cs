@@ -147,12 +147,12 @@ namespace ECOPES.Model.Coaching
             DateTime? lastRegularCoachingDate = lastSession.lastRegularCoaching;
             DateTime? lastInterimEvaluationDate = lastSession.lastInterimEvaluation;
 
-            // A non-supervisor sees an unsubmitted session as disabled and read-only. Supervisors,
-            // and anyone viewing a submitted session, get full access.
+            // A non-supervisor edits an unsubmitted session. Supervisors, and anyone viewing a
+            // submitted session, only view it.
             Access access = !SupervisorModel.SUPERVISOR_ID.Contains(Session.currentUserId)
                               && sessionRecord.submissionTime == null
-                            ? Access.DISABLED_AND_READONLY
-                            : Access.FULLY_ENABLED;
+                            ? Access.EDIT
+                            : Access.VIEW;
 
             IList<CoachingSessionSmallGoalContext> smallGoalContexts = null;
 
@@ -161,11 +161,10 @@ namespace ECOPES.Model.Coaching
                 CoachingPlanModel coachingPlanModel = new CoachingPlanModel().SupplyData(sets[6])
                                                                              .SupplyCurrentData(sets[5]);
 
-                // Read-only is the opposite of the access rule above: a submitted session is
-                // read-only here, an unsubmitted one is editable.
+                // A submitted session is read-only here, an unsubmitted one is editable.
                 smallGoalContexts = coachingPlanModel.RetrieveCurrentAndLast(smallGoalRecords,
                                                                              sessionId,
-                                                                             isReadonly: sessionRecord.submissionTime == null ? false : true,
+                                                                             hasSubmitted: sessionRecord.submissionTime == null ? false : true,
                                                                              lastRegularCoachingDate);
             }
             else
@@ -173,7 +172,7 @@ namespace ECOPES.Model.Coaching
                 CoachingEvaluationModel evaluationModel = new CoachingEvaluationModel().SupplyData(sets[7]);
                 evaluationModel.RetrievePreparation(sessionId,
                                                     sessionRecord.sessionType,
-                                                    isReadonly: sessionRecord.submissionTime == null ? false : true,
+                                                    hasCurrentSessionSubmitted: sessionRecord.submissionTime == null ? false : true,
                                                     lastRegularCoachingDate);
                 smallGoalContexts = evaluationModel.RetrieveCurrent(currentGoalSetting.bigGoal, smallGoalRecords);
             }

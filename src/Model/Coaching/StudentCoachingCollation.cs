@@ -64,8 +64,8 @@ namespace ECOPES.Model.Coaching
             }
 
             // The user detail is decrypted with the current user's key from Session.userKeys,
-            // looked up by user id and the User entity type.
-            UserDetailRecord userDetail = new UserDetailModel().SupplyData(repositoryAgent.resultSets[0]).RetrieveSingle(Session.userKeys[new ValueTuple<int, int>(user_id, (int)RecordEntity.User)]);
+            // looked up by user id and the user detail key sequence.
+            UserDetailRecord userDetail = new UserDetailModel().SupplyData(repositoryAgent.resultSets[0]).RetrieveSingle(Session.userKeys[new ValueTuple<int, int>(user_id, UserDetail.KEY_SEQUENCE)]);
             StudentDetailRecord[] students = new StudentDetailModel().SupplyData(repositoryAgent.resultSets[1]).Retrieve();
             // A null result here means decryption failed, so the status is replaced with F012 even
             // though the query itself succeeded.

@@ -25,6 +25,14 @@ namespace ECOPES.Model.Extension
             return source;
         }
 
+        public static void AddRange<T>(this IList<T> source, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                source.Add(item);
+            }
+        }
+
         public static ObservableCollection<T> ToObservable<T>(this IList<T> source) => new(source);
     }
 }

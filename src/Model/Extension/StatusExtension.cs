@@ -4,8 +4,17 @@ namespace ECOPES.Model.Extension
     /// Statuses are (code, message) tuples compared by code only; the message part is ignored by
     /// every check here.
     /// </summary>
+    /// <summary>
+    /// Status codes named in code; the name is the code.
+    /// </summary>
+    public enum STATUS { M0, E0, F006, F012 }
+
     public static class StatusExtension
     {
+        public static string ToCode(this STATUS status) => status.ToString();
+
+        public static (string, string) ToStatus(this STATUS status, string message) => (status.ToString(), message);
+
         /// <summary>
         /// "M0" is the generic success code that SuccessAs refines; any other code is treated as
         /// not successful by IsSuccess.

@@ -29,7 +29,7 @@ namespace ECOPES.Model.Programme
 
         public static readonly String[] PROPERTY_NAMES_REPORT = new String[]
         {
-            nameof(ProgrammeDifficultyContext.difficultyId),
+            nameof(ProgrammeEvaluationReportRecord.difficultyId),
             nameof(ProgrammeDifficultyContext.difficulty),
             nameof(ProgrammeDifficultyContext.solution),
         };
@@ -52,7 +52,7 @@ namespace ECOPES.Model.Programme
         public static Command UpsertCommand(ProgrammeDifficulty[] programmeDifficultys,
             ProgrammeEvaluation correspondingProgrammeEvaluation)
         {
-            return new Command(Manipulations.Upsert<ProgrammeDifficulty>, by: new Lazy<IEnumerable<Object>>(() =>
+            return new Command(Manipulations.Upsert<ProgrammeDifficulty>, null, new Lazy<IEnumerable<Object>>(() =>
             {
                 Array.ForEach(programmeDifficultys, d =>
                 {
@@ -69,14 +69,14 @@ namespace ECOPES.Model.Programme
         public static Command DeleteBeforeUpsertCommand(ProgrammeEvaluation correspondingProgrammeEvaluation)
         {
             return new Command(Manipulations.Delete<ProgrammeDifficulty>,
-                filter: " $.programmeEvaluationId = @0 ",
-                by: new Lazy<IEnumerable<Object>>(() => new Object[] { correspondingProgrammeEvaluation.id }));
+                clause: " $.programmeEvaluationId = @0 ",
+                parameters: new Lazy<IEnumerable<Object>>(() => new Object[] { correspondingProgrammeEvaluation.id }));
         }
 
         public static Command DeleteCommand(Int32 programmeEvaluationId)
         {
             return new Command(Manipulations.Delete<ProgrammeDifficulty>,
-                filter: $" $.programmeEvaluationId = {programmeEvaluationId} ");
+                clause: $" $.programmeEvaluationId = {programmeEvaluationId} ");
         }
 
 
@@ -105,7 +105,7 @@ namespace ECOPES.Model.Programme
             // Decrypts every entry and sorts the records by sequence to restore the order they
             // were entered in.
             return data.DecryptAll(exactKey, new ProgrammeDifficultyRecord[0],
-                  propertyNames: PROPERTY_NAMES, sortBy: r => r.sequence);
+                  otherPropertyNames: PROPERTY_NAMES, order: r => r.sequence);
         }
 
 

@@ -33,34 +33,34 @@ namespace ECOPES.Model.Programme
             nameof(ProgrammeEvaluation.sequence),
             nameof(ProgrammeEvaluation.meetingDate),
             nameof(ProgrammeEvaluation.submissionTime),
-            nameof(ProgrammeEvaluation.presentPerson),
-            nameof(ProgrammeEvaluation.feedbackSchool),
-            nameof(ProgrammeEvaluation.feedbackParent),
-            nameof(ProgrammeEvaluation.feedbackStudent),
-            nameof(ProgrammeEvaluation.effectivenessStudent),
-            nameof(ProgrammeEvaluation.effectivenessPersonnel),
-            nameof(ProgrammeEvaluation.effectivenessSystem),
-            nameof(ProgrammeEvaluation.factorSystem),
-            nameof(ProgrammeEvaluation.factorPersonnel),
-            nameof(ProgrammeEvaluation.factorStudent),
-            nameof(ProgrammeEvaluation.factorOther),
-            nameof(ProgrammeEvaluation.futureDirection)
+            nameof(ProgrammeEvaluationRecord.presentPerson),
+            nameof(ProgrammeEvaluationRecord.feedbackSchool),
+            nameof(ProgrammeEvaluationRecord.feedbackParent),
+            nameof(ProgrammeEvaluationRecord.feedbackStudent),
+            nameof(ProgrammeEvaluationRecord.effectivenessStudent),
+            nameof(ProgrammeEvaluationRecord.effectivenessPersonnel),
+            nameof(ProgrammeEvaluationRecord.effectivenessSystem),
+            nameof(ProgrammeEvaluationRecord.factorSystem),
+            nameof(ProgrammeEvaluationRecord.factorPersonnel),
+            nameof(ProgrammeEvaluationRecord.factorStudent),
+            nameof(ProgrammeEvaluationRecord.factorOther),
+            nameof(ProgrammeEvaluationRecord.futureDirection)
         };
 
         public static readonly string[] PROPERTY_NAMES_REPORT = {
             nameof(ProgrammeEvaluation.schoolYear),
-            nameof(ProgrammeEvaluation.presentPerson),
-            nameof(ProgrammeEvaluation.feedbackSchool),
-            nameof(ProgrammeEvaluation.feedbackParent),
-            nameof(ProgrammeEvaluation.feedbackStudent),
-            nameof(ProgrammeEvaluation.effectivenessStudent),
-            nameof(ProgrammeEvaluation.effectivenessPersonnel),
-            nameof(ProgrammeEvaluation.effectivenessSystem),
-            nameof(ProgrammeEvaluation.factorSystem),
-            nameof(ProgrammeEvaluation.factorPersonnel),
-            nameof(ProgrammeEvaluation.factorStudent),
-            nameof(ProgrammeEvaluation.factorOther),
-            nameof(ProgrammeEvaluation.futureDirection)
+            nameof(ProgrammeEvaluationContext.presentPerson),
+            nameof(ProgrammeEvaluationContext.feedbackSchool),
+            nameof(ProgrammeEvaluationContext.feedbackParent),
+            nameof(ProgrammeEvaluationContext.feedbackStudent),
+            nameof(ProgrammeEvaluationContext.effectivenessStudent),
+            nameof(ProgrammeEvaluationContext.effectivenessPersonnel),
+            nameof(ProgrammeEvaluationContext.effectivenessSystem),
+            nameof(ProgrammeEvaluationContext.factorSystem),
+            nameof(ProgrammeEvaluationContext.factorPersonnel),
+            nameof(ProgrammeEvaluationContext.factorStudent),
+            nameof(ProgrammeEvaluationContext.factorOther),
+            nameof(ProgrammeEvaluationContext.futureDirection)
         };
 
 
@@ -85,7 +85,7 @@ namespace ECOPES.Model.Programme
         {
             return new Command(
                 Manipulations.Find<ProgrammeEvaluation>,
-                $" $.{nameof(ProgrammeEvaluation._id)} = {id} "
+                $" $._id = {id} "
             );
         }
 
@@ -97,7 +97,7 @@ namespace ECOPES.Model.Programme
         {
             return new Command(
                 Manipulations.SQL<ProgrammeEvaluation>,
-                $"SELECT $.{nameof(ProgrammeEvaluation._id)}, $.{nameof(ProgrammeEvaluation.schoolYear)}, $.{nameof(ProgrammeEvaluation.sequence)}, $.{nameof(ProgrammeEvaluation.isDeleted)} " +
+                $"SELECT $._id, $.{nameof(ProgrammeEvaluation.schoolYear)}, $.{nameof(ProgrammeEvaluation.sequence)}, $.{nameof(ProgrammeEvaluation.isDeleted)} " +
                 $"FROM {nameof(ProgrammeEvaluation)} " +
                 $"WHERE $.{nameof(ProgrammeEvaluation.schoolYear)} = {schoolYear};"
                 // Filter `isDeleted` is not used, because deleted/incomplete records lead to restrict insertion
@@ -111,7 +111,7 @@ namespace ECOPES.Model.Programme
         {
             return new Command(
                 Manipulations.Upsert<ProgrammeEvaluation>,
-                data: new Lazy<IEnumerable<object>>(() =>
+                null, new Lazy<IEnumerable<object>>(() =>
                 {
                     // existingSequences is filled by EnquireSequenceCommand before this lazy body
                     // runs, so the Enquire command must execute first within the same batch.
@@ -162,7 +162,7 @@ namespace ECOPES.Model.Programme
 
         public static Command UpsertDeleteCommand(ProgrammeEvaluation deletedProgrammeEvaluation)
         {
-            return Command.Create(Manipulations.Upsert<ProgrammeEvaluation>, data: deletedProgrammeEvaluation);
+            return Command.Create(Manipulations.Upsert<ProgrammeEvaluation>, null, deletedProgrammeEvaluation);
         }
 
 
@@ -198,7 +198,7 @@ namespace ECOPES.Model.Programme
                 throw new InvalidOperationException("Supply data in `ProgrammeEvaluationModel` first!");
             }
 
-            var thisSchoolYear = DateHelper.GetSchoolYear();
+            var thisSchoolYear = DateHelper.GetSchoolYear(true);
 
             // The current school year is always present in the result, even with no records, so
             // the caller can list it empty.

@@ -89,7 +89,7 @@ namespace ECOPES.Model.Programme {
             var agent = new RepoAgent(new RepoCommand[] {
                 StudentDetailModel.SelectBySchoolYearCommand(schoolYear),
                 CoachingGoalSettingModel.EnquiryYearlyCommand(),
-                CoachingSessionModel.EnquiryYearlyEndpointsCommand(byClosest: false),
+                CoachingSessionModel.EnquiryYearlyEndpointsCommand(isWholly: false),
                 CoachingSessionModel.EnquiryYearlyEvaluationCommand(),
                 CoachingEvaluationModel.EnquiryYearlyCommand()
             });
@@ -131,7 +131,7 @@ namespace ECOPES.Model.Programme {
                 StudentDetailModel.SelectByPreviousCommand(),
                 StudentDetailModel.SelectBySchoolYearCommand(),
                 CoachingGoalSettingModel.EnquiryYearlyCommand(),
-                CoachingSessionModel.EnquiryYearlyEndpointsCommand(byClosest: false),
+                CoachingSessionModel.EnquiryYearlyEndpointsCommand(isWholly: false),
                 CoachingSessionModel.EnquiryYearlyEvaluationCommand(),
                 CoachingEvaluationModel.EnquiryYearlyCommand()
             });
@@ -167,7 +167,7 @@ namespace ECOPES.Model.Programme {
                 ProgrammeStudentModel.SupplyCurrentInformation(reviewStudentRecords, goalSettings, resultSets[6], sessionSummaries);
             }
             programmeEvaluationContext.reviewStudentRecords = ProgrammeStudentModel.Sort(reviewStudentRecords);
-            programmeEvaluationContext.access = submitted ? Access.READ : Access.EDIT;
+            programmeEvaluationContext.access = submitted ? Access.VIEW : Access.EDIT;
             return programmeEvaluationContext;
         }
 
@@ -221,7 +221,7 @@ namespace ECOPES.Model.Programme {
             
             // Keys are published to the session only after a successful commit, so a failed save
             // leaves no key in the session without its recovery rows.
-            var status = agent.Execute(forReading: false);
+            var status = agent.Execute(readOnly: false);
             if (!status.IsSuccess()) {
                 allStudentKeys = null;
                 return status;
@@ -270,7 +270,7 @@ namespace ECOPES.Model.Programme {
                 UserRecoveryModel.DeleteCommand(USER_ID, 2000000 + id),
                 StudentRecoveryModel.DeleteBySequenceCommand(1000000 + id)
             });
-            var status = agent.Execute(forReading: false);
+            var status = agent.Execute(readOnly: false);
             if (!status.IsSuccess()) {
                 return status;
             }
@@ -470,14 +470,14 @@ namespace ECOPES.Model.Programme {
             }
             // Extra student rows repeat the last difficulty's fields, so every row carries
             // difficulty values. In the 5-and-2 example, rows 3 to 5 copy row 2.
-            if (studentCount > difficultyCount && difficultyCount > default) {
+            if (studentCount > difficultyCount && difficultyCount > 0) {
                 var onlyProgrammeEvaluationReportRecord = reportRecords[difficultyCount - 1];
                 for (var i = difficultyCount; i < maxCount; i++) {
                     onlyProgrammeEvaluationReportRecord.CopyPropertiesTo(reportRecords[i], ProgrammeDifficultyModel.PROPERTY_NAMES_REPORT);
                 }
             }
             // In the opposite case, extra difficulty rows repeat the last student's fields.
-            if (difficultyCount > studentCount && studentCount > default) {
+            if (difficultyCount > studentCount && studentCount > 0) {
                 var onlyReportRecord = reportRecords[studentCount - 1];
                 for (var i = studentCount; i < maxCount; i++) {
                     onlyReportRecord.CopyPropertiesTo(reportRecords[i], ProgrammeStudentModel.PROPERTY_NAME_REPORT);

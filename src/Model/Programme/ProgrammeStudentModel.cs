@@ -30,7 +30,7 @@ namespace ECOPES.Model.Programme
         /// produces its values rather than when the command is built.
         /// </summary>
         public static Command UpsertCommand(ProgrammeStudent[] programmeStudents, ProgrammeEvaluation correspondingProgrammeEvaluation) => new(
-            Manipulations.Upsert<ProgrammeStudent>, valueFactory: new(() =>
+            Manipulations.Upsert<ProgrammeStudent>, null, new(() =>
             {
                 Array.ForEach(programmeStudents, (s) => s.programmeEvaluationId = correspondingProgrammeEvaluation.id);
                 return programmeStudents;
@@ -41,7 +41,7 @@ namespace ECOPES.Model.Programme
 
         public static Command DeleteBeforeUpsertCommand(ProgrammeEvaluation correspondingProgrammeEvaluation) => new(
             Manipulations.Delete<ProgrammeStudent>, $" $.{nameof(ProgrammeStudent.programmeEvaluationId)} = @0 ",
-                valueFactory: new(() => [correspondingProgrammeEvaluation.id]));
+                parameters: new(() => [correspondingProgrammeEvaluation.id]));
 
         public static Command DeleteStudentCommand(int studentId) => new(
             Manipulations.Delete<ProgrammeStudent>, $" $.{nameof(studentId)} = {studentId} ");

@@ -20,7 +20,7 @@ namespace ECOPES.Model.Rubric
 
         public static Command SelectCommand()
         {
-            return new Command(Manipulations.Find<RubricExecutiveSkill>);
+            return new Command(Manipulations.Find<RubricExecutiveSkill>, null);
         }
 
         public static readonly string[] PROPERTY_NAMES = ["id" , "abbreviation" , "name"];

@@ -17,8 +17,8 @@ public class RubricLevelModel : IBaseModel<RubricLevel, RubricLevelModel> {
     #region Enquiry
     private static readonly string[] PROPERTY_NAMES = [
         nameof(RubricLevel.id),
-        nameof(RubricLevel.name),
-        nameof(RubricLevel.description)
+        "name",
+        "description"
     ];
 
     public static Command /*static*/ SelectCommand() => new Command(

@@ -257,7 +257,7 @@ namespace ECOPES.Model.Rubric
                 classCode = studentDetailRecord.classCode,
                 classNumber = studentDetailRecord.classNumber,
 
-                access = SupervisorModel.IsCoach(Session.currentUserId) ? hasRemark ? Access.RESULT_READONLY : Access.RESULT_MODIFIABLE : Access.PREVIEW
+                access = SupervisorModel.IsCoach(Session.currentUserId) ? hasRemark ? Access.LOCK : Access.EDIT : Access.VIEW
             };
 
             return needsAssessmentResultContext;
@@ -331,7 +331,7 @@ namespace ECOPES.Model.Rubric
 
         public int GetNextQuestionId(int executiveSkillId)
         {
-            var minQuestionId = RubricFormattedTextModel.GetQuestionId(areaOfConcernId, executiveSkillId);
+            var minQuestionId = RubricFormattedTextModel.GetQuestionId(areaOfConcernId, executiveSkillId, 0);
             // This returns the first question id above the lower bound for the skill. It throws if
             // no such id exists, and it requires RetrieveQuestion to have been called first with a
             // null questionId.

@@ -22,7 +22,7 @@ namespace ECOPES.Model.Tool
         /// separately.
         /// </summary>
         private static readonly String[] PROPERTY_NAMES = new String[] { nameof(ToolCategory.id),
-                                                                     nameof(ToolCategory.overviewLink), nameof(ToolCategory.moreToolLink)};
+                                                                     nameof(ToolCategoryRecord.overviewLink), nameof(ToolCategory.moreToolLink)};
 
         /// <summary>
         /// Properties carried from a category record into its detail record when building the tool
@@ -79,7 +79,7 @@ namespace ECOPES.Model.Tool
         private static readonly String[] PROPERTY_NAMES_SUBCATEGORY = new string[]
         {
             nameof(ToolSubCategory.id),
-            nameof(ToolSubCategory.name)
+            nameof(ToolSubCategoryContext.name)
         };
 
         private static readonly String[] PROPERTY_NAMES_ITEM = new String[]

@@ -98,7 +98,7 @@ namespace ECOPES.Model.Users
             if (count == 1)
             {
                 var id = data[0].id;
-                var userDetailExactKey = Session.userKeys[(id, (int)UserKeySequence.NAME)];
+                var userDetailExactKey = Session.userKeys[(id, UserDetail.KEY_SEQUENCE)];
                 var decName = data[0].DecryptOne(userDetailExactKey, nameof(UserDetail.name_aes));
                 return decName == null
                     ? null
@@ -119,7 +119,7 @@ namespace ECOPES.Model.Users
                 // dictionary.
                 Parallel.ForEach(data, (userDetail) =>
                 {
-                    var userDetailExactKey = Session.userKeys[(userDetail.id, (int)UserKeySequence.NAME)];
+                    var userDetailExactKey = Session.userKeys[(userDetail.id, UserDetail.KEY_SEQUENCE)];
                     var decName = userDetail.DecryptOne(userDetailExactKey, nameof(userDetail.name_aes));
                     if (decName == null)
                     {
@@ -144,7 +144,7 @@ namespace ECOPES.Model.Users
         {
             foreach (UserDetail userDetail in data)
             {
-                (int id, int key) = (userDetail.id, (int)UserKeySequence.NAME);
+                (int id, int key) = (userDetail.id, UserDetail.KEY_SEQUENCE);
                 var fullKey = Session.userKeys[(id, key)];
                 // Shorten is given a length of 32, e.g. a 128-byte stored key becomes the 32-byte
                 // decryption key.

@@ -173,7 +173,7 @@ namespace ECOPES.Model.Users
         {
             var repositoryAgent = new RepositoryAgent(new[] { SelectCommand(username) });
 
-            var result = repositoryAgent.Execute(transactionRequested: false);
+            var result = repositoryAgent.Execute(readOnly: true);
 
             if (!result.IsSuccess()) return result;
 
@@ -205,7 +205,7 @@ namespace ECOPES.Model.Users
 
             var repository = new RepositoryAgent(new[] { command });
 
-            status = repository.Execute(transactionRequested: true);
+            status = repository.Execute(readOnly: false);
 
             if (!status.IsSuccess()) return null;
 

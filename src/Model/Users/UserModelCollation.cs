@@ -34,8 +34,8 @@ public class UserModelCollation {
     using UserModelDisposable userModelDisposable = new();
 
     switch (creationType) {
-    case CreationType.Supervisor:
-    case CreationType.SchoolAdmin:
+    case CreationType.SupervisorOne:
+    case CreationType.SupervisorTwo:
       userBundle = await userModelDisposable.PrepareSupervisor(userDetailRecord, creationType, password);
       return;
     case CreationType.Update:
@@ -60,7 +60,7 @@ public class UserModelCollation {
   /// </summary>
   public (string, string?) Save() {
     return creationType switch {
-      CreationType.Supervisor or CreationType.SchoolAdmin => SaveSupervisorTemporarily(),
+      CreationType.SupervisorOne or CreationType.SupervisorTwo => SaveSupervisorTemporarily(),
       CreationType.Update => UpdateUser(),
       CreationType.Coach => InsertCoach(),
       _ => throw new InvalidOperationException(
@@ -91,7 +91,7 @@ public class UserModelCollation {
     User ownerUser = userBundle.user;
 
     return new RepositoryAgent([
-      UserModel.UpsertCommand(ownerUser),
+      UserModel.UpsertCommand([ownerUser]),
       UserDetailModel.UpsertCommand([userBundle.userDetail], ownerUser),
       UserVerificationModel.UpsertCommand(userBundle.userVerifications, ownerUser),
       UserRecoveryModel.UpsertCommand(userBundle.userRecoverys, ownerUser),
@@ -206,7 +206,7 @@ public class UserModelCollation {
       // awaited before the generation result is used, so a wrong password or a reused password
       // returns an error without any write.
       Task<bool> verificationTask = requiresVerification
-        ? userModelDisposable.VerifyPassword(userModel, requiresVerification: false, supervisorPassword!)
+        ? userModelDisposable.VerifyPassword(userModel, forSelf: false, supervisorPassword!)
         : Task.Run(() => true);
       // Password history is checked only when users reset their own password; a supervisor
       // resetting another account skips it.
@@ -241,7 +241,7 @@ public class UserModelCollation {
       UserVerificationModel.DeleteCommand(id),
       UserVerificationModel.UpsertCommand(newPasswordBundle.userVerifications!),
 
-      UserRecoveryModel.SelectCommand(id, isPrivateEncryptionKey: false),
+      UserRecoveryModel.SelectCommand(id, onlyOne: false),
       UserRecoveryModel.DeleteCommand(id, newPasswordBundle.userRecoverys),
       UserRecoveryModel.UpsertCommand(newPasswordBundle.userRecoverys),
 
@@ -302,7 +302,7 @@ public class UserModelCollation {
     using (UserModelDisposable userModelDisposable = new()) {
       // A failed password check returns a generic error and never says whether the username or the
       // password was wrong.
-      if (!(await userModelDisposable.VerifyPassword(userModel, requiresVerification: true, password))) {
+      if (!(await userModelDisposable.VerifyPassword(userModel, forSelf: true, password))) {
         return StatusExtension.ERROR;
       }
 
@@ -344,11 +344,11 @@ public class UserModelCollation {
     RetrieveUserAndStudentInfomation(int id, out (string, string?) status) {
     // The result-set indexes 0 to 4 below depend on this command order.
     RepositoryAgent repositoryAgent = new([
-      UserRecoveryModel.SelectCommand(id, isPrivateEncryptionKey: false),
+      UserRecoveryModel.SelectCommand(id, onlyOne: false),
       UserVerificationModel.SelectCommand(id),
-      UserDetailModel.SelectCommand(id, rubricLookups: true),
+      UserDetailModel.SelectCommand(id, everyone: true),
       StudentRecoveryModel.SelectCommand(id),
-      StudentDetailModel.SelectCommand(id),
+      StudentDetailModel.SelectCommand(id, []),
     ]);
     status = repositoryAgent.Execute(true);
     if (!status.IsSuccess()) {
@@ -377,7 +377,7 @@ public class UserModelCollation {
     }
 
     UserDetailRecord userDetailRecord = new UserDetailModel().SupplyData(repositoryAgent.resultSets![1])
-      .RetrieveSingle(Session.userKeys![(id, (int)FetchType.PersonalInfo)]);
+      .RetrieveSingle(Session.userKeys![(id, UserDetail.KEY_SEQUENCE)]);
     if (userDetailRecord == null) {
       status = STATUS.F012.ToStatus("User Detail cannot be decrypted.");
       return null;
@@ -450,24 +450,24 @@ public class UserModelCollation {
     List<object> lastCoachedStudents = [];
 
     (string, string?) status = new RepositoryAgent([
-      UserModel.UpsertCommand(UserModel.CreateDeleted(id)),
+      UserModel.UpsertCommand([UserModel.CreateDeleted(id)]),
       UserDetailModel.DeleteCommand(id),
       UserVerificationModel.DeleteCommand(id),
-      UserRecoveryModel.DeleteCommand(id),
-      UserPasswordHistoryModel.DeleteCommand(id),
+      UserRecoveryModel.DeleteCommand(id, (int?)null),
+      UserPasswordHistoryModel.DeleteCommand(id, false),
 
       StudentDetailModel.SelectCommand(id, lastCoachedStudents),
-      StudentRecoveryModel.DeleteBulkCommand(),
-      StudentRubricModel.DeleteBulkCommand(),
-      StudentRubricQuestionnaireModel.DeleteBulkCommand(),
-      StudentRubricQuestionModel.DeleteBulkCommand(),
-      CoachingGoalSettingModel.DeleteBulkCommand(),
-      CoachingSmallGoalModel.DeleteBulkCommand(),
-      CoachingSessionModel.DeleteBulkCommand(),
-      CoachingPlanModel.DeleteBulkCommand(),
-      CoachingEvaluationModel.DeleteBulkCommand(),
-      CoachingRewardPlanModel.DeleteBulkCommand(),
-      ProgrammeStudentModel.DeleteBulkCommand(),
+      StudentRecoveryModel.DeleteBulkCommand(5),
+      StudentRubricModel.DeleteBulkCommand(5),
+      StudentRubricQuestionnaireModel.DeleteBulkCommand(5),
+      StudentRubricQuestionModel.DeleteBulkCommand(5),
+      CoachingGoalSettingModel.DeleteBulkCommand(5),
+      CoachingSmallGoalModel.DeleteBulkCommand(5),
+      CoachingSessionModel.DeleteBulkCommand(5),
+      CoachingPlanModel.DeleteBulkCommand(5),
+      CoachingEvaluationModel.DeleteBulkCommand(5),
+      CoachingRewardPlanModel.DeleteBulkCommand(5),
+      ProgrammeStudentModel.DeleteBulkCommand(5),
       StudentDetailModel.UpsertDeletedCommand(lastCoachedStudents),
     ]).Execute();
     if (!status.IsSuccess()) {

@@ -7,7 +7,6 @@ using ECOPES.Engine.Encryption;
 using static ECOPES.Model.Extension.StatusExtension;
 using ECOPES.Record.Users;
 using ECOPES.Record;
-using ECOPES.Model.Auth;
 using ECOPES.Model.Student;
 using ECOPES.Model.Extension;
 

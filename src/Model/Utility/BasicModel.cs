@@ -10,7 +10,7 @@ public class BasicModel : IBaseModel<Basic, BasicModel>
 {
     public Basic[] data { get; private set; }
 
-    public Basic datum => data?.SingleOrDefault();
+    public Basic datum => data?.SingleOrDefault() ?? default;
 
     /// <summary>
     /// Throws if called before SupplyData, since data is null.

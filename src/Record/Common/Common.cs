@@ -1,6 +1,14 @@
 namespace ECOPES.Record.Common {
     using System;
 
+    /// <summary>
+    /// Message codes are resource keys; validation attributes compose them from this prefix.
+    /// </summary>
+    public static class Messenger {
+
+        public const string E_CODE = "E";
+    }
+
     public struct Basic {
 
         public int intValue { get; private set; }

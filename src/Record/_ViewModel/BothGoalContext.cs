@@ -42,7 +42,7 @@ namespace ECOPES.Record._ViewModel {
                 // An empty list gets one placeholder goal with id 1, so the view always has at
                 // least one row.
                 if (_smallGoals.Count == 0) {
-                    var emptyGoal = CoachingSmallGoalContext.Create(smallGoalId: 1, sessionId: 0, owner: this);
+                    var emptyGoal = CoachingSmallGoalContext.Create(smallGoalId: 1, createdSessionId: 0, parent: this);
                     emptyGoal.isToDisplayInAnimation = null;
                     smallGoals.Add(emptyGoal);
                 }
@@ -132,7 +132,7 @@ namespace ECOPES.Record._ViewModel {
 
             CoachingSmallGoalContext smallGoalContext = null;
             if (coachingSmallGoalRecord is null) {
-                smallGoalContext = CoachingSmallGoalContext.Create(smallGoalId: count + 1, sessionId: 0, owner: this);
+                smallGoalContext = CoachingSmallGoalContext.Create(smallGoalId: count + 1, createdSessionId: 0, parent: this);
             }
             else {
                 // Ids are kept 1-based and contiguous, so a new goal always takes count + 1,

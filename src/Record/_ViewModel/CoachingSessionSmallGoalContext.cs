@@ -202,7 +202,7 @@ namespace ECOPES.Record._ViewModel {
         /// attainment Range.
         /// </summary>
         public PlotModel plotModel => chartAttainments.Select(p => (double)p.Value).ToArray()
-            .AsScatterSeries().Scatter(yMinimum: 0, yMaximum: 10, interval: 2);
+            .AsScatterSeries().Scatter(min: 0, max: 10, step: 2);
 
         public override int sessionId { get; }
         public SessionType sessionType { get; }

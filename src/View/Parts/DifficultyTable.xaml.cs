@@ -22,7 +22,7 @@ namespace ECOPES.View.Parts
             // The parent window is found on first use and cached. The control must be hosted in a
             // Screen52 window, or the cast throws.
             parentWindow ??= (Screen52)System.Windows.Window.GetWindow(this);
-            // The CommandParameter is the row index that DeleteDifficulty expects.
+            // The CommandParameter is the row's temporaryId, which DeleteDifficulty expects.
             int index = (int)((Button)sender).CommandParameter;
             parentWindow.DeleteDifficulty(index);
         }

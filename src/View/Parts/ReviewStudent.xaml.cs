@@ -1,5 +1,4 @@
 using ECOPES.Entity;
-using ECOPES.Useful;
 using System.Windows;
 using System.Windows.Controls;
 

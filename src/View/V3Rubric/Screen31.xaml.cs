@@ -1,14 +1,10 @@
 using ECOPES.Entity;
 using ECOPES.Model;
-using ECOPES.Model.Control;
 using ECOPES.Model.Rubric;
 using ECOPES.Record;
 using ECOPES.Record._ViewModel;
 using ECOPES.Record.Common;
 using ECOPES.Record.Rubric;
-using ECOPES.Utility;
-using ECOPES.Utility.Extension;
-using ECOPES.Utility.Spread;
 using ECOPES.View.Parts;
 using ECOPES.View.V2StudentProfile;
 using System;

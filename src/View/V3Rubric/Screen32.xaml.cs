@@ -1,26 +1,20 @@
 using ECOPES.Entity;
 using ECOPES.Model;
-using ECOPES.Model.Control;
 using ECOPES.Model.Rubric;
 using ECOPES.Record;
 using ECOPES.Record._ViewModel;
 using ECOPES.Record.Common;
 using ECOPES.Record.Rubric;
-using ECOPES.Utility;
-using ECOPES.Utility.Extension;
-using ECOPES.Utility.Spread;
 using ECOPES.View.CommonControl;
 using ECOPES.View.Parts;
 using ECOPES.View.V2StudentProfile;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ECOPES.Model.Exporter;
 using ECOPES.Record.Abstract;
 
 namespace ECOPES.View.V3Rubric
 {
-    using Control;
     using Model.Extension;
 
     public partial class Screen32 : CommonControl.WindowBase

@@ -143,7 +143,7 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			{
 				status = status.SuccessAs("M503");
 			}
-			windowBaseContext.SetPopMessageOnDispatcher(status, immediate: true);
+			windowBaseContext.SetPopMessageOnDispatcher(status, null, true);
 		}
 	}
 
@@ -223,7 +223,7 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			}
 
 			// After a successful save the form returns to read-only until edited again.
-			programmeEvaluationContext.access = Common.Access.LOCK;
+			programmeEvaluationContext.access = Record.Common.Access.LOCK;
 			windowBaseContext.status = ("M511", null);
 		}
 
@@ -285,7 +285,7 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			windowBaseContext.SetPopMessage(("M510", null), NavigateBack);
 			// The access change runs after the pop is queued. The screen becomes view-only while
 			// the success message shows.
-			programmeEvaluationContext.access = Common.Access.VIEW;
+			programmeEvaluationContext.access = Record.Common.Access.VIEW;
 		}
 
 		private bool Validate()
@@ -324,7 +324,7 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			{
 				status = status.SuccessAs("M503");
 			}
-			windowBaseContext.SetPopMessageOnDispatcher(status, immediate: true);
+			windowBaseContext.SetPopMessageOnDispatcher(status, null, true);
 		}
 	}
 }

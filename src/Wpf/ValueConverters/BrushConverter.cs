@@ -36,10 +36,10 @@ namespace ECOPES.Wpf.ValueConverters
             (
                 Color.FromArgb
                 (
-                    alpha: (byte)~bytes[0],
-                    red: bytes[1],
-                    green: bytes[2],
-                    blue: bytes[3]
+                    a: (byte)~bytes[0],
+                    r: bytes[1],
+                    g: bytes[2],
+                    b: bytes[3]
                 )
             );
         }

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Controls.Primitives;
-using ECOPES.Wpf.AttachedProperties.Placeholder;
+using static ECOPES.Wpf.AttachedProperties.Placeholder;
 
 namespace ECOPES.Wpf.ValueConverters
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ECOPES.Engine.WordReporting.Entity;
 using ECOPES.Engine.WordReporting.FieldComponent;
 using Microsoft.Office.Interop.Word;
+using Range = Microsoft.Office.Interop.Word.Range;
 
 namespace ECOPES.Engine.WordReporting.ContentControlComponent
 {

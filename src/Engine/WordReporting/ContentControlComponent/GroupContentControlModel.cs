@@ -2,6 +2,7 @@ using ECOPES.Engine.WordReporting.Entity;
 using ECOPES.Engine.WordReporting.FieldComponent;
 using Microsoft.Office.Interop.Word;
 using System.Collections.Generic;
+using Range = Microsoft.Office.Interop.Word.Range;
 
 namespace ECOPES.Engine.WordReporting.ContentControlComponent
 {

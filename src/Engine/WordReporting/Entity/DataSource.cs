@@ -18,7 +18,7 @@ namespace ECOPES.Engine.WordReporting.Entity
 
         public int index { get; }
 
-        public DataSource(IList<T> data, int index)
+        public DataSource(IList<T> data, int index = 0)
         {
             this.data = data;
             this.index = index;

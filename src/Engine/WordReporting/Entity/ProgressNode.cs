@@ -18,7 +18,7 @@ namespace ECOPES.Engine.WordReporting.Entity
 
         public event Action<string, float> ProgressChanged;
 
-        public ProgressNode(string description, ProgressNode root)
+        public ProgressNode(string description, ProgressNode root = null)
         {
             this.description = description;
             // A node given no root is its own root, and every event is raised on the root.

@@ -5,6 +5,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
 using ECOPES.Engine.WordReporting.Entity;
 using ECOPES.Engine.WordReporting.Utility;
+using Range = Microsoft.Office.Interop.Word.Range;
 
 namespace ECOPES.Engine.WordReporting.FieldComponent
 {

@@ -2,10 +2,6 @@ using System.Collections.Generic;
 
 namespace ECOPES.Engine.WordReporting.Utility
 {
-    /// <summary>
-    /// Returns a table of results and reports success or failure through status.
-    /// </summary>
-    public delegate object[,] Operation<T>(string sqlStatement, IList<T> dataSet, out (string, string) status);
     public class Repository<T>
     {
         /// <summary>

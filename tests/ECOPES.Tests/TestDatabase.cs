@@ -1,0 +1,30 @@
+using System.IO;
+using ECOPES.Model.Utility;
+using LiteDB;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ECOPES.Tests
+{
+    /// <summary>
+    /// The database file at the path Session builds, created fresh for a test. Session appends
+    /// "database/main.db" to the base directory as it is, which under Mono has no trailing separator.
+    /// </summary>
+    internal static class TestDatabase
+    {
+        internal static string FilePath => AppContext.BaseDirectory + "database/main.db";
+
+        internal static string Folder => Path.GetDirectoryName(FilePath);
+
+        internal static LiteDatabase Open() => new($"Filename={FilePath};Password={SensitiveHelper.GetPassword()}");
+
+        internal static void CreateEmpty(int userVersion = 1)
+        {
+            Directory.CreateDirectory(Folder);
+            File.Delete(FilePath);
+            using var database = Open();
+            database.UserVersion = userVersion;
+        }
+    }
+}
