@@ -37,13 +37,13 @@ namespace ECOPES
             // window is open and nothing is shown.
             this.DispatcherUnhandledException += (s, error) =>
             {
-                if (Application.Current.Windows[0] is WindowBase window)
+                if (Application.Current.Windows.Count > 0 && Application.Current.Windows[0] is WindowBase window)
                 {
                     window.windowBaseContext.SetPopMessage
                     (
-                        MessageId: new("F000", error.Exception.StackTrace),
-                        okAction: WindowBaseContext.ShutdownAction,
-                        isFunction: true
+                        status: ("F000", error.Exception.StackTrace),
+                        action: WindowBaseContext.ShutdownAction,
+                        isDismissible: true
                     );
                 }
 

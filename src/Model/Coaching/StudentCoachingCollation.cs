@@ -53,7 +53,7 @@ namespace ECOPES.Model.Coaching
             RepositoryAgent repositoryAgent = new(new Command[]
             {
                 UserDetailModel.SelectCommand(user_id),
-                StudentDetailModel.SelectCommand(user_id),
+                StudentDetailModel.SelectCommand(user_id, []),
                 CoachingSessionModel.EnquiryYearlyEndpointsCommand(true)
             });
             // On failure, status carries the code and null is returned instead of throwing.

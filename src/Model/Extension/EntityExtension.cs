@@ -68,7 +68,7 @@ namespace ECOPES.Model.Extension
                 // LanguageString destinations are assembled from flattened source properties named
                 // by the destination name plus each LanguageString property name, so "Name" reads
                 // e.g. "Name" + a component name.
-                if (dP.PropertyType == pt)
+                if (dP.PropertyType == pt || Nullable.GetUnderlyingType(dP.PropertyType) == pt)
                 {
                     object o = new LanguageString();
                     foreach (var cp in pt.GetProperties())

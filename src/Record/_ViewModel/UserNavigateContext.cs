@@ -29,7 +29,7 @@ namespace ECOPES.Record._ViewModel
             {
                 _isInitialOnly = value;
                 // Pushes the initials setting into every existing student row so they redraw in
-                // place. Rows loaded later start from their own default of true.
+                // place. A search pushes it again into the rows it rebuilds.
                 if (coachAndStudentsRecords != null)
                 {
                     foreach (var c in coachAndStudentsRecords)
@@ -64,6 +64,7 @@ namespace ECOPES.Record._ViewModel
             // below is needed for the list to rebind.
             coachAndStudentsRecords = result != null ? result.ToObservable() : null;
             OnPropertyChanged(nameof(coachAndStudentsRecords));
+            isInitialOnly = _isInitialOnly;
         }
 
         /// <summary>

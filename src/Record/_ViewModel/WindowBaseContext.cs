@@ -1,9 +1,5 @@
 using ECOPES.Entity;
-using ECOPES.Model.Page;
-using ECOPES.Model.Record;
-using ECOPES.Model.Status;
 using ECOPES.Record.Common;
-using ECOPES.Record.Record;
 using ECOPES.View.CommonControl;
 using ECOPES.View.V1LoginAndRegistration;
 using System;
@@ -167,7 +163,7 @@ namespace ECOPES.Record._ViewModel
         );
 
         public RelayCommand OPEN_URL => new RelayCommand(
-            (object p) => ECOPES.Wpf.HyperlinkUtility.OpenUrl($"{p}")
+            (object p) => System.Diagnostics.Process.Start($"{p}")
         );
 
         public event PropertyChangedEventHandler? PropertyChanged;

@@ -48,13 +48,13 @@ namespace ECOPES.View.Parts
         }
         private void Attainment_SourceUpdated(object sender, DataTransferEventArgs e)
         {
-            // When the checkbox changes, revalidate the attainment selection; save only if that
-            // selection now reports an error.
+            // When the checkbox changes, revalidate the attainment selection; an invalid selection
+            // is not saved.
             if (sender == AttainmentCheckBox) 
             {
                 var bindingExpression = Attainment.GetBindingExpression(Selector.SelectedIndexProperty);
                 bindingExpression.UpdateSource();
-                if (!bindingExpression.HasValidationError) return;
+                if (bindingExpression.HasValidationError) return;
             }
             // Attainment is saved as part of an interim session.
             CoachingSessionModelCollation.SavePartially(coachingSessionSmallGoalContext, SessionType.INTERIM);

@@ -31,12 +31,12 @@ namespace ECOPES.View.Parts
         private void Participation_SourceUpdated(object sender, DataTransferEventArgs e)
         {
             // When the checkbox changes, push the selection group's index too so its validation
-            // reruns; save only if that group now reports an error.
+            // reruns; an invalid selection is not saved.
             if (sender == ParticipationCheckBox)
             {
                 var bindingExpression = ParticipationGroup.GetBindingExpression(Selector.SelectedIndexProperty);
                 bindingExpression.UpdateSource();
-                if (!bindingExpression.HasValidationError) return;
+                if (bindingExpression.HasValidationError) return;
             }
             // participationIndex is zero-based; the stored code is one-based, so index 2 is saved
             // as code 3.

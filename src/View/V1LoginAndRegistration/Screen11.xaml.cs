@@ -1,6 +1,7 @@
 using ECOPES.Model.Extension;
 using ECOPES.Model.Users;
 using ECOPES.Record;
+using ECOPES.Record.Users;
 using ECOPES.View.CommonControl;
 using ECOPES.Wpf;
 using System;

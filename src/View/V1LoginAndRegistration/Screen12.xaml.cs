@@ -81,7 +81,8 @@ namespace ECOPES.View.V1LoginAndRegistration {
 			var id = CompleteButton.CommandParameter.ToString()!;
 			// The app shuts down after the completion message, so the next start reloads the
 			// stored keys.
-			windowBaseContext.SetPopMessage(("M105", null), WindowBaseContext.ShutdownAction, true, nextPanelId: id);
+			windowBaseContext.SetPopMessage(("M105", null), WindowBaseContext.ShutdownAction, true);
+			windowBaseContext.panelId = id;
 		}
 
 		private static CreationType GetParameter(object button) {

@@ -52,6 +52,7 @@ namespace ECOPES.View.V1LoginAndRegistration {
 			// popup navigates back.
 			if (!status.IsSuccess()) {
 				createAccountRecord = new();
+				InitializeComponent();
 				windowBaseContext.SetPopMessage(status, NavigateBack, true);
 				return;
 			}

@@ -89,7 +89,7 @@ namespace ECOPES.View.V1LoginAndRegistration
                 status = status.SuccessAs("M132");
             }
 
-            windowBaseContext.SetPopMessageOnDispatcher(status);
+            windowBaseContext.SetPopMessageOnDispatcher(status, null);
         }
 
         private void DeleteCoach_Click(object sender, RoutedEventArgs e)

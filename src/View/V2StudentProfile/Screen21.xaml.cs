@@ -2,7 +2,6 @@ using ECOPES.Model;
 using ECOPES.Model.Extension;
 using ECOPES.Model.Student;
 using ECOPES.Record._ViewModel;
-using ECOPES.Utility.Extension;
 using ECOPES.View.V1LoginAndRegistration;
 using System;
 using System.Windows;

@@ -1,5 +1,4 @@
 using ECOPES.Entity;
-using ECOPES.Extension;
 using ECOPES.Model.Coaching;
 using ECOPES.Model.Extension;
 using ECOPES.Model.Student;

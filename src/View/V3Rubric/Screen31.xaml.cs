@@ -57,7 +57,7 @@ namespace ECOPES.View.V3Rubric
             var instructionPanelId = (sender as Button).CommandParameter.ToString();
             windowBaseContext.panelId = instructionPanelId;
             if (needsAssessmentRubricContext.isInstructionRead || instructionPanelId != "3") return;
-            var updatingSubmissionTimeStatus = StudentRubricQuestionnaireModel.SetSubmissionTime(studentId, areaOfConcernId);
+            var updatingSubmissionTimeStatus = StudentRubricQuestionnaireModel.SetSubmissionTime(studentId, areaOfConcernId, null);
             if (updatingSubmissionTimeStatus.IsSuccess()) needsAssessmentRubricContext.isInstructionRead = true;
         }
 

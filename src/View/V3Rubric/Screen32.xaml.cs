@@ -26,7 +26,7 @@ namespace ECOPES.View.V3Rubric
         public Screen32(int studentId) : base(32)
         {
             this.studentId = studentId;
-            studentRubricModelCollation = new StudentRubricModelCollation(studentId);
+            studentRubricModelCollation = new StudentRubricModelCollation(studentId, 0);
             needsAssessmentResultContext = studentRubricModelCollation.RetrieveResult(out ValueTuple<string, string> retrievingStatus);
             if (!retrievingStatus.IsSuccess())
             {

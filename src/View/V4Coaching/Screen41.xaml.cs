@@ -88,8 +88,8 @@ namespace ECOPES.View.V4Coaching
 				return;
 			}
 
-			goalSettingAndPlanningRecord.bothGoalContext.access = Common.Access.LOCK;
-			goalSettingAndPlanningRecord.coachingTimelineContext.access = Common.Access.LOCK;
+			goalSettingAndPlanningRecord.bothGoalContext.access = Record.Common.Access.LOCK;
+			goalSettingAndPlanningRecord.coachingTimelineContext.access = Record.Common.Access.LOCK;
 			windowBaseContext.status = ("M417", null);
 			UpdateWarningCodes();
 		}
@@ -197,13 +197,13 @@ namespace ECOPES.View.V4Coaching
 		private void Edit_Click(object sender, RoutedEventArgs e)
 		{
 			// Only LOCK switches to EDIT. VIEW and other states are left unchanged.
-			if(goalSettingAndPlanningRecord.bothGoalContext.access == Common.Access.LOCK)
+			if(goalSettingAndPlanningRecord.bothGoalContext.access == Record.Common.Access.LOCK)
 			{
-				goalSettingAndPlanningRecord.bothGoalContext.access = Common.Access.EDIT;
+				goalSettingAndPlanningRecord.bothGoalContext.access = Record.Common.Access.EDIT;
 			}
-			if(goalSettingAndPlanningRecord.coachingTimelineContext.access == Common.Access.LOCK)
+			if(goalSettingAndPlanningRecord.coachingTimelineContext.access == Record.Common.Access.LOCK)
 			{
-				goalSettingAndPlanningRecord.coachingTimelineContext.access = Common.Access.EDIT;
+				goalSettingAndPlanningRecord.coachingTimelineContext.access = Record.Common.Access.EDIT;
 			}
 			UpdateWarningCodes();
 		}
@@ -249,7 +249,7 @@ namespace ECOPES.View.V4Coaching
 			{
 				status = status.SuccessAs("M461");
 			}
-			windowBaseContext.SetPopMessageOnDispatcher(status, immediate: true);
+			windowBaseContext.SetPopMessageOnDispatcher(status, null, true);
 		}
 
 		private void NavigateBack(object a = null)

@@ -5,7 +5,6 @@ using ECOPES.Record._ViewModel;
 using ECOPES.Record.Abstract;
 using ECOPES.Record.Coaching;
 using ECOPES.View.CommonControl;
-using ECOPES.View.Factory;
 using ECOPES.View.Parts;
 using ECOPES.View.V2StudentProfile;
 using ECOPES.Wpf.AttachedProperties;
@@ -20,7 +19,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
-using static ECOPES.Model.Extension.NullableExtension;
 using static ECOPES.Model.Extension.StatusExtension;
 using static ECOPES.Model.Extension.StringExtension;
 

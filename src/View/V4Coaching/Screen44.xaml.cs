@@ -1,10 +1,8 @@
 using ECOPES.Entity;
 using ECOPES.Model.Coaching;
-using ECOPES.Model.Export;
 using ECOPES.Model.Extension;
 using ECOPES.Record;
 using ECOPES.Record._ViewModel;
-using ECOPES.Record.AsyncResult;
 using ECOPES.Record.Coaching;
 using ECOPES.Record.Common;
 using ECOPES.View.CommonControl;
@@ -311,7 +309,7 @@ namespace ECOPES.View.V4Coaching
             {
                 Owner = this,
                 panelId = activePanelId,
-            }.ShowInCenter(this.RenderSize, 4.0 / 6);
+            }.ShowInCenter(this.RenderSize, 4.0 / 6) as Screen47;
         }
         private void ViewAttainmentChart_Click(object sender, RoutedEventArgs e)
         {
@@ -326,7 +324,7 @@ namespace ECOPES.View.V4Coaching
             // Only one toolbox window is kept open; the new one follows this window's language
             // through the binding.
             toolboxWindow?.Close();
-            toolboxWindow = new Screen48() { Owner = this, DataContext=this.coachingSessionContext.toolCategoryDetailRecords }.ShowInCenter(this.RenderSize, 7.0 / 9.0);
+            toolboxWindow = new Screen48() { Owner = this, DataContext=this.coachingSessionContext.toolCategoryDetailRecords }.ShowInCenter(this.RenderSize, 7.0 / 9.0) as Screen48;
             toolboxWindow.SetBinding(Common.LanguageCodeProperty, new System.Windows.Data.Binding("languageCode") { Source = this.windowBaseContext });
         }
 
