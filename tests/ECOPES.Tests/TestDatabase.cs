@@ -23,6 +23,7 @@ namespace ECOPES.Tests
         {
             Directory.CreateDirectory(Folder);
             File.Delete(FilePath);
+            File.Delete(Path.Combine(Folder, "main-log.db"));
             using var database = Open();
             database.UserVersion = userVersion;
         }
