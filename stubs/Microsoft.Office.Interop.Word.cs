@@ -163,6 +163,8 @@ namespace Microsoft.Office.Interop.Word
     public interface ChartData
     {
         object Workbook { get; }
+
+        void Activate();
     }
 
     [ComImport, Guid(Dispatch.IID), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]

@@ -19,6 +19,17 @@ namespace ECOPES.Tests
 
         internal static LiteDatabase Open() => new($"Filename={FilePath};Password={SensitiveHelper.GetPassword()}");
 
+        /// <summary>
+        /// Puts a copy of the database file the program ships at Session's path.
+        /// </summary>
+        internal static void CopyShipped()
+        {
+            var shipped = Path.Combine(AppContext.BaseDirectory, "database", "main.db");
+            Directory.CreateDirectory(Folder);
+            File.Delete(Path.Combine(Folder, "main-log.db"));
+            if (Path.GetFullPath(shipped) != Path.GetFullPath(FilePath)) File.Copy(shipped, FilePath, true);
+        }
+
         internal static void CreateEmpty(int userVersion = 1)
         {
             Directory.CreateDirectory(Folder);

@@ -217,7 +217,7 @@ namespace ECOPES.Model.Rubric {
             var emptyPlaceholder = timePlaceholders[filterIndex - 1];
             var dictionary = new Dictionary<string, object>(50) {
                 [nameof(StudentBrief.studentName)] = studentBrief.studentName,
-                ["date"] = submissionTime.ToString("dd/MMM/yyyy", new System.Globalization.CultureInfo("en-UK")),
+                ["date"] = submissionTime.ToString("dd/MMM/yyyy", new System.Globalization.CultureInfo("en-GB")),
             };
 
             foreach (var studentQuestionRecord in studentQuestionRecords) {

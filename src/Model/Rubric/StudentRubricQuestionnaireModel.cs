@@ -103,11 +103,11 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
 
 
     /// <summary>
-    /// filterIndex 1 picks English; any other value picks Traditional Chinese names. The report
+    /// filterIndex 1 picks Traditional Chinese (the Chinese template); any other value picks English names. The report
     /// date is taken once so every row carries the same one.
     /// </summary>
     public static StudentAverageRatingRecord[] Transform(NeedsAssessmentResultContext needsAssessmentResultContext, int filterIndex) {
-        LanguageCode language = filterIndex == 1 ? LanguageCode.EN : LanguageCode.ZH;
+        LanguageCode language = filterIndex == 1 ? LanguageCode.ZH : LanguageCode.EN;
         string studentName = needsAssessmentResultContext.studentBrief.studentName;
         string classCode = needsAssessmentResultContext.classCode;
         string classNumber = needsAssessmentResultContext.classNumber;

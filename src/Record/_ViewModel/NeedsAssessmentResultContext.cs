@@ -49,13 +49,13 @@ namespace ECOPES.Record._ViewModel
     public bool isExportEnabled
       => questionnaireRatings?.Count(r => r.submissionTime > DateTime.MinValue) > 0;
     /// <summary>
-    /// Validation fails with error 306 when no questionnaire is marked to select, including when
-    /// questionnaireRatings is null.
+    /// Validation fails with error 306 when no shown questionnaire is marked to select, including
+    /// when questionnaireRatings is null.
     /// </summary>
     [Range(1, int.MaxValue, ErrorMessage = Messenger.E_CODE + "306")]
     public int pendingSelectionsCount
     { 
-      get => questionnaireRatings?.Count(q => q.isToSelect) ?? 0; 
+      get => shownQuestionnaires?.Count(q => q.isToSelect) ?? 0; 
       // The setter ignores its value and only raises a change so the binding revalidates the
       // count.
       set => OnPropertyChanged(nameof(pendingSelectionsCount));
@@ -112,8 +112,8 @@ namespace ECOPES.Record._ViewModel
 
     public void ConfirmRemark()
     {
-      // A remark confirmed without edits becomes empty, not the previous remark.
-      remark = _pendingRemark ?? "";
+      // A remark confirmed without edits keeps the previous remark.
+      remark = _pendingRemark ?? remark;
       _pendingRemark = null;
       OnPropertyChanged(nameof(remark));
       access = Access.LOCK;

@@ -129,8 +129,8 @@ namespace ECOPES.Engine.WordReporting.ContentControlComponent
                 throw new NotSupportedException("Group by Order by clause error!");
             var groupColumns = Enumerable.ToArray(Enumerable.Select(match.Groups[1].Value.Split(','), c => c.Trim()));
             // Substring(8) cuts the text "ORDER BY" after the trim, so one space between ORDER and
-            // BY is assumed.
-            var orderBy = match.Groups[2].Success ? match.Groups[2].Value.Trim().Substring(8) : null;
+            // BY is assumed; the space before the column is trimmed too.
+            var orderBy = match.Groups[2].Success ? match.Groups[2].Value.Trim().Substring(8).Trim() : null;
             return (groupColumns, orderBy);
         }
     }

@@ -72,6 +72,8 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
 
         private static Chart UpdateChartData(this Chart chart, object[,] values)
         {
+            // Word raises an error when Workbook is read before the chart data is activated.
+            chart.ChartData.Activate();
             var workbook = (Microsoft.Office.Interop.Excel.Workbook)chart.ChartData.Workbook;
             var worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Worksheets[1];
             Microsoft.Office.Interop.Excel.Range usedRange = worksheet.UsedRange;
