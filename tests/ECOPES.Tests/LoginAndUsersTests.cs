@@ -142,6 +142,21 @@ namespace ECOPES.Tests
         }
 
         [Fact]
+        public void PasswordRules_ShowEveryBrokenRuleOnCreationAndReset()
+        {
+            int error = (int)ECOPES.Model.Utility.ValidationHelper.VerifyPassword(Encoding.ASCII.GetBytes("ab c"));
+            IEnumerable<string> Messages(object record)
+            {
+                var results = new List<ValidationResult>();
+                Validator.TryValidateProperty(error, new ValidationContext(record) { MemberName = "passwordError" }, results);
+                return results.Select(r => r.ErrorMessage).OrderBy(m => m);
+            }
+
+            Assert.Equal(new[] { "E112", "E113", "E114" }, Messages(new CreateAccountRecord()));
+            Assert.Equal(new[] { "E112", "E113", "E114" }, Messages(new ResetPasswordContext()));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task ResetOwnPassword_RefusesTheCurrentPassword()
         {
             TestDatabase.CreateEmpty();

@@ -15,6 +15,7 @@ namespace ECOPES.Record._ViewModel
 		public int _selected;
 		[CustomValidation(typeof(FlagValidator), nameof(FlagValidator.ValidateBit0), ErrorMessage = "E112")]
 		[CustomValidation(typeof(FlagValidator), nameof(FlagValidator.ValidateBit1), ErrorMessage = "E113")]
+		[CustomValidation(typeof(FlagValidator), nameof(FlagValidator.ValidateBit2), ErrorMessage = "E114")]
 		public int passwordError { get => (int)_passwordError; set => _passwordError = (ValidationHelper.PasswordError)value; }
 
 		[CustomValidation(typeof(FlagValidator), nameof(FlagValidator.ValidateBit0), ErrorMessage = "E115")]
