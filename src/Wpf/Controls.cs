@@ -35,6 +35,14 @@ namespace ECOPES.Wpf
         }
     }
 
+    public class HyperlinkUtility
+    {
+        /// <summary>
+        /// Opens the link with the program the system has for it, e.g. the default browser.
+        /// </summary>
+        public static void OpenUrl(string url) => System.Diagnostics.Process.Start(url);
+    }
+
     public class PasswordBoxUtility
     {
         /// <summary>

@@ -431,7 +431,7 @@ namespace ECOPES.Model.Programme {
                 reportDate = DateTimeOffset.Now
             };
             programmeEvaluationContext.CopyPropertiesTo(commonProgrammeEvaluationReportRecord, ProgrammeEvaluationModel.PROPERTY_NAMES_REPORT);
-            commonProgrammeEvaluationReportRecord.meetingDate = programmeEvaluationContext.meetingDate ?? default;
+            commonProgrammeEvaluationReportRecord.meetingDate = programmeEvaluationContext.meetingDate ?? default(DateTimeOffset);
             commonProgrammeEvaluationReportRecord.presentPerson = commonProgrammeEvaluationReportRecord.presentPerson?.ReplaceLineBreak();
             var studentCount = programmeEvaluationContext.reviewStudentRecords.Length;
             var difficultyCount = programmeEvaluationContext.difficultys.Count;

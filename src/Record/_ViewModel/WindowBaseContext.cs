@@ -163,7 +163,7 @@ namespace ECOPES.Record._ViewModel
         );
 
         public RelayCommand OPEN_URL => new RelayCommand(
-            (object p) => System.Diagnostics.Process.Start($"{p}")
+            (object p) => ECOPES.Wpf.HyperlinkUtility.OpenUrl($"{p}")
         );
 
         public event PropertyChangedEventHandler? PropertyChanged;
