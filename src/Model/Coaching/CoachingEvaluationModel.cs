@@ -217,7 +217,8 @@ namespace ECOPES.Model.Coaching
                 return c.CopyPropertiesTo(new EvaluationSessionRecord
                 {
                     goal = c.smallGoal,
-                    startDate = c.startDate != DateTime.MinValue ? c.startDate.Value : DateTimeOffset.MinValue,
+                    // A goal added in this session starts at its proposed date, as on submission.
+                    startDate = c.proposedStartDate is DateTime date && date != DateTime.MinValue ? date : DateTimeOffset.MinValue,
                     chart = GetChartData(c.smallGoalId, chartTitles, c.chartAttainments),
                     isEvaluatedSmallGoal = c.smallGoalId == 0 ? null : c.isShownInChart,
                     discontinuedDate = GetDiscontinuedDate(c.discontinuedSessionId, sessionId, coachingSessionContext.viewableSessionBriefs),

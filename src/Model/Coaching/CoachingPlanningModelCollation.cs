@@ -79,41 +79,28 @@ namespace ECOPES.Model.Coaching {
 			}
 
 			var latestCGS = coachingSessionModel.RetrieveLatestSessionBrief();
-			// Supervisors can only view. Anyone else gets NONE until the goal setting has a
-			// submission time, and EDIT after that.
+			// Supervisors can only view. Anyone else edits until the goal setting has a
+			// submission time, and gets LOCK after that, which Edit turns into EDIT.
 			Common.Access access = SUPERVISOR_ID.Contains(Session.currentUserId)
 				? Common.Access.VIEW
 				: coachingGoalSetting.submissionTime == null
-					? Common.Access.NONE
-					: Common.Access.EDIT;
+					? Common.Access.EDIT
+					: Common.Access.LOCK;
 
 			var smallGoals = CoachingSmallGoalModel.AsContext(coachingSmallGoals, latestCGS);
-
-			// An Access.EDIT caller still gets NONE while the goal setting has no row yet (id 0);
-			// VIEW and NONE both collapse to VIEW here.
-			Common.Access GetEditableAccess(int id, Common.Access access) {
-				return access != Common.Access.EDIT ? Common.Access.VIEW
-										 : id == 0 ? Common.Access.NONE
-												   : Common.Access.EDIT;
-			}
 
 			var bothGoalContext = new BothGoalContext() {
 				bigGoal = coachingGoalSetting.bigGoal,
 				executiveSkillRecords = viewers,
 				smallGoals = new(smallGoals),
-				access = GetEditableAccess(coachingGoalSetting.id, access),
+				access = access,
 				isSettingGoal = true,
 				hasGoalSettingPassed = latestCGS != null
 			};
 
 			var coachingTimelineContext = CoachingTimelineContext.Create(coachingGoalSetting, null, briefSessions);
 			coachingTimelineContext.hasGoalSettingPassed = latestCGS != null;
-			// Unlike the goal context, a NONE caller here is judged by the goal setting id and can
-			// still get EDIT.
-			coachingTimelineContext.access = access switch {
-				Common.Access.VIEW => Common.Access.VIEW,
-				            _      => coachingGoalSetting.id == 0 ? Common.Access.NONE : Common.Access.EDIT
-			};
+			coachingTimelineContext.access = access;
 
 			return new GoalSettingAndPlanningRecord() {
 				areaOfConcernIndex = coachingGoalSetting.areaOfConcernId - 1,

@@ -226,6 +226,7 @@ namespace ECOPES.Model.Coaching
 
             CoachingSessionContext returnValue = new CoachingSessionContext()
             {
+                evaluation = sessionRecord.evaluation ?? "",
                 anticipation = sessionRecord.anticipation ?? "",
                 futurePlan = sessionRecord.futurePlan ?? "",
                 remark = sessionRecord.remark ?? "",

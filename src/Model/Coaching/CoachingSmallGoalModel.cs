@@ -71,13 +71,18 @@ namespace ECOPES.Model.Coaching
 		/// <summary>
 		/// Runs as one batch: delete the goal, shift every later goal down by one so numbering
 		/// stays gapless from 1, then check the shifted count. For goals 1..5 deleting 3 leaves
-		/// 1..4, and succeedingSmallGoalsCount must be 2.
+		/// 1..4, and succeedingSmallGoalsCount must be 2. The _id follows smallGoalId and an update
+		/// cannot change it, so the later goals are read, deleted and inserted again.
 		/// </summary>
 		public static Command[] DeleteCommands(int studentId, int smallGoalId, int succeedingSmallGoalsCount)
 		{
+			var succeedingSmallGoals = new List<object>();
+			var succeeding = new Lazy<IEnumerable<object>>(() => new object[] { studentId, smallGoalId });
 			return new Command[] {
 					new Command(Manipulations.Delete<CoachingSmallGoal>, $" $._id = {GetId(studentId, smallGoalId)} "),
-					new Command(Manipulations.Update<CoachingSmallGoal>, $" SET {{smallGoalId: $.smallGoalId - 1}} WHERE $.studentId = {studentId} AND $.smallGoalId > {smallGoalId} "),
+					new Command(Manipulations.Find<CoachingSmallGoal>, " $.studentId = @0 AND $.smallGoalId > @1 ", succeeding, new Option { result = succeedingSmallGoals }),
+					new Command(Manipulations.Delete<CoachingSmallGoal>, " $.studentId = @0 AND $.smallGoalId > @1 ", succeeding),
+					Command.Create(Manipulations.Insert<CoachingSmallGoal>, null, succeedingSmallGoals.Cast<CoachingSmallGoal>().Select(g => (object)g.With(o => o.smallGoalId--))),
 					new Command(Manipulations.SQL<object>, "SELECT 1;", null, new Option{ fromPrevious = (r, i) => VerifyQuantity(r, i - 1, succeedingSmallGoalsCount) }),
 			};
 		}

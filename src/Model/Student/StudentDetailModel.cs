@@ -57,8 +57,8 @@ namespace ECOPES.Model.Student
         );
 
         /// <summary>
-        /// A coach sees only their own students, including deleted ones; other users see every
-        /// student that is not deleted.
+        /// A coach sees only their own students (a deleted one moves to coach 1000); other users
+        /// see every student that is not deleted.
         /// </summary>
         public static Command SelectCommand(int userId, List<object> result) => new
         (

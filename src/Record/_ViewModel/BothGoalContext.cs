@@ -53,7 +53,7 @@ namespace ECOPES.Record._ViewModel {
         }
 
         /// <summary>
-        /// Users [supervisor] are allowed editing the goal table.
+        /// Users [coach] are allowed editing the goal table.
         /// </summary>
         public bool isEditing => _access == Access.EDIT;
 

@@ -242,6 +242,7 @@ namespace ECOPES.Record._ViewModel {
             return new CoachingSessionSmallGoalContext(bigGoalContext.studentId, bigGoalContext.sessionId,
                     coachingSmallGoalRecord.createdSessionId) {
                     smallGoalId = coachingSmallGoalRecord.smallGoalId,
+                    startDate = coachingSmallGoalRecord.startDate,
                     _proposedStartDate = DateTime.Today,
                     _sessionDate = firstSmallGoal?.sessionDate,
                     _previousRegularCoachingDate = bigGoalContext._previousRegularCoachingDate,

@@ -21,7 +21,7 @@ namespace ECOPES.Record._ViewModel {
         public string classCode { get; set; } = "";
 
         /// <summary>
-        /// Digits only, 1–4 of them. The empty default fails this pattern if it is validated.
+        /// Digits only, 1–4 of them. An empty value passes, as RegularExpression skips empty strings.
         /// </summary>
         [RegularExpression("^[0-9]{1,4}$", ErrorMessage = "E203")]
         public string classNumber { get; set; } = "";
