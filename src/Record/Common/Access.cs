@@ -1,7 +1,7 @@
 namespace ECOPES.Record.Common
 {
     /// <summary>
-    /// The values are ordered, so EDIT is the highest level; NONE is no access yet.
+    /// The values are ordered, so EDIT is the highest level.
     /// </summary>
-    public enum Access { NONE = 0x0, VIEW = 0x1, LOCK = 0x2, EDIT = 0x3 }
+    public enum Access { VIEW = 0x1, LOCK = 0x2, EDIT = 0x3 }
 }

@@ -33,6 +33,7 @@ namespace ECOPES.View.V3Rubric
                 windowBaseContext.SetPopMessage(retrievingStatus, NavigateBack, false);
             }
             DataContext = needsAssessmentResultContext;
+            UpdateWarningCodes();
             
             InitializeComponent();
         }
