@@ -3,7 +3,10 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using ECOPES.Engine.WordReporting.ContentControlComponent;
+using ECOPES.Engine.WordReporting.FieldComponent;
 using ECOPES.Engine.WordReporting.Utility;
+using ECOPES.Model.Programme;
+using ECOPES.Record._ViewModel;
 using ECOPES.Record.Coaching;
 using ECOPES.Record.Programme;
 using ECOPES.Record.Rubric;
@@ -39,6 +42,92 @@ namespace ECOPES.Tests
             return new Repository<T>().QueryResultSet(statement, records, out status);
         }
 
+        /// <summary>
+        /// What the engine writes for a MERGEFIELD code: its switches as FieldUtility.ParseSyntax
+        /// reads them, formatted by MergeFieldModel itself.
+        /// </summary>
+        static string Merge(string code, object record)
+        {
+            var parts = System.Net.WebUtility.HtmlDecode(code).Trim().Substring("MERGEFIELD".Length).Split('\\');
+            var switches = parts.Skip(1).ToDictionary(p => char.ToLower(p[0]), p => p.Substring(1).Trim());
+            var value = record.GetType().GetProperty(parts[0].Trim()).GetValue(record);
+            return (string)typeof(MergeFieldModel).GetMethod("ApplyFormat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { value, switches });
+        }
+
+        /// <summary>
+        /// Each COMPARE field: the MERGEFIELD nested in it, the operator and operand after it, and
+        /// the text from the group content control it decides on.
+        /// </summary>
+        static (string field, string rest, string group)[] Conditions(string xml) =>
+            Regex.Matches(xml, "COMPARE \"</w:instrText>.*?<w:instrText[^>]*>([^<]*)</w:instrText>.*?<w:instrText[^>]*>([^<]*)</w:instrText>.*?<w:group/>(.*?)(?=COMPARE|$)", RegexOptions.Singleline)
+                 .Cast<Match>().Select(m => (m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value), m.Groups[3].Value)).ToArray();
+
+        /// <summary>
+        /// Word's COMPARE of the two quoted strings once the engine has filled the nested field;
+        /// CompareModel keeps the group when it is true.
+        /// </summary>
+        static bool Keeps((string field, string rest, string group) condition, object record)
+        {
+            var match = Regex.Match($"\"{Merge(condition.field, record)}{condition.rest}", "^\"([^\"]*)\"\\s*(=|<>)\\s*\"([^\"]*)\"\\s*$");
+            Assert.True(match.Success, condition.rest);
+            return (match.Groups[1].Value == match.Groups[3].Value) == (match.Groups[2].Value == "=");
+        }
+
+        [Fact]
+        public void WordTemplates_OpenInTheCompatibilityModeThatHasRepeatingSections()
+        {
+            foreach (var file in Directory.GetFiles(FOLDER, "*.docx"))
+            {
+                Assert.Contains("<w:compatSetting w:name=\"compatibilityMode\" w:uri=\"http://schemas.microsoft.com/office/word\" w:val=\"15\"/>", Part(file, "word/settings.xml"));
+                Assert.Contains("Target=\"settings.xml\"", Part(file, "word/_rels/document.xml.rels"));
+                Assert.Contains("PartName=\"/word/settings.xml\"", Part(file, "[Content_Types].xml"));
+            }
+            Assert.Equal(12, Directory.GetFiles(FOLDER, "*.docx").Length);
+        }
+
+        [Fact]
+        public void EvaluationTemplates_ShowADiscontinuationOnlyForAGoalDiscontinuedNowOrEarlier()
+        {
+            var session = new DateTimeOffset(2026, 3, 2, 0, 0, 0, TimeSpan.Zero);
+            var earlier = new DateTimeOffset(2025, 11, 20, 0, 0, 0, TimeSpan.Zero);
+            var goals = new[] { DateTimeOffset.MaxValue, (DateTimeOffset?)null, earlier }
+                .Select(d => new EvaluationSessionRecord { sessionDate = session, discontinuedDate = d });
+            foreach (var name in new[] { "Interim Evaluation", "Final Evaluation" })
+            {
+                foreach (var language in new[] { "Chi", "Eng" })
+                {
+                    var xml = Part(Path.Combine(FOLDER, $"{name} ({language}).docx"), "word/document.xml");
+                    var condition = Assert.Single(Conditions(xml));
+                    var fields = Regex.Matches(condition.group, "<w:instrText[^>]*>([^<]*)</w:instrText>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+                    Assert.Single(Regex.Matches(xml, "MERGEFIELD discontinuedDate \\\\@ dd"));
+
+                    // The nested session date is filled first and becomes the outer field's \e text.
+                    var shown = goals.Select(g => Keeps(condition, g) ? Merge(fields[0] + Merge(fields[1], g), g) : null);
+
+                    Assert.Equal(new[] { null, session.ToString("dd/MM/yyyy"), earlier.ToString("dd/MM/yyyy") }, shown);
+                }
+            }
+        }
+
+        [Fact]
+        public void ProgrammeTemplate_ShowsNoStudentBlockOrDifficultyRowForAnEmptyList()
+        {
+            var withStudentsOnly = ProgrammeEvaluationModelCollation.TransformAsReport(new ProgrammeEvaluationContext { reviewStudentRecords = new[] { new ReviewStudentRecord { studentId = 5 } }, difficultys = new() });
+            var withDifficultyOnly = ProgrammeEvaluationModelCollation.TransformAsReport(new ProgrammeEvaluationContext { reviewStudentRecords = new ReviewStudentRecord[0] });
+            foreach (var language in new[] { "Chi", "Eng" })
+            {
+                var xml = Part(Path.Combine(FOLDER, $"Overall Programme Evaluation ({language}).docx"), "word/document.xml");
+                var conditions = Conditions(xml);
+                Assert.Equal(2, conditions.Length);
+                Assert.Contains("GROUP BY studentId", conditions[0].group.Substring(0, 300));
+                Assert.Contains("GROUP BY difficultyId", conditions[1].group);
+
+                // The document's top level reads the first record.
+                Assert.Equal(new[] { true, false }, conditions.Select(c => Keeps(c, withStudentsOnly[0])));
+                Assert.Equal(new[] { false, true }, conditions.Select(c => Keeps(c, withDifficultyOnly[0])));
+            }
+        }
+
         [Fact]
         public void WordTemplates_NameOnlyPropertiesOfTheirRecordInTheEnginesGrammar()
         {
@@ -53,6 +142,8 @@ namespace ECOPES.Tests
                     foreach (Match field in Regex.Matches(xml, "<w:instrText[^>]*>([^<]*)</w:instrText>"))
                     {
                         var code = System.Net.WebUtility.HtmlDecode(field.Groups[1].Value).Trim();
+                        // A COMPARE field's own text stands around the MERGEFIELD nested in it.
+                        if (code.StartsWith("COMPARE") || code.StartsWith("\"")) continue;
                         var argument = code.Split('\\')[0].Trim().Split(new[] { ' ' }, 2)[1].Trim();
                         if (argument.StartsWith("SELECT "))
                         {
