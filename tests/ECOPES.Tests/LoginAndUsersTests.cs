@@ -157,6 +157,24 @@ namespace ECOPES.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ResetPasswordOfASupervisor_LeavesTheSessionsKeysAsTheyWere()
+        {
+            SignIn(100);
+            Session.allPublicKeys = new[] { new byte[1], new byte[1], new byte[1] };
+            Session.userKeys = new() { [(100, 1)] = new byte[32] };
+            using var userModelDisposable = new UserModelDisposable();
+            await userModelDisposable.PreparePasswordReset(PASSWORD, true);
+            // The public key as ReEncryptSupervisorPrivateEncryptionKey sets it; that step decrypts with AES.
+            var userModel = (UserModel)typeof(UserModelDisposable).GetField("userModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(userModelDisposable);
+            userModel.datum.rsaPublicKey = Session.allPublicKeys[2];
+
+            // The keys are then encrypted with AES (Windows CNG), which Mono lacks.
+            try { await userModelDisposable.PreparePasswordResetFinalize(200, true); } catch (NotImplementedException) { }
+
+            Assert.Equal(new[] { (100, 1) }, Session.userKeys.Keys);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task ResetOwnPassword_RefusesTheCurrentPassword()
         {
             TestDatabase.CreateEmpty();

@@ -134,7 +134,10 @@ namespace ECOPES.Tests
             Assert.Equal((202401, 1, Access.EDIT, 1), (context.id, context.sequence, context.access, context.difficultys.Count));
 
             context.meetingDate = new DateTime(2024, 11, 5);
+            var changed = new List<string>();
+            context.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
             Assert.Equal("M0", collation.Save(context, false).tag);
+            Assert.Contains(nameof(context.sequence), changed);
             var draft = new ProgrammeEvaluationModelCollation(202401).Retrieve(out _);
             Assert.Equal((new DateTime(2024, 11, 5), null, Access.EDIT), (draft.meetingDate, draft.submissionTime, draft.access));
 

@@ -70,6 +70,7 @@ namespace ECOPES.Tests
             var first = Open(1, out var collation);
             Assert.Equal((1011, 1, 11, false, Access.EDIT), (first.currentQuestionId, first.currentQuestionDisplayIndex, first.questionCount, first.isInstructionRead, first.access));
             Assert.Equal(new[] { 4, 3, 2, 1 }, first.levelAndDescriptions.Select(d => d.ratingNumber));
+            Assert.NotEqual(0, first.areaOfConcern.colour);
             Assert.Equal("E0", collation.SaveQuestion(first).Item1);
             Assert.Equal("M0", StudentRubricQuestionnaireModel.SetSubmissionTime(STUDENT, 1, null).Item1);
 

@@ -26,7 +26,7 @@ namespace ECOPES.Model.Rubric
                                 null);
         }
 
-        private static readonly string[] PROPERTY_NAMES = ["id" , "abbreviation" , "name" , "situation" , "situationSuffix" ];
+        private static readonly string[] PROPERTY_NAMES = ["id" , "abbreviation" , "name" , "situation" , "situationSuffix" , "colour" ];
 
         public AreaOfConcernViewer[] RetrieveAsViewers()
         {

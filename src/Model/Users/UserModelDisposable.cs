@@ -321,10 +321,9 @@ internal class UserModelDisposable : IDisposable
 
 		if (_isSupervisor)
 		{
-			// A supervisor keeps every key in the session. Adding the verification key below
-			// therefore changes Session.userKeys itself, and Add throws if that key is already
-			// present.
-			userKeys = Session.userKeys;
+			// A supervisor keeps every key in the session. The keys are copied, so the verification
+			// key added below stays out of Session.userKeys.
+			userKeys = new(Session.userKeys);
 			studentKeys = Session.studentKeys;
 		}
 		else

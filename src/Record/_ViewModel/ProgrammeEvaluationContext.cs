@@ -164,6 +164,7 @@ namespace ECOPES.Record._ViewModel
     {
       this.id = id;
       this.sequence = sequence;
+      OnPropertyChanged(nameof(this.sequence));
 
       Array.ForEach(reviewStudentRecords, r => r.programmeEvaluationId = id);
     }
