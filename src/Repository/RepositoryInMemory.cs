@@ -37,16 +37,16 @@ namespace ECOPES.Repository {
                 var cells = new object[rows.Length + 1, columnNames.Length];
 
                 for (int columnIndex = 0; columnIndex < columnNames.Length; columnIndex++) {
-                    cells[0, columnIndex] = System.Text.RegularExpressions.Regex.Unescape(columnNames[columnIndex].Replace("_u", @"\u"));
+                    // Only "_u" followed by four hex digits is a character code; any other "_u" stays.
+                    cells[0, columnIndex] = System.Text.RegularExpressions.Regex.Unescape(System.Text.RegularExpressions.Regex.Replace(columnNames[columnIndex], "_u(?=[0-9A-Fa-f]{4})", @"\u"));
                 }
 
                 for (int rowIndex = 0; rowIndex < rows.Length; rowIndex++) {
-                    // Columns follow the first row's keys; a later row with different or fewer
-                    // fields fills by position, not by name.
-                    var values = rows[rowIndex].Values.ToArray();
-
-                    for (int columnIndex = 0; columnIndex < values.Length; columnIndex++) {
-                        cells[rowIndex + 1, columnIndex] = values[columnIndex];
+                    // Columns follow the first row's keys and are filled by name; a field the row
+                    // lacks stays null, and one the first row lacks is left out.
+                    for (int columnIndex = 0; columnIndex < columnNames.Length; columnIndex++) {
+                        rows[rowIndex].TryGetValue(columnNames[columnIndex], out var value);
+                        cells[rowIndex + 1, columnIndex] = value;
                     }
                 }
 

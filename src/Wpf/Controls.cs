@@ -46,8 +46,9 @@ namespace ECOPES.Wpf
     public class PasswordBoxUtility
     {
         /// <summary>
-        /// The password is copied as ANSI bytes, one byte per character, so the array length equals
-        /// the character count. The unmanaged copy is zeroed and freed even when the copy fails.
+        /// The password is copied as ANSI bytes up to the terminating zero, so a character that takes
+        /// two bytes in the code page keeps both. The unmanaged copy is zeroed and freed even when
+        /// the copy fails.
         /// </summary>
         public static void Read(PasswordBox passwordBox, out byte[] passwordArray)
         {
@@ -56,8 +57,10 @@ namespace ECOPES.Wpf
             try
             {
                 valuePtr = Marshal.SecureStringToGlobalAllocAnsi(securePassword);
-                passwordArray = new byte[securePassword.Length];
-                Marshal.Copy(valuePtr, passwordArray, 0, securePassword.Length);
+                int length = 0;
+                while (Marshal.ReadByte(valuePtr, length) != 0) length++;
+                passwordArray = new byte[length];
+                Marshal.Copy(valuePtr, passwordArray, 0, length);
             }
             finally
             {

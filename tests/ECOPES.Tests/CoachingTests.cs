@@ -241,6 +241,22 @@ namespace ECOPES.Tests
             Assert.True(skill2.isExpanded && !toolbox[0].toolSubCategoryContexts[0].isExpanded);
             Assert.NotNull(skill2.toolItemViewers.Single().link.Value.En);
             Assert.NotNull(skill2.name.Value.Tc);
+
+            // A student with no small goals yet has no goals to review.
+            Assert.Empty(new CoachingPlanModel().SupplyData(new object[0]).SupplyCurrentData(new object[0]).RetrieveCurrentAndLast(new CoachingSmallGoalRecord[0], 1, false, null));
+        }
+
+        [Fact]
+        public void SessionDate_ReachesTheGoalsOnlyWithoutAnError_EvenInTheFirstSession()
+        {
+            var goal = new CoachingSessionSmallGoalContext(new CoachingSmallGoalRecord { studentId = STUDENT, smallGoalId = 1, startDate = DAY }, new CoachingSessionBrief { sessionId = 1 });
+            // The first session has no previous one, and no view reads the error in between.
+            var session = new CoachingSessionContext { bothGoalContext = new BothGoalContext { smallGoals = new() { goal } } };
+
+            session.sessionDate = DAY;
+            Assert.Equal((0, DAY), (session.sessionDateError, goal.sessionDate));
+            session.sessionDate = DateTime.Today.AddDays(1);
+            Assert.Null(goal.sessionDate);
         }
 
         [Fact]
@@ -308,7 +324,10 @@ namespace ECOPES.Tests
             var context = collation.Retrieve(5, out var status);
             Assert.Equal("M0", status.Item1);
             context.sessionDate = DAY.AddDays(28);
+            var changed = new List<string>();
+            context.bothGoalContext.bigGoalContext.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
             context.bothGoalContext.bigGoalContext.attainment = 8;
+            Assert.Contains(nameof(CoachingSessionSmallGoalContext.plotModel), changed);
             ((CoachingSessionSmallGoalContext)context.bothGoalContext.smallGoals[1]).attainment = 7;
             (double, double)[] Points(CoachingSessionSmallGoalContext goal) => ((ScatterSeries)goal.plotModel.Series.Single()).Points.Select(p => (p.X, p.Y)).ToArray();
             Assert.Equal(new[] { (1.0, 4.0), (2.0, 8.0) }, Points(context.bothGoalContext.bigGoalContext));

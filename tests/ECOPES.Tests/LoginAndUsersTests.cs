@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading;
 using ECOPES.Engine.Encryption;
 using ECOPES.Entity;
+using ECOPES.Model.Extension;
 using ECOPES.Model.Users;
 using ECOPES.Record;
 using ECOPES.Record._ViewModel;
@@ -172,6 +173,24 @@ namespace ECOPES.Tests
             try { await userModelDisposable.PreparePasswordResetFinalize(200, true); } catch (NotImplementedException) { }
 
             Assert.Equal(new[] { (100, 1) }, Session.userKeys.Keys);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ResetPasswordOfASupervisor_GivesF012WhenTheOperatorsKeyCannotBeUnwrapped()
+        {
+            TestDatabase.CreateEmpty();
+            using (var database = TestDatabase.Open())
+            {
+                database.GetCollection<User>().Insert(CoachWithPassword(100, "supervisor").With(u => u.role = Role.SUPERVISOR));
+                // A recovery row that the operator's master key does not decrypt
+                database.GetCollection<UserRecovery>().Insert(new UserRecovery { userId = 100, supervisorId = 100, sequence = 1, userKey_aes = new byte[48], aesInitialVector = new byte[16] });
+            }
+            SignIn(100);
+            Session.allPublicKeys = new[] { new byte[1], new byte[1], new byte[1] };
+
+            var status = await UserModelCollation.ResetPassword(200, Encoding.ASCII.GetBytes("Ghijkl34!"), PASSWORD);
+
+            Assert.Equal("F012", status.Item1);
         }
 
         [Fact]

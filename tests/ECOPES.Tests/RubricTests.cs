@@ -83,6 +83,10 @@ namespace ECOPES.Tests
             Assert.Equal("F001", collation.SaveQuestion(submitted).Item1);
             var third = collation.RetrieveQuestion(collation.GetNextQuestionId(3), out _);
             Assert.Equal((1031, 4), (third.currentQuestionId, third.rating));
+            var changed = new List<string>();
+            submitted.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            submitted.Update(third);
+            Assert.Contains(nameof(submitted.rating), changed);
 
             SignIn(SUPERVISOR);
             Assert.Equal(Access.VIEW, Open(1, out _).access);

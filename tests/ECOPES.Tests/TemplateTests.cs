@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using ECOPES.Engine.WordReporting.ContentControlComponent;
+using ECOPES.Engine.WordReporting.Entity;
 using ECOPES.Engine.WordReporting.FieldComponent;
 using ECOPES.Engine.WordReporting.Utility;
 using ECOPES.Model.Programme;
@@ -180,6 +181,58 @@ namespace ECOPES.Tests
             Assert.Equal("M0", status.code);
             Assert.Equal((2, 12), (grid.GetLength(0), grid.GetLength(1)));
             Assert.Equal(("Area of concern", "Executive skill 1", "Emotion", 3.0), (grid[0, 0], grid[0, 1], grid[1, 0], Convert.ToDouble(grid[1, 1])));
+        }
+
+        [Fact]
+        public void InMemoryQuery_FillsColumnsByNameAndKeepsAnUnderscoreUThatIsNoCharacterCode()
+        {
+            var records = new[] {
+                new StudentAverageRatingRecord { areaOfConcernId = 1, areaOfConcernName = "Learning" },
+                new StudentAverageRatingRecord { areaOfConcernId = 2, areaOfConcernName = "Emotion", completionDate = DateTimeOffset.Now, remark = "Fine" },
+            };
+
+            // A null property is not stored, so the second row has more fields than the first.
+            var grid = Query("SELECT $ FROM {DataSet}", records, out var status);
+            Assert.Equal("M0", status.code);
+            var columns = Enumerable.Range(0, grid.GetLength(1)).Select(c => (string)grid[0, c]).ToList();
+            Assert.DoesNotContain("remark", columns);
+            Assert.Equal("Emotion", grid[2, columns.IndexOf("areaOfConcernName")]);
+
+            grid = Query("SELECT $.areaOfConcernName AS area_unit, $.areaOfConcernId AS Area_u0020id FROM {DataSet}", records, out status);
+            Assert.Equal("M0", status.code);
+            Assert.Equal(("area_unit", "Area id"), (grid[0, 0], grid[0, 1]));
+        }
+
+        [Fact]
+        public void MergeFieldCounts_NonNullValuesOfTheNamedPropertyAndDistinctValuesOfTheFilteredRecords()
+        {
+            var records = new DataSource<StudentAverageRatingRecord>(new[] {
+                new StudentAverageRatingRecord { areaOfConcernId = 1, remark = "a" },
+                new StudentAverageRatingRecord { areaOfConcernId = 1, remark = "a" },
+                new StudentAverageRatingRecord { areaOfConcernId = 2, remark = "b" },
+                new StudentAverageRatingRecord { areaOfConcernId = 2, remark = "c" },
+                new StudentAverageRatingRecord { areaOfConcernId = 2 },
+            });
+            var aggregate = typeof(MergeFieldModel).GetMethod("Aggregate", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(StudentAverageRatingRecord));
+            object Count(string property, string filter = null)
+            {
+                var switches = new Dictionary<char, string> { ['b'] = "COUNT" };
+                if (filter != null) switches['f'] = filter;
+                return aggregate.Invoke(null, new object[] { records, property, switches });
+            }
+
+            Assert.Equal(4, Count("remark*NON-NULL"));
+            Assert.Equal(2, Count("remark*NON-NULL", "areaOfConcernId == '2'"));
+            // b, c and null
+            Assert.Equal(3, Count("remark", "areaOfConcernId == '2'"));
+        }
+
+        [Fact]
+        public void ExcelExport_DisposeWithoutAStartedExcelOrTwiceDoesNothing()
+        {
+            var exporting = new ECOPES.Engine.ExcelExporting.Exporting();
+            exporting.Dispose();
+            exporting.Dispose();
         }
 
         [Fact]

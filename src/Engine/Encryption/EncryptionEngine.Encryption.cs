@@ -123,7 +123,8 @@ namespace ECOPES.Engine.Encryption
         {
             // The key must be a generic public blob, as produced by GenerateRsaKeyPair or
             // ExtractPublicKey.
-            using (RSACng rsa = new RSACng(CngKey.Import(publicKey, CngKeyBlobFormat.GenericPublicBlob)))
+            using (CngKey key = CngKey.Import(publicKey, CngKeyBlobFormat.GenericPublicBlob))
+            using (RSACng rsa = new RSACng(key))
             {
                 // OAEP with SHA-384 limits the plain text to key bytes minus 98, so 414 bytes for
                 // a 4096-bit key.
@@ -191,9 +192,10 @@ namespace ECOPES.Engine.Encryption
         /// <exception cref="CryptographicException">Cipher is incorrect</exception>
         public static void AesDecrypt(byte[] cipher, byte[] encryptionKey, byte[] initialVector, out byte[] plain)
         {
-            // The buffer is sized to the cipher, so it holds padding-length trailing zero bytes
-            // after the plain text.
+            // The buffer is sized to the cipher and cut to the bytes read, so the padding leaves
+            // no trailing zero bytes.
             plain = new byte[cipher.Length];
+            int total = 0;
 
             using (AesCng alg = new AesCng())
             {
@@ -203,12 +205,13 @@ namespace ECOPES.Engine.Encryption
                 {
                     using (CryptoStream cryStream = new CryptoStream(memStream, decryptor, CryptoStreamMode.Read))
                     {
-                        // A single Read is relied on to fill the result; the returned count is not
-                        // checked.
-                        cryStream.Read(plain, 0, plain.Length);
+                        // Reads until the stream ends, since one Read may return fewer bytes.
+                        int read;
+                        while ((read = cryStream.Read(plain, total, plain.Length - total)) > 0) total += read;
                     }
                 }
             }
+            Array.Resize(ref plain, total);
         }
 
         #endregion

@@ -85,7 +85,7 @@ namespace ECOPES.Engine.ExcelExporting
                     );
                     return status = ("M0", null);
                 }
-                catch (COMException e)
+                catch (Exception e) when (e is COMException || e is IOException)
                 {
                     return status = ("F024", e.Message);
                 }
@@ -98,7 +98,7 @@ namespace ECOPES.Engine.ExcelExporting
                 File.Delete(filePath);
                 ((dynamic)workbook.Worksheets[1]).ExportAsFixedFormat(XlFixedFormatType.xlTypePDF, filePath);
             }
-            catch (COMException e)
+            catch (Exception e) when (e is COMException || e is IOException)
             {
                 return status = ("F025", e.Message);
             }
@@ -156,13 +156,23 @@ namespace ECOPES.Engine.ExcelExporting
         }
 
         /// <summary>
-        /// Closes without saving so the template is left untouched.
+        /// Closes without saving so the template is left untouched, and releases the COM objects;
+        /// a second call, or one after Excel failed to start, does nothing.
         /// </summary>
         public void Dispose()
         {
-            ((_Workbook)workbook)?.Close(false);
-            application.Quit();
-            application = null;
+            if (workbook != null)
+            {
+                ((_Workbook)workbook).Close(false);
+                Marshal.ReleaseComObject(workbook);
+                workbook = null;
+            }
+            if (application != null)
+            {
+                application.Quit();
+                Marshal.ReleaseComObject(application);
+                application = null;
+            }
         }
 
         /// <summary>

@@ -182,9 +182,9 @@ namespace ECOPES.Model.Coaching {
 
             // Updates the flag.
             var total = coachingSessionSmallGoalContext.Length;
-            // Marks the final goal in the sequence. An empty record array makes total zero and
-            // this index throws before the sequence check below runs.
-            coachingSessionSmallGoalContext[total - 1].isLastInSequence = true;
+            // Marks the final goal in the sequence; an empty record array has none and gives an
+            // empty context array.
+            if (total > 0) coachingSessionSmallGoalContext[total - 1].isLastInSequence = true;
             
             // Goal IDs must run 1, 2, 3 ... with no gaps, because the loops below use smallGoalId
             // - 1 as a direct array index. For example, goals 1, 2, 4 are rejected here.

@@ -378,7 +378,7 @@ namespace ECOPES.Model.Coaching
         /// </summary>
         public (CoachingSessionRecord lastSession, DateTime? lastRegularCoaching, DateTime? lastInterimEvaluation) GetPreviousSessionDate()
         {
-            if ((data == null) || data.Length < 2 || (currentId == 0))
+            if ((data == null) || data.Length == 0 || (currentId == 0))
             {
                 throw new InvalidOperationException(
                     $"Supply data in `{nameof(CoachingSessionModel)}` first!");

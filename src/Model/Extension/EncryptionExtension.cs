@@ -23,6 +23,7 @@ namespace ECOPES.Model.Extension
             EncryptionEngine.GenerateRandomBytes(IV_SIZE * propertyNames.Length, out byte[] iv);
             var recordType = typeof(Raw);
             var entityType = typeof(Entity);
+            var oldIv = (byte[])entityType.GetProperty("aesInitialVector").GetValue(entity);
             bool hasEncryption = false;
             for (int i = 0; i < propertyNames.Length; i++)
             {
@@ -31,8 +32,17 @@ namespace ECOPES.Model.Extension
                 // find the plain property.
                 var value = (string)recordType.GetProperty(propertyName.Original()).GetValue(raw);
                 // A null value leaves the entity property untouched, so a reused entity keeps its
-                // old cipher.
-                if (value == null) continue;
+                // old cipher, and its old IV slice goes into the new IV array with it.
+                if (value == null)
+                {
+                    var oldCipher = (byte[])entityType.GetProperty(propertyName).GetValue(entity);
+                    if (oldCipher != null && oldCipher.Length > 0)
+                    {
+                        Array.Copy(oldIv, i * IV_SIZE, iv, i * IV_SIZE, IV_SIZE);
+                        hasEncryption = true;
+                    }
+                    continue;
+                }
                 if (value == "") entityType.GetProperty(propertyName).SetValue(entity, new byte[0]);
                 else
                 {
@@ -58,9 +68,17 @@ namespace ECOPES.Model.Extension
             // An empty plain sets only an empty cipher and leaves the IV unchanged.
             if (plain.Length == 0) { cipherProperty.SetValue(entity, new byte[0]); return entity; }
 
+            // Only the property's own IV slice is renewed, so the other properties stay
+            // decryptable.
+            var propertyNames = GetStructurePropertyNames<Entity>();
+            var ivIndex = Math.Max(Array.IndexOf(propertyNames, propertyName), 0);
+            var ivs = new byte[IV_SIZE * propertyNames.Length];
+            var oldIvs = (byte[])ivProperty.GetValue(entity);
+            if (oldIvs != null) Array.Copy(oldIvs, ivs, Math.Min(oldIvs.Length, ivs.Length));
             EncryptionEngine.GenerateRandomBytes(IV_SIZE, out byte[] iv);
             var cipher = EncryptionEngine.AesEncrypt(plain, key, iv);
-            ivProperty.SetValue(entity, iv);
+            Array.Copy(iv, 0, ivs, ivIndex * IV_SIZE, IV_SIZE);
+            ivProperty.SetValue(entity, ivs);
             cipherProperty.SetValue(entity, cipher);
             return entity;
         }

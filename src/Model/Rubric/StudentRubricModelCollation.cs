@@ -266,6 +266,7 @@ namespace ECOPES.Model.Rubric
         public StudentQuestionRecord[]? RetrieveQuestionnaireWithRemarks(out (string code, string message) status)
         {
             var studentRubricQuestions = RepositoryAgent.Read<StudentRubricQuestion>(StudentRubricQuestionModel.SelectCommand(studentId, areaOfConcernId), out status);
+            if (!status.IsSuccess()) return null;
 
             var studentQuestionRecords = new StudentRubricQuestionModel().SupplyData(studentRubricQuestions).Decrypt(studentKey!);
             if (studentQuestionRecords == null)

@@ -129,7 +129,7 @@ namespace ECOPES.Model.Tool
             {
                 return a.c.CopyPropertiesTo<ToolCategoryRecord, ToolCategoryDetailRecord>(new ToolCategoryDetailRecord
                 {
-                    toolSubCategoryContexts = a.categoryGroup.GroupBy(s => s.toolSubCategory.id).OrderBy(subCategoryGroup => subCategoryGroup.First().id).Select(subCategoryGroup =>
+                    toolSubCategoryContexts = a.categoryGroup.GroupBy(s => s.toolSubCategory.id).OrderBy(subCategoryGroup => subCategoryGroup.Key).Select(subCategoryGroup =>
                     {
                         return subCategoryGroup.First().toolSubCategory.CopyStructuredPropertiesTo<ToolSubCategory, ToolSubCategoryContext>(new ToolSubCategoryContext
                         {

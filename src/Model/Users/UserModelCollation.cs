@@ -224,6 +224,7 @@ public class UserModelCollation {
 
       if (isSupervisor) {
         newPasswordBundle = userModelDisposable.ReEncryptSupervisorPrivateEncryptionKey(id, operatorUserRecoveryModel);
+        if (newPasswordBundle == null) return STATUS.F012.ToStatus("Private Encryption Key cannot be decrypted.");
       } else {
         newPasswordBundle = userModelDisposable.GenerateCoachPrivateKey(id);
       }

@@ -265,8 +265,9 @@ internal class UserModelDisposable : IDisposable
 		foreach (var sId in SupervisorModel.SUPERVISOR_ID)
 		{
 			// Each supervisor's private encryption key is unwrapped with the operator's master key
-			// and rewrapped with the new master key, then zeroed straight away.
-			otherUserRecoveryModel.RetrievePrivateEncryptionKeyIfNeeded(sId, secret_operatorMasterKey, out secret_privateEncryptionKey);
+			// and rewrapped with the new master key, then zeroed straight away. A key that cannot
+			// be unwrapped gives null.
+			if (otherUserRecoveryModel.RetrievePrivateEncryptionKeyIfNeeded(sId, secret_operatorMasterKey, out secret_privateEncryptionKey) == null) return null;
 			userRecoveryModel.GenerateUserKeyRecoverys(sId, PRIVATE_KEY_SEQUENCE, secret_privateEncryptionKey, UserRecoveryModel.NO_ONE, secret_masterKey);
 			Array.Clear(secret_privateEncryptionKey, 0, secret_privateEncryptionKey.Length);
 			secret_privateEncryptionKey = null;

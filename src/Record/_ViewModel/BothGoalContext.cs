@@ -118,8 +118,8 @@ namespace ECOPES.Record._ViewModel {
         public bool AddSmallGoal(CoachingSmallGoalRecord coachingSmallGoalRecord = null) {
             var count = smallGoals.Count;
 
-            // The limit is ten small goals. Reaching it disables the add button until a removal
-            // resets the flag.
+            // The limit is ten small goals. Reaching it, with this add or a refused one, disables
+            // the add button until a removal resets the flag.
             if (count >= 10) {
                 hasSmallGoalReachMaximum = true;
                 OnPropertyChanged(nameof(isAddingSmallGoalEnabled));
@@ -142,6 +142,10 @@ namespace ECOPES.Record._ViewModel {
             }
 
             smallGoals.Add(smallGoalContext);
+            if (smallGoals.Count >= 10) {
+                hasSmallGoalReachMaximum = true;
+                OnPropertyChanged(nameof(isAddingSmallGoalEnabled));
+            }
             return true;
         }
 

@@ -35,7 +35,7 @@ namespace ECOPES.Record._ViewModel
 				{
 					_sessionDateError |= 0b000010;
 				}
-				if (_sessionDate < lastCoachingSession.sessionDate)
+				if (_sessionDate < lastCoachingSession?.sessionDate)
 				{
 					_sessionDateError |= 0b000100;
 				}
@@ -63,9 +63,9 @@ namespace ECOPES.Record._ViewModel
 			{
 				_sessionDate = value;
 				OnPropertyChanged(nameof(sessionDateError));
-				// This uses the value cached by the last read of sessionDateError. Goals receive
-				// the date only when it has no errors.
-				var refinedSessionDate = _sessionDateError == 0 ? value : null;
+				// The errors are worked out for the new date; goals receive the date only when it
+				// has none.
+				var refinedSessionDate = sessionDateError == 0 ? value : null;
 
 				foreach (var goalContext in bothGoalContext.smallGoals)
 				{

@@ -58,10 +58,10 @@ namespace ECOPES.Record._ViewModel {
                 OnPropertyChanged();
 
                 // chartAttainments is keyed by sessionId, so editing the attainment overwrites
-                // this session's chart point and redraws the plot.
+                // this session's chart point, and the chart rebinds to a plot of the new points.
                 if (chartAttainments != null) {
                     chartAttainments[sessionId] = value;
-                    plotModel.InvalidatePlot(true);
+                    OnPropertyChanged(nameof(plotModel));
                 }
             }
         }

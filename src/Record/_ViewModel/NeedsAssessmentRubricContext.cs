@@ -171,6 +171,7 @@ namespace ECOPES.Record._ViewModel
       currentQuestionId = fresh.currentQuestionId;
       executiveSkillProgresses = fresh.executiveSkillProgresses;
 
+      OnPropertyChanged(nameof(rating));
       OnPropertyChanged(nameof(remark));
       OnPropertyChanged(nameof(question));
       OnPropertyChanged(nameof(currentQuestionDisplayIndex));

@@ -72,10 +72,11 @@ namespace ECOPES.View.CommonControl
             exportContext.saveLocation = hasSetExtension ? saveFileDialog.FileName : saveFileDialog.FileName + extension;
 
             // The export runs in the background and is not awaited. finalAction always gets a
-            // status, including on failure.
+            // status, including on failure. The password box is read here, on the UI thread.
+            string password = Password.Password;
             _ = Task.Run(() =>
             {
-                var status = isWordReporting ? GenerateReport() : GenerateExporting();
+                var status = isWordReporting ? GenerateReport(password) : GenerateExporting(password);
                 exportContext.finalAction(status);
             });
         }
@@ -105,7 +106,7 @@ namespace ECOPES.View.CommonControl
         /// Returns a (code, detail) status. "M0" means success, and any exception becomes "F0" with
         /// its stack trace.
         /// </summary>
-        private (string, string) GenerateReport()
+        private (string, string) GenerateReport(string password)
         {
             try
             {
@@ -158,8 +159,7 @@ namespace ECOPES.View.CommonControl
                 {
                     throw new InvalidOperationException("Invalid data type for Generate Report!");
                 }
-                // Password.Password is read from the worker thread here.
-                exportObj?.SaveAs(exportContext.saveLocation, Password.Password);
+                exportObj?.SaveAs(exportContext.saveLocation, password);
 
                 return reportingObj.status;
             }
@@ -169,7 +169,7 @@ namespace ECOPES.View.CommonControl
             }
         }
 
-        private (string, string) GenerateExporting()
+        private (string, string) GenerateExporting(string password)
         {
             // With no preparation step set, the export counts as successful.
             var preparationStatus = exportContext.preparation?.Invoke(exportContext) ??
@@ -185,7 +185,7 @@ namespace ECOPES.View.CommonControl
                 // returned.
                 return exportingObj.Initialize(AppContext.BaseDirectory + exportContext.templatePath)?
                     .SupplyData(gridData)?
-                    .SaveAs(exportContext.saveLocation, Password.Password)
+                    .SaveAs(exportContext.saveLocation, password)
                     ?? exportingObj.status;
             }
             catch (Exception ex)

@@ -84,9 +84,9 @@ namespace ECOPES.View.Parts
 
             (string code, string value) operationResult = new StudentModelCollation(studentId).Delete();
             baseWindow.windowBaseContext.status = operationResult.SuccessAs("M130");
-            // The row is removed from the list even if Delete fails; the failure only shows in the
+            // The row is removed from the list only when Delete succeeds; a failure shows in the
             // status message.
-            parent.studentBriefContexts.Remove(studentBriefContext);
+            if (operationResult.IsSuccess()) parent.studentBriefContexts.Remove(studentBriefContext);
         }
 
         private int GetParameter(object button)

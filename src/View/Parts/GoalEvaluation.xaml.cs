@@ -99,7 +99,9 @@ namespace ECOPES.View.Parts
                 return;
             }
             // Order matters: mark this goal amended and save it, then store the successor; if the
-            // store fails, the successor is taken back out of the list.
+            // store fails, the successor is taken back out of the list and this goal saved with its
+            // former continuity.
+            var formerContinuity = coachingSessionSmallGoalContext.continuity;
             coachingSessionSmallGoalContext.continuity = Continuity.AMENDED;
             CoachingSmallGoalModel.UpdatePartially(coachingSessionSmallGoalContext);
             var result = CoachingSmallGoalModel.CreateInstantly(nextSmallGoal);
@@ -107,6 +109,8 @@ namespace ECOPES.View.Parts
             {
                 parentContext.status = result;
                 coachingSessionSmallGoalContext.parent.removeSmallGoalCommand.Execute(nextSmallGoal.smallGoalId);
+                coachingSessionSmallGoalContext.continuity = formerContinuity;
+                CoachingSmallGoalModel.UpdatePartially(coachingSessionSmallGoalContext);
                 return;
             }
             parentContext.SetPop(null, false, 1.1, 1.1);

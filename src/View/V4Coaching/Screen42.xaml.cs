@@ -202,8 +202,9 @@ namespace ECOPES.View.V4Coaching
                 for (var i = 0; i < smallGoalCount; i++)
                 {
                     var container = (System.Windows.Controls.ContentPresenter)SmallGoalInfoCollection.ItemContainerGenerator.ContainerFromIndex(i);
-                    // Unlike the review and plan loops, the container is not null-checked here, so
-                    // every info item must already be generated when Submit is pressed.
+                    // As in the review and plan loops, an item not generated yet has no container
+                    // and is skipped.
+                    if (container == null) continue;
                     var control = (ECOPES.View.Parts.SmallGoalInfo)dataTemplate.FindName("SmallGoalInfoControl", container);
                     bindingExpressions.Add(control.StartDate.GetBindingExpression(DatePicker.SelectedDateProperty));
                 }

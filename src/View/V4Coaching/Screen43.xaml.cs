@@ -270,9 +270,9 @@ namespace ECOPES.View.V4Coaching
                 }
             }
             fristFailControl?.BringIntoView();
-            // Only the first small goal's minStartDate is read; an empty smallGoals list throws
-            // here, so submit relies on at least one goal existing.
-            var nextSessionDate = (this.coachingSessionContext.bothGoalContext.smallGoals[0] as CoachingSessionSmallGoalContext).minStartDate;
+            // Only the first small goal's minStartDate is read; an empty smallGoals list has none
+            // and fails the goal check below with E447.
+            var nextSessionDate = (this.coachingSessionContext.bothGoalContext.smallGoals.FirstOrDefault() as CoachingSessionSmallGoalContext)?.minStartDate ?? DateTime.MaxValue;
             // Without a session date no upper bound applies: proposedStartDate is compared against
             // DateTime.MaxValue, so every goal passes the date test and only the
             // discontinuedSessionId test decides.

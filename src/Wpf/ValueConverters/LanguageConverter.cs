@@ -50,7 +50,7 @@ namespace ECOPES.Wpf.ValueConverters
                 case Dictionary<LanguageCode, FormattedTextViewer[]> paragraph:
                     var content = paragraph[language].Select(f => new Run(f.text) { FontWeight = FontWeight.FromOpenTypeWeight((int)f.fontWeight) });
                     TextBlock tb = new() { TextWrapping = TextWrapping.Wrap };
-                    if (values[2] is Style style)
+                    if (values.Length > 2 && values[2] is Style style)
                     {
                         tb.Style = style;
                     }

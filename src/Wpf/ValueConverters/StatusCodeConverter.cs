@@ -18,6 +18,8 @@ namespace ECOPES.Wpf.ValueConverters
             var raw = value as string;
             if (targetType == typeof(object) && parameter is not null)
             {
+                // No status, e.g. once a field's errors are gone, shows nothing.
+                if (raw is null) return null;
                 switch (parameter as string)
                 {
                     case "POPUP_TEXTBLOCK":

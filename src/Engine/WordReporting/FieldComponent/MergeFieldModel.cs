@@ -26,6 +26,7 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
         }
 
         private static readonly string[] COMPARISONS = new string[] { "==", "!=" };
+        private const string NON_NULL = "*NON-NULL";
         private static object Aggregate<T>(this DataSource<T> data, string propertyName, Dictionary<char, string> switches) where T : class, new()
         {
             // Unknown aggregate names fall through to the plain value.
@@ -49,13 +50,14 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
                         return value == null ? null : value.AsFloat();
                     });
                 case "COUNT":
-                    // "*" counts every record in the filtered set.
+                    // "*" counts every record in the filtered set; "name*NON-NULL" counts the
+                    // records whose name is not null.
                     if (propertyName == "*")
                         return considerSet.Count();
-                    else if (propertyName == "*NON-NULL")
-                        return considerSet.Count(r => r.GetValue(propertyName) != null);
+                    else if (propertyName.EndsWith(NON_NULL))
+                        return considerSet.Count(r => r.GetValue(propertyName.Substring(0, propertyName.Length - NON_NULL.Length)) != null);
                     else // unique count
-                        return considerSet.AsParallel().Select((r, i) => data[propertyName, i]).Distinct().Count();
+                        return considerSet.AsParallel().Select(r => r.GetValue(propertyName)).Distinct().Count();
                 case "ANY":
                     // Only values exactly equal to boolean true count.
                     return considerSet.Any(r => object.Equals(r.GetValue(propertyName), true));
