@@ -3,7 +3,7 @@ using System;
 namespace ECOPES.Entity
 {
     /// <summary>
-    /// This attribute is for jsonTofromEntityMapper function in Model.Extension.GenericEntityStructure
+    /// Lists the encrypted properties of an entity for EncryptionExtension in Model.Extension
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class StructureAttribute : Attribute

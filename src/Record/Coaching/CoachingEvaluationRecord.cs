@@ -6,7 +6,7 @@ namespace ECOPES.Record.Coaching
         public int sessionId { get; set; }
         public int smallGoalId { get; set; }
         /// <summary>
-        /// int.MaxValue is the default, apparently meaning no attainment has been recorded yet.
+        /// int.MaxValue is the default, meaning no attainment has been recorded yet.
         /// </summary>
         public int attainment { get; set; } = int.MaxValue;
         public string? progress { get; set; }

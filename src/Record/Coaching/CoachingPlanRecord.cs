@@ -6,7 +6,7 @@ namespace ECOPES.Record.Coaching
         public int sessionId { get; set; }
         public int smallGoalId { get; set; }
         /// <summary>
-        /// int.MaxValue is the default, apparently meaning participation has not been recorded.
+        /// int.MaxValue is the default, meaning participation has not been recorded.
         /// </summary>
         public int participation { get; set; } = int.MaxValue;
         public string? plan { get; set; }

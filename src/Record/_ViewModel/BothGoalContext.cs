@@ -67,7 +67,7 @@ namespace ECOPES.Record._ViewModel {
         public bool isEditingOrLocked => _access is (Access.EDIT or Access.LOCK);
 
         /// <summary>
-        /// Users [supervisor, coach] are allowed editing the goal table. <code>~isLocked</code>
+        /// Users [supervisor, coach] are not editing the goal table. <code>~isEditing</code>
         /// </summary>
         public bool isNotEditing => _access != Access.EDIT;
 
