@@ -47,8 +47,8 @@ namespace ECOPES.Record._ViewModel {
                     smallGoals.Add(emptyGoal);
                 }
 
-                foreach (var smallGoals in _smallGoals)
-                    smallGoals.parent = this;
+                foreach (var smallGoal in _smallGoals)
+                    smallGoal.parent = this;
             }
         }
 

@@ -98,8 +98,8 @@ namespace ECOPES.Record._ViewModel
 				// future sessions. For example, with 12 future sessions an interval of 12 is
 				// rejected.
 				if (_intervalNumberOfSessions < 1 || _intervalNumberOfSessions > BATCH_SIZE) return 1;
-				int timelineErrorStart = allCoachingSessionBriefs.Count(s => s.isFuture);
-				return _intervalNumberOfSessions >= timelineErrorStart ? 1 : 0;
+				int futureSessionCount = allCoachingSessionBriefs.Count(s => s.isFuture);
+				return _intervalNumberOfSessions >= futureSessionCount ? 1 : 0;
 			}
 			set => OnPropertyChanged();
 		}

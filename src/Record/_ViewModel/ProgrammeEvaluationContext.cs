@@ -42,16 +42,16 @@ namespace ECOPES.Record._ViewModel
     public ICommand addDifficulty => new RelayCommand(AddDifficulty);
     private void AddDifficulty(object _)
     {
-      var c = new ProgrammeDifficultyContext() { sequence = difficultys.Count + 1 };
+      var difficulty = new ProgrammeDifficultyContext() { sequence = difficultys.Count + 1 };
 
       if (difficultys.Count > 0)
       {
         // Ids grow from the last row, so they stay distinct while sequence numbers are reused
         // after a removal.
-        c.temporaryId = difficultys[difficultys.Count - 1].temporaryId + 1;
+        difficulty.temporaryId = difficultys[difficultys.Count - 1].temporaryId + 1;
       }
 
-      difficultys.Add(c);
+      difficultys.Add(difficulty);
       OnPropertyChanged(nameof(isAddDifficultyAllowed));
     }
     public void RemoveDifficulty(int temporaryId)
