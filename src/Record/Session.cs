@@ -7,7 +7,7 @@ namespace ECOPES.Record {
         /// </summary>
         internal static string CONNECTION_STRING { get; } = @"Filename=" + System.AppContext.BaseDirectory + @"database/main.db;Password=" + ECOPES.Model.Utility.SensitiveHelper.GetPassword();
 
-        public static System.DateTime MIN_DATE { get; } = new System.DateTime(2_026, 1, 1);
+        public static System.DateTime MIN_DATE { get; } = new System.DateTime(2026, 1, 1);
 
         public static System.Windows.Size restoredWindowSize { get; set; }
 

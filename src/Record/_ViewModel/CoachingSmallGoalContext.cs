@@ -11,7 +11,7 @@ namespace ECOPES.Record._ViewModel {
         /// Int32 max means not discontinued: every session id is below it, so the in-progress test
         /// holds.
         /// </summary>
-        public virtual int discontinuedSessionId { get; set; } = 0x7FFF_FFFF;
+        public virtual int discontinuedSessionId { get; set; } = int.MaxValue;
 
         public System.DateTime? startDate { get; protected set; }
 
