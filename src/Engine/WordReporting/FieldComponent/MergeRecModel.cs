@@ -37,8 +37,7 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             chart.UpdateChartData(values).ApplySeriesColors(presetColors);
 
             // The paragraph holding the chart is removed once it has been filled.
-            Range paragraphRange;
-            (paragraphRange = next.Paragraphs[1].Range).Delete();
+            next.Paragraphs[1].Range.Delete();
         }
 
         private static object[,] GetChartData<T>(string argument, DataSource<T> data)
@@ -79,10 +78,8 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             Microsoft.Office.Interop.Excel.Range usedRange = worksheet.UsedRange;
             int rows = usedRange.Rows.Count;
             int columns = usedRange.Columns.Count;
-            int newRows = values.GetLength(0);
-            int newColumns = values.GetLength(1);
-            int rowMax = newRows;
-            int colMax = newColumns;
+            int rowMax = values.GetLength(0);
+            int colMax = values.GetLength(1);
             // Rows beyond the new data are cleared so stale values do not stay in the table.
             if (rows > rowMax)
             {

@@ -11,8 +11,7 @@ namespace ECOPES.Engine.WordReporting.Utility
 
         public object[,] QueryResultSet(string sqlStatement, IList<T> dataSet, out (string, string) status)
         {
-            var result = operation(sqlStatement, dataSet, out status);
-            return result ?? null;
+            return operation(sqlStatement, dataSet, out status);
         }
     }
 }
