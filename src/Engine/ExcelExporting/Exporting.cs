@@ -163,7 +163,7 @@ namespace ECOPES.Engine.ExcelExporting
         {
             if (workbook != null)
             {
-                ((_Workbook)workbook).Close(false);
+                workbook.Close(false);
                 Marshal.ReleaseComObject(workbook);
                 workbook = null;
             }

@@ -21,7 +21,7 @@ namespace ECOPES.Engine.WordReporting.Utility
         /// <summary>
         /// Throws when the value cannot be converted to a single.
         /// </summary>
-        public static float? AsFloat(this object value) => (float?)Convert.ToSingle(value);
+        public static float? AsFloat(this object value) => Convert.ToSingle(value);
 
         /// <summary>
         /// Falls back to the first allowed value when parsing fails or the number is not allowed;
