@@ -141,9 +141,9 @@ namespace ECOPES.Engine.Encryption
         /// <exception cref="CryptographicException">Data to be decrypted is invalid</exception>
         public static void RsaDecrypt(byte[] cipher, byte[] privateKey, out byte[] plain)
         {
-            using (CngKey csp = CngKey.Import(privateKey, CngKeyBlobFormat.GenericPrivateBlob))
+            using (CngKey key = CngKey.Import(privateKey, CngKeyBlobFormat.GenericPrivateBlob))
             {
-                using (RSACng rsa = new RSACng(csp))
+                using (RSACng rsa = new RSACng(key))
                 {
                     // The padding must match RsaEncrypt, or decryption throws.
                     plain = rsa.Decrypt(cipher, RSAEncryptionPadding.OaepSHA384);

@@ -181,21 +181,21 @@ namespace ECOPES.Engine.ExcelExporting
         /// </summary>
         private (string code, string message) EncryptPdf(string filePath, string password)
         {
-            (string code, string message) o;
+            (string code, string message) result;
             try
             {
                 var doc = PdfSharp.Pdf.IO.PdfReader.Open(filePath);
                 doc.SecuritySettings.UserPassword = password;
                 doc.SecurityHandler.SetEncryptionToV5(true);
                 doc.Save(filePath);
-                o = ("M0", null);
+                result = ("M0", null);
             }
             catch (Exception e)
             {
-                o = ("F026", e.Message);
+                result = ("F026", e.Message);
             }
             // Delete unencrypted document
-            if (o.code != "M0")
+            if (result.code != "M0")
             {
                 try
                 {
@@ -204,7 +204,7 @@ namespace ECOPES.Engine.ExcelExporting
                 catch { }
             }
 
-            return o;
+            return result;
         }
 
         #endregion

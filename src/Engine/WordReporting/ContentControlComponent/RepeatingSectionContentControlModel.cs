@@ -117,8 +117,8 @@ namespace ECOPES.Engine.WordReporting.ContentControlComponent
                 }
             }
             // The character just before the first instance is deleted as well.
-            Range paragraph = childRanges[0].Previous(WdUnits.wdCharacter, 1);
-            paragraph.Delete();
+            Range previousChar = childRanges[0].Previous(WdUnits.wdCharacter, 1);
+            previousChar.Delete();
             return childRanges;
         }
 

@@ -13,9 +13,9 @@ namespace ECOPES.Engine.WordReporting.Utility
         public static int ReverseEndian(int value)
         {
             int byte0 = (value & 0x000000FF) << 16;
-            int byte3 = value & 0x0000FF00;
+            int byte1 = value & 0x0000FF00;
             int byte2 = value & 0x00FF0000;
-            return byte0 | byte3 | (byte2 >> 16);
+            return byte0 | byte1 | (byte2 >> 16);
         }
 
         /// <summary>

@@ -17,8 +17,8 @@ namespace ECOPES.Engine.WordReporting.Utility
             // Order-sensitive hash; null elements count as 0, so arrays of equal elements share a
             // hash.
             int hash = 17;
-            foreach (var obj in objects)
-                hash = hash * 31 + (obj?.GetHashCode() ?? 0);
+            foreach (var element in objects)
+                hash = hash * 31 + (element?.GetHashCode() ?? 0);
             return hash;
         }
     }

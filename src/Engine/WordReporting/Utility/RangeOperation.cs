@@ -43,8 +43,8 @@ namespace ECOPES.Engine.WordReporting.Utility
 
             // expand one more paragraph for the last paragraph to be deleted
             unit = Word.WdUnits.wdParagraph;
-            object pElist = count;
-            range.MoveEnd(ref unit, ref pElist);
+            object moveCount = count;
+            range.MoveEnd(ref unit, ref moveCount);
             return range;
         }
 
@@ -55,8 +55,8 @@ namespace ECOPES.Engine.WordReporting.Utility
         {
             // include the paragraph whose content is to be generated
             object unit = Word.WdUnits.wdParagraph;
-            object pElist = count;
-            range.MoveStart(ref unit, ref pElist);
+            object moveCount = count;
+            range.MoveStart(ref unit, ref moveCount);
             return range;
         }
     }
