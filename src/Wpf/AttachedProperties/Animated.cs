@@ -12,7 +12,7 @@ namespace ECOPES.Wpf.AttachedProperties
     public static class Animated
     {
         private static readonly Duration DURATION = new Duration(TimeSpan.FromMilliseconds(300));
-        private static readonly Duration DURATION_HALF = new Duration(TimeSpan.FromMilliseconds(500));
+        private static readonly Duration DURATION_LONG = new Duration(TimeSpan.FromMilliseconds(500));
         private static readonly IEasingFunction CIRCLE_EASE = new CircleEase();
         private static readonly IEasingFunction QUADRATIC_EASE = new QuadraticEase();
 
@@ -90,7 +90,7 @@ namespace ECOPES.Wpf.AttachedProperties
                     // taller than that is cut off. Setting 240 animates the clip from its current
                     // rect to (0, 0, 240, 1000) over 500 ms.
                     Rect original = new Rect(0.0, 0.0, Math.Max(width, 0.0), 1000.0);
-                    RectAnimation animation = new RectAnimation(original, DURATION_HALF) { EasingFunction = CIRCLE_EASE };
+                    RectAnimation animation = new RectAnimation(original, DURATION_LONG) { EasingFunction = CIRCLE_EASE };
                     // A frozen clip, such as one from a style or resource, cannot be animated. It
                     // is replaced at once by an unfrozen geometry at the final width, so later
                     // changes animate.

@@ -45,15 +45,15 @@ namespace ECOPES.Wpf.ValueConverters
         }
 
         /// <summary>
-        /// isSpecial picks Hidden over Collapsed, so the element keeps its layout space.
+        /// isHidden picks Hidden over Collapsed, so the element keeps its layout space.
         /// </summary>
-        public static object ConvertBoolean(bool result, Type targetType, bool isSpecial = false)
+        public static object ConvertBoolean(bool result, Type targetType, bool isHidden = false)
         {
             if (targetType == typeof(Visibility))
             {
                 return result
                         ? Visibility.Visible
-                        : !isSpecial
+                        : !isHidden
                             ? Visibility.Collapsed
                             : Visibility.Hidden;
             }

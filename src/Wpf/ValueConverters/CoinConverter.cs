@@ -33,8 +33,8 @@ namespace ECOPES.Wpf.ValueConverters
                 return Binding.DoNothing;
             }
 
-            bool flag = value is bool boolean ? boolean : $"{value}" == $"{list[2]}";
-            var result = flag ? list[0] : list[1];
+            bool isTrue = value is bool boolean ? boolean : $"{value}" == $"{list[2]}";
+            var result = isTrue ? list[0] : list[1];
 
             return hasConverter ? TypeDescriptor.GetConverter(targetType).ConvertFrom(result!) : result;
         }

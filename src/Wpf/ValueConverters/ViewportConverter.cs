@@ -32,9 +32,9 @@ namespace ECOPES.Wpf.ValueConverters
             throw new NotImplementedException();
         }
 
-        private double GetRatio(double width, double height, Size design)
+        private double GetRatio(double width, double height, Size window)
         {
-            return Math.Min(width / design.Width, height / design.Height);
+            return Math.Min(width / window.Width, height / window.Height);
         }
     }
 }
