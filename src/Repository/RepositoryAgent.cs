@@ -119,9 +119,9 @@ namespace ECOPES.Repository {
                 result = ("F004", null);
             }
             catch (LiteDB.LiteException ex) {
-                // LiteDB error 110 gets its own status F006; other LiteDB errors carry message and
+                // A duplicate key gets its own status F006; other LiteDB errors carry message and
                 // code.
-                result = ex.ErrorCode == 110 ? ("F006", null) : ("F005", $"{ex.Message} (Error Code is {ex.ErrorCode})");
+                result = ex.ErrorCode == LiteDB.LiteException.INDEX_DUPLICATE_KEY ? ("F006", null) : ("F005", $"{ex.Message} (Error Code is {ex.ErrorCode})");
             }
             catch (System.Exception ex) {
                 result = ("F000", ex.Message);
