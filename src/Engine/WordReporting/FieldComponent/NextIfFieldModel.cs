@@ -20,8 +20,8 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
                 field.Delete();
                 return;
             }
-            // Paragraph i + 1 of the field code holds alternative i, so i must leave at least i +
-            // 2 paragraphs; e.g. c 2 needs four.
+            // Paragraph i + 1 of the field code holds alternative i, and the code must hold at
+            // least i + 2 paragraphs; e.g. c 2 needs four.
             if (field.Code.Paragraphs.Count < i + 2)
             {
                 field.Delete();
