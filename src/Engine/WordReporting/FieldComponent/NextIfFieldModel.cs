@@ -9,11 +9,11 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
         {
             var (_, arguments) = FieldUtility.ParseSyntax(field);
             int i = 0;
-            if (arguments.TryGetValue('c', out string numberKey))
+            if (arguments.TryGetValue('c', out string numberText))
             {
                 // A missing or unparsable c argument leaves i at 0, which drops the field with no
                 // content.
-                int.TryParse(numberKey, out i);
+                int.TryParse(numberText, out i);
             }
             if (i == 0)
             {
