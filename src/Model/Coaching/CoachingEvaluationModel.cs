@@ -147,15 +147,15 @@ namespace ECOPES.Model.Coaching
             if (targetData.Length == 0) return Array.Empty<CoachingEvaluationRecord>();
             // Key lookup uses the first row's student ID, so all rows of a session are assumed to
             // belong to one student.
-            var secret = new System.ValueTuple<int, int>(targetData[0].studentId, KEY_SEQUENCE_BASE + sessionId);
+            var keyPair = new System.ValueTuple<int, int>(targetData[0].studentId, KEY_SEQUENCE_BASE + sessionId);
             byte[] exactKey = null;
-            if (studentKeys.ContainsKey(secret))
+            if (studentKeys.ContainsKey(keyPair))
             {
                 // The stored key is cut to 32 bytes and written back, so later calls for the same
                 // session reuse the shortened key. When no key is found, exactKey stays null and
                 // is passed on as null.
-                studentKeys[secret].Shorten(out exactKey, 32);
-                studentKeys[secret] = exactKey;
+                studentKeys[keyPair].Shorten(out exactKey, 32);
+                studentKeys[keyPair] = exactKey;
             }
             return targetData.DecryptAll(exactKey, new CoachingEvaluationRecord[0], PROPERTY_NAMES, r => r.smallGoalId);
         }

@@ -119,12 +119,12 @@ namespace ECOPES.Model.Coaching
 
 
 
-        private static CoachingGoalSetting WithCurrentTime(CoachingGoalSetting coachingPlanning)
+        private static CoachingGoalSetting WithCurrentTime(CoachingGoalSetting coachingGoalSetting)
         {
             // This mutates the passed instance, so the caller's object also carries the new
             // submissionTime.
-            coachingPlanning.submissionTime = DateTime.Now;
-            return coachingPlanning;
+            coachingGoalSetting.submissionTime = DateTime.Now;
+            return coachingGoalSetting;
         }
 
 

@@ -78,7 +78,7 @@ namespace ECOPES.Model.Coaching {
 				return null;
 			}
 
-			var latestCGS = coachingSessionModel.RetrieveLatestSessionBrief();
+			var latestSessionBrief = coachingSessionModel.RetrieveLatestSessionBrief();
 			// Supervisors can only view. Anyone else edits until the goal setting has a
 			// submission time, and gets LOCK after that, which Edit turns into EDIT.
 			Common.Access access = SUPERVISOR_ID.Contains(Session.currentUserId)
@@ -87,7 +87,7 @@ namespace ECOPES.Model.Coaching {
 					? Common.Access.EDIT
 					: Common.Access.LOCK;
 
-			var smallGoals = CoachingSmallGoalModel.AsContext(coachingSmallGoals, latestCGS);
+			var smallGoals = CoachingSmallGoalModel.AsContext(coachingSmallGoals, latestSessionBrief);
 
 			var bothGoalContext = new BothGoalContext() {
 				bigGoal = coachingGoalSetting.bigGoal,
@@ -95,11 +95,11 @@ namespace ECOPES.Model.Coaching {
 				smallGoals = new(smallGoals),
 				access = access,
 				isSettingGoal = true,
-				hasGoalSettingPassed = latestCGS != null
+				hasGoalSettingPassed = latestSessionBrief != null
 			};
 
 			var coachingTimelineContext = CoachingTimelineContext.Create(coachingGoalSetting, null, briefSessions);
-			coachingTimelineContext.hasGoalSettingPassed = latestCGS != null;
+			coachingTimelineContext.hasGoalSettingPassed = latestSessionBrief != null;
 			coachingTimelineContext.access = access;
 
 			return new GoalSettingAndPlanningRecord() {
@@ -170,24 +170,24 @@ namespace ECOPES.Model.Coaching {
 				throw new InvalidOperationException("Student keys must exist when updating!");
 			}
 
-			CoachingGoalSetting upsertigCGS = new CoachingGoalSettingModel()
+			CoachingGoalSetting cgs = new CoachingGoalSettingModel()
 				.GenerateSingle(goalSettingAndPlanningRecord, studentKeys[SEQUENCE_PLANNING - SEQUENCE_PLANNING]);
 			CoachingSession[] futureSessions = new CoachingSessionModel().RetrieveFuture(studentId, goalSettingAndPlanningRecord.coachingTimelineContext);
 			// The first future session marks where plans, evaluations, reward plans and temporary
 			// small goals are cleared from, so RetrieveFuture must return at least one session.
-			int paginationTargetSessionId = futureSessions[0].sessionId;
+			int firstFutureSessionId = futureSessions[0].sessionId;
 
 			var commands = new List<Command>(10) {
-				CoachingGoalSettingModel.UpdateCommand(upsertigCGS),
+				CoachingGoalSettingModel.UpdateCommand(cgs),
 				CoachingSessionModel.SelectCoreCommand(studentId),
 				CoachingSessionModel.DeleteCommand(studentId, futureSessions),
 				CoachingSessionModel.UpsertCommand(futureSessions),
-				CoachingPlanModel.DeleteCommand(studentId, paginationTargetSessionId),
-				CoachingEvaluationModel.DeleteCommand(studentId, paginationTargetSessionId),
-				CoachingRewardPlanModel.DeleteCommand(studentId, paginationTargetSessionId)
+				CoachingPlanModel.DeleteCommand(studentId, firstFutureSessionId),
+				CoachingEvaluationModel.DeleteCommand(studentId, firstFutureSessionId),
+				CoachingRewardPlanModel.DeleteCommand(studentId, firstFutureSessionId)
 			};
 
-			commands.AddRange(CoachingSmallGoalModel.RevertTemporaryCommands(studentId, paginationTargetSessionId));
+			commands.AddRange(CoachingSmallGoalModel.RevertTemporaryCommands(studentId, firstFutureSessionId));
 
 			var agent = new RepositoryAgent(commands);
 			return agent.Execute(false);

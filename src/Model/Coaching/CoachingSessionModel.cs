@@ -392,29 +392,29 @@ namespace ECOPES.Model.Coaching
             var previousSessionType = previousSession.sessionType;
             var previousSessionRecord = new CoachingSessionRecord
             { sessionType = previousSessionType, sessionDate = previousSession.sessionDate };
-            DateTime? lastReviewDate;
-            DateTime? previousLastReviewDate;
+            DateTime? lastRegularCoachingDate;
+            DateTime? lastInterimEvaluationDate;
             if (previousSessionType == SessionType.REGULAR)
             {
-                lastReviewDate = previousSession.sessionDate;
+                lastRegularCoachingDate = previousSession.sessionDate;
                 var lastInterimSessionId = data.Where(s => (s.sessionId < currentId)
                         && (s.sessionType == SessionType.INTERIM))
                     .Max(s => (int?)s.sessionId) ?? 0;
-                previousLastReviewDate = (lastInterimSessionId <= 0) ? null
+                lastInterimEvaluationDate = (lastInterimSessionId <= 0) ? null
                     : data[lastInterimSessionId - 1].sessionDate;
             }
             else
             {
-                previousLastReviewDate = previousSession.sessionDate;
+                lastInterimEvaluationDate = previousSession.sessionDate;
                 // Assumes a regular session exists before a non-regular previous session; without
                 // one, Max throws on an empty sequence.
                 var lastRegularSessionId = data.Where(s => (s.sessionId < currentId)
                         && (s.sessionType == SessionType.REGULAR))
                     .Max(s => s.sessionId);
-                lastReviewDate = data[lastRegularSessionId - 1].sessionDate;
+                lastRegularCoachingDate = data[lastRegularSessionId - 1].sessionDate;
             }
 
-            return (previousSessionRecord, lastReviewDate, previousLastReviewDate);
+            return (previousSessionRecord, lastRegularCoachingDate, lastInterimEvaluationDate);
         }
 
         public CoachingSessionBrief GetNextEvaluationSession()
