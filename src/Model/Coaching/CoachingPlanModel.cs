@@ -237,7 +237,7 @@ namespace ECOPES.Model.Coaching {
             );
         }
 
-        public static (string _ID, string userMessage) UpdatePartially(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext, int participation) {
+        public static (string message, string details) UpdatePartially(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext, int participation) {
             var studentId = coachingSessionSmallGoalContext.studentId;
             var sessionId = coachingSessionSmallGoalContext.previousPlanSessionId;
             var smallGoalId = coachingSessionSmallGoalContext.smallGoalId;

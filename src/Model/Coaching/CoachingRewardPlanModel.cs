@@ -89,7 +89,7 @@ namespace ECOPES.Model.Coaching
 			return datum.DecryptOne(exactKey);
 		}
 
-		public static (string coachingRewardPlanJSON, string coachingRewardPlanCYPHER) SavePartially(CoachingSessionContext coachingSessionContext)
+		public static (string message, string details) SavePartially(CoachingSessionContext coachingSessionContext)
 		{
 			int studentId = coachingSessionContext.studentBrief.id;
 			// Reward plans use their own key sequence, separate from the small goals' one.

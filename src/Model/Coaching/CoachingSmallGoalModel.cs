@@ -209,14 +209,14 @@ namespace ECOPES.Model.Coaching
 			return data.DecryptAll(exactKey, new CoachingSmallGoalRecord[0], PROPERTY_NAMES, r => r.smallGoalId);
 		}
 
-		public static (string coachingSmallGoalJSON, string coachingSmallGoalCYPHER) CreateInstantly(CoachingSmallGoalRecord coachingSmallGoalRecord)
+		public static (string message, string details) CreateInstantly(CoachingSmallGoalRecord coachingSmallGoalRecord)
 		=> RepositoryAgent.Run(
 			InsertCommand(
 				coachingSmallGoalRecord.CopyPropertiesTo(new CoachingSmallGoal(), PROPERTY_NAMES)
 			)
 		);
 
-		public static (string coachingSmallGoalJSON, string coachingSmallGoalCYPHER) UpdateText(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
+		public static (string message, string details) UpdateText(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
 		{
 			int studentId = coachingSessionSmallGoalContext.studentId;
 			// Throws KeyNotFoundException if no coach key for this student is loaded in the
@@ -230,14 +230,14 @@ namespace ECOPES.Model.Coaching
 			return RepositoryAgent.Run(UpdateTextCommand(entity));
 		}
 
-		public static (string coachingSmallGoalJSON, string coachingSmallGoalCYPHER) UpdatePartially(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
+		public static (string message, string details) UpdatePartially(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
 		{
 			CoachingSmallGoalRecord r = coachingSessionSmallGoalContext.CopyPropertiesTo(new CoachingSmallGoalRecord(), PROPERTY_NAMES);
 			// One record in gives exactly one command back.
 			return RepositoryAgent.Run(UpdateCommands(r.studentId, r)[0]); // will only be one
 		}
 
-        public static (string coachingSmallGoalJSON, string coachingSmallGoalCYPHER) DeleteOne(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
+        public static (string message, string details) DeleteOne(CoachingSessionSmallGoalContext coachingSessionSmallGoalContext)
         {
 			int studentId = coachingSessionSmallGoalContext.studentId, smallGoalId = coachingSessionSmallGoalContext.smallGoalId;
 			// Counted before the delete; the batch fails unless the database renumbers the same
