@@ -154,7 +154,7 @@ namespace ECOPES.Model.Coaching
                 // The stored key is cut to 32 bytes and written back, so later calls for the same
                 // session reuse the shortened key. When no key is found, exactKey stays null and
                 // is passed on as null.
-                studentKeys[keyPair].Shorten(out exactKey, 32);
+                studentKeys[keyPair].Shorten(out exactKey);
                 studentKeys[keyPair] = exactKey;
             }
             return targetData.DecryptAll(exactKey, new CoachingEvaluationRecord[0], PROPERTY_NAMES, r => r.smallGoalId);

@@ -262,7 +262,7 @@ namespace ECOPES.Model.Coaching
             foreach (var coachingGoalSetting in data!)
             {
                 (int Id, int KeySequence) compositeKey = (coachingGoalSetting.id, KEY_SEQUENCE);
-                Session.studentKeys![compositeKey].Shorten(out byte[] shortenedKey, 32);
+                Session.studentKeys![compositeKey].Shorten(out byte[] shortenedKey);
                 Session.studentKeys![compositeKey] = shortenedKey;
             }
         }

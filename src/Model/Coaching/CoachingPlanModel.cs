@@ -227,7 +227,7 @@ namespace ECOPES.Model.Coaching {
                 // The cached key is replaced by its 32-byte form, so later calls reuse the
                 // shortened key. When no key is cached, exactKey stays null and is passed on as
                 // null.
-                Session.studentKeys[key].Shorten(out exactKey, 32);
+                Session.studentKeys[key].Shorten(out exactKey);
                 Session.studentKeys[key] = exactKey;
             }
             

@@ -217,7 +217,7 @@ namespace ECOPES.Model.Coaching {
 					// Each missing key is 32 random bytes. A recovery entry is prepared for each
 					// one, using every public key in the session, so the key can be restored
 					// later.
-					EncryptionEngine.GenerateRandomBytes(32, out byte[] newKey);
+					EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out byte[] newKey);
 					pendingStudentKeys[i] = newKey;
 					studentRecoveryModel.PrepareStudentKeyRecoverys(studentId, SEQUENCES[i], currentUserId, newKey);
 				}

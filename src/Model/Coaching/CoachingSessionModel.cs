@@ -453,7 +453,7 @@ namespace ECOPES.Model.Coaching
             {
                 // The key is cut to 32 bytes and stored back, so later calls reuse the shortened
                 // key.
-                Session.studentKeys[keyPair].Shorten(out exactKey, 32);
+                Session.studentKeys[keyPair].Shorten(out exactKey);
                 Session.studentKeys[keyPair] = exactKey;
             }
 

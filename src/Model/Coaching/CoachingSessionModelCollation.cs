@@ -46,7 +46,7 @@ namespace ECOPES.Model.Coaching
                 // Each cached key is cut to 32 bytes and written back to the session cache, so
                 // later callers that read Session.studentKeys for sequences 21–23 get the same
                 // shortened key that this instance holds.
-                EncryptionExtension.Shorten(Session.studentKeys[key], out studentKeys[index], 32);
+                EncryptionExtension.Shorten(Session.studentKeys[key], out studentKeys[index]);
                 Session.studentKeys[key] = studentKeys[index];
             }
         }
@@ -260,7 +260,7 @@ namespace ECOPES.Model.Coaching
 
             // The same tuple is reused for the second key, so its sequence is restored before key
             // 1 is cached after the save.
-            studentKeyIndex.sequence = 100 + sessionId;
+            studentKeyIndex.sequence = CoachingSession.KEY_SEQUENCE_BASE + sessionId;
             StudentRecovery[] studentRecoverys2 = GenerateStudentKeyWhenNeeded(studentKeyIndex, out byte[] pendingStudentKey2);
 
             
@@ -312,8 +312,8 @@ namespace ECOPES.Model.Coaching
                     bigGoal = new CoachingSmallGoalModel().GeneratePartially(studentId,
                                                                              totalNumberOfSmallGoals,
                                                                              newlyCreatedSmallGoalContexts,
-                                                                             Session.studentKeys[(studentId, 22)]);
-                    rewardPlan = new CoachingRewardPlanModel().GenerateSingle(coachingSessionContext, Session.studentKeys[(studentId, 23)]);
+                                                                             Session.studentKeys[(studentId, CoachingSmallGoal.KEY_SEQUENCE)]);
+                    rewardPlan = new CoachingRewardPlanModel().GenerateSingle(coachingSessionContext, Session.studentKeys[(studentId, CoachingRewardPlan.KEY_SEQUENCE)]);
                     break;
 
 
@@ -460,7 +460,7 @@ namespace ECOPES.Model.Coaching
             int studentId = coachingSessionContext.studentBrief.id;
             int sessionId = coachingSessionContext.sessionId;
 
-            (int entity, int sequence) studentKeyIndex = (studentId, 100 + sessionId);
+            (int entity, int sequence) studentKeyIndex = (studentId, CoachingSession.KEY_SEQUENCE_BASE + sessionId);
             StudentRecovery[] studentRecoverys = GenerateStudentKeyWhenNeeded(studentKeyIndex, out byte[] pendingStudentKey);
 
             CoachingSessionRecord sessionRecord = coachingSessionContext.CopyPropertiesTo(new CoachingSessionRecord(), CoachingSessionModel.PROPERTY_NAMES_TEXTS);
@@ -538,7 +538,7 @@ namespace ECOPES.Model.Coaching
         {
             if (Session.studentKeys.ContainsKey(index))
             {
-                EncryptionExtension.Shorten(Session.studentKeys[index], out pendingStudentKey, 32);
+                EncryptionExtension.Shorten(Session.studentKeys[index], out pendingStudentKey);
                 Session.studentKeys[index] = pendingStudentKey;
                 return null;
             }
@@ -556,7 +556,7 @@ namespace ECOPES.Model.Coaching
                 allPublicKeys = Session.allPublicKeys
             };
 
-            EncryptionEngine.GenerateRandomBytes(32, out pendingStudentKey);
+            EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out pendingStudentKey);
             // The new key is prepared as recovery entries for every loaded public key, so any
             // holder can restore it later.
             recovery.PrepareStudentKeyRecoverys(index.entity, index.sequence, userId, pendingStudentKey);
