@@ -54,7 +54,7 @@ namespace ECOPES.Model.Coaching
 
 		private static Lazy<IEnumerable<object>> GetLastRewardPlanId(List<object> allSessions, int currentSessionId)
 		{
-			var lazy = new Lazy<IEnumerable<object>>(() =>
+			return new Lazy<IEnumerable<object>>(() =>
 			{
 				// Only interim sessions before the current one count; the highest session ID wins.
 				var lastSession = allSessions.Cast<CoachingSession>().Where(s => ((s.sessionId < currentSessionId) && (s.sessionType == SessionType.INTERIM))).OrderBy(s => s.sessionId).LastOrDefault();
@@ -62,7 +62,6 @@ namespace ECOPES.Model.Coaching
 				// plan stored under session 0.
 				return new List<object>(1) { lastSession?.sessionId ?? 0 };
 			});
-			return lazy;
 		}
 
 		private static int GetId(int studentId, int sessionId)

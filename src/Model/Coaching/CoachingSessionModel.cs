@@ -480,8 +480,7 @@ namespace ECOPES.Model.Coaching
                 DeleteCommand(studentId, futureCoachingSessions, skipCurrent: true),
                 UpsertCommand(futureCoachingSessions)
             });
-            var errors = agent.Execute(readOnly: false);
-            return errors;
+            return agent.Execute(readOnly: false);
         }
 
         public CoachingSessionModel SupplyData(IEnumerable<object> data)

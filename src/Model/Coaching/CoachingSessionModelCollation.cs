@@ -164,7 +164,7 @@ namespace ECOPES.Model.Coaching
                 // A submitted session is read-only here, an unsubmitted one is editable.
                 smallGoalContexts = coachingPlanModel.RetrieveCurrentAndLast(smallGoalRecords,
                                                                              sessionId,
-                                                                             hasSubmitted: sessionRecord.submissionTime == null ? false : true,
+                                                                             hasSubmitted: sessionRecord.submissionTime != null,
                                                                              lastRegularCoachingDate);
             }
             else
@@ -172,7 +172,7 @@ namespace ECOPES.Model.Coaching
                 CoachingEvaluationModel evaluationModel = new CoachingEvaluationModel().SupplyData(sets[7]);
                 evaluationModel.RetrievePreparation(sessionId,
                                                     sessionRecord.sessionType,
-                                                    hasCurrentSessionSubmitted: sessionRecord.submissionTime == null ? false : true,
+                                                    hasCurrentSessionSubmitted: sessionRecord.submissionTime != null,
                                                     lastRegularCoachingDate);
                 smallGoalContexts = evaluationModel.RetrieveCurrent(currentGoalSetting.bigGoal, smallGoalRecords);
             }
