@@ -116,7 +116,7 @@ namespace ECOPES.Model.Coaching
             if (!results.Select(r => r.smallGoalId).SequenceEqual(Enumerable.Range(0, count))) throw new ArgumentException("Small Goal IDs must be sequential!");    //  Only for smallGoalId from 0 to N.
             // Progress from the latest session is set first; any progress in the current session
             // then overwrites it through PROPERTY_NAMES_CORE.
-            foreach (var roundRecord in latestResult)       //  Supply small goal description and progress for previous row if any
+            foreach (var roundRecord in latestResult)       //  Supply progress for previous row if any
             {
                 int smallGoalId = roundRecord.smallGoalId;
                 results[smallGoalId].progress = roundRecord.progress;

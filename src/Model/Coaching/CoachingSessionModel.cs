@@ -429,8 +429,8 @@ namespace ECOPES.Model.Coaching
                 throw new InvalidOperationException("Must be a regular coaching session!");
             }
 
-            // Throws NullReferenceException when no non-regular session follows, in case
-            // CopyPropertiesTo does not accept null.
+            // Throws when no non-regular session follows, because CopyPropertiesTo cannot read
+            // from a null source.
             return data.Skip(currentId)
                 .FirstOrDefault(s => s.sessionType != SessionType.REGULAR)
                 .CopyPropertiesTo(new CoachingSessionBrief(), PROPERTY_NAMES_BRIEF);

@@ -137,7 +137,7 @@ namespace ECOPES.Model.Coaching
             }
 
             CoachingSessionBrief[] viewableSessionBriefs = sessionModel.RetrieveBrief();
-            // Only briefs up to and including the latest submitted one are exposed. For example,
+            // Only briefs up to the one after the latest submitted one are exposed. For example,
             // latestSubmittedId 3 keeps the first 4 briefs. The timeline below still receives
             // every viewable brief.
             CoachingSessionBrief[] sessionBriefs = viewableSessionBriefs.Take(sessionModel.latestSubmittedId + 1).ToArray();

@@ -24,7 +24,7 @@ namespace ECOPES.Model.Coaching
         public static readonly string[] PROPERTY_NAMES_RETRIEVED = new string[] { "classCode", "classNumber", "firstSessionDate", "finalSessionDate" };
 
         /// <summary>
-        /// Retrieve the list of student to data provider
+        /// Retrieve the school years of the students held in the session
         /// </summary>
         /// <returns>Array of School Year</returns>
         public static int[] PrepareSchoolYears()
