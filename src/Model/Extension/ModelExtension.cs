@@ -69,19 +69,19 @@ namespace ECOPES.Model.Extension
             int length = propertyNames.Length;
             var type = typeof(Entity);
 
-            var tempAssigns = new string[length + 1];
+            var assignments = new string[length + 1];
             var parameters = new object[length + 1];
 
             for (int i = 0; i < length; i++)
             {
-                tempAssigns[i + 1] = $"{propertyNames[i]}: @{i + 1}";
+                assignments[i + 1] = $"{propertyNames[i]}: @{i + 1}";
                 parameters[i + 1] = type.GetProperty(propertyNames[i]).GetValue(entity);
             }
 
-            tempAssigns[0] = $"aesInitialVector: @0";
+            assignments[0] = $"aesInitialVector: @0";
             parameters[0] = type.GetProperty("aesInitialVector").GetValue(entity);
             var _id = (int)type.GetProperty("id").GetValue(entity);
-            return ($" SET {{{string.Join(", ", tempAssigns)}}} WHERE $._id = {_id}", parameters);
+            return ($" SET {{{string.Join(", ", assignments)}}} WHERE $._id = {_id}", parameters);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ECOPES.Model.Extension.ChartHelper
 {
     public static class PlotHelper
     {
-        private static readonly OxyThickness ZERO_THINKNESS = new OxyThickness(0);
+        private static readonly OxyThickness ZERO_THICKNESS = new OxyThickness(0);
 
         /// <summary>
         /// Converts an array of doubles to a BarSeries.
@@ -60,9 +60,9 @@ namespace ECOPES.Model.Extension.ChartHelper
             // labels.
             var model = new PlotModel
             {
-                PlotAreaBorderThickness = ZERO_THINKNESS,
-                PlotMargins = ZERO_THINKNESS,
-                Padding = ZERO_THINKNESS,
+                PlotAreaBorderThickness = ZERO_THICKNESS,
+                PlotMargins = ZERO_THICKNESS,
+                Padding = ZERO_THICKNESS,
                 Background = OxyColors.Transparent,
                 IsLegendVisible = false,
             };
@@ -141,8 +141,8 @@ namespace ECOPES.Model.Extension.ChartHelper
         {
             var model = new PlotModel
             {
-                PlotAreaBorderThickness = ZERO_THINKNESS,
-                PlotMargins = ZERO_THINKNESS,
+                PlotAreaBorderThickness = ZERO_THICKNESS,
+                PlotMargins = ZERO_THICKNESS,
                 Padding = new OxyThickness(20, 10, 20, 20),
                 Background = OxyColors.Transparent,
                 IsLegendVisible = false,
