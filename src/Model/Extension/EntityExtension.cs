@@ -54,10 +54,9 @@ namespace ECOPES.Model.Extension
             Type st = typeof(T);
             Type dt = typeof(U);
 
-            // Both branches yield the same boxed object, so for a struct U every SetValue below
-            // writes into that box and the cast on line 82 is what carries the changes back.
-            object dest = dt.IsValueType ?
-                            (object)destination : (object)destination;
+            // For a struct U every SetValue below writes into this box, and the cast at the end
+            // is what carries the changes back.
+            object dest = destination;
 
             foreach (var p in propertyNames)
             {
