@@ -1,14 +1,14 @@
 namespace ECOPES.Model.Extension
 {
     /// <summary>
-    /// Statuses are (code, message) tuples compared by code only; the message part is ignored by
-    /// every check here.
-    /// </summary>
-    /// <summary>
     /// Status codes named in code; the name is the code.
     /// </summary>
     public enum STATUS { M0, E0, F006, F012 }
 
+    /// <summary>
+    /// Statuses are (code, message) tuples compared by code only; the message part is ignored by
+    /// every check here.
+    /// </summary>
     public static class StatusExtension
     {
         public static string ToCode(this STATUS status) => status.ToString();

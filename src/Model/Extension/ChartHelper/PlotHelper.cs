@@ -71,7 +71,7 @@ namespace ECOPES.Model.Extension.ChartHelper
             // side by side in one category.
             System.Array.ForEach(barSerieses, b => model.Series.Add(b));
 
-            // Value axis on the left, so bars run horizontally from it; its range and grid step
+            // Value axis on the left, so the bars stand vertically; its range and grid step
             // come straight from the arguments.
             var barAxis = new LinearAxis
             {
