@@ -43,9 +43,9 @@ namespace ECOPES.Model.Utility
         {
             // Each failed check contributes its own bit, so one call can report several problems
             // at once, e.g. a short password with a space gives Length | Exclusion.
-            return (PasswordError)((PasswordLength(password) ? 0b0000 : PasswordError.Length) |
-                (PasswordComplexity(password) ? 0b0000 : PasswordError.Complexity) |
-                (PasswordExclusion(password) ? 0b0000 : PasswordError.Exclusion));
+            return (PasswordLength(password) ? PasswordError.None : PasswordError.Length) |
+                (PasswordComplexity(password) ? PasswordError.None : PasswordError.Complexity) |
+                (PasswordExclusion(password) ? PasswordError.None : PasswordError.Exclusion);
         }
 
         /// <inheritdoc cref="VerifyPassword(Byte[])"/>
