@@ -27,8 +27,8 @@ namespace ECOPES.Model.Extension.ChartHelper
                 StrokeThickness = 0,
                 StrokeColor = color,
                 FillColor = color,
-                XAxisKey = "skill",
-                YAxisKey = "level"
+                XAxisKey = "level",
+                YAxisKey = "skill"
             };
             barSeries.Items.AddRange(items);
             return barSeries;
@@ -80,7 +80,7 @@ namespace ECOPES.Model.Extension.ChartHelper
                 Maximum = max + 0,
                 MajorStep = step,
                 TickStyle = TickStyle.None,
-                Key = "skill",
+                Key = "level",
                 MajorGridlineStyle = LineStyle.Solid,
                 MajorGridlineColor = OxyColors.Gray,
             };
@@ -91,7 +91,7 @@ namespace ECOPES.Model.Extension.ChartHelper
             {
                 Position = AxisPosition.Bottom,
                 GapWidth = 0.4,
-                Key = "level",
+                Key = "skill",
                 TickStyle = TickStyle.None,
                 IsAxisVisible = false,
                 MajorGridlineStyle = LineStyle.None,
