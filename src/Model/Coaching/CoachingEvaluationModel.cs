@@ -142,7 +142,7 @@ namespace ECOPES.Model.Coaching
         }
         private CoachingEvaluationRecord[] Retrieve(int sessionId)
         {
-            if (data is null) throw new InvalidOperationException("Supply data in `CoachingProgressScoreModel` first!");
+            if (data is null) throw new InvalidOperationException("Supply data in `CoachingEvaluationModel` first!");
             var targetData = data.Where(p => p.sessionId == sessionId).ToArray();
             if (targetData.Length == 0) return Array.Empty<CoachingEvaluationRecord>();
             // Key lookup uses the first row's student ID, so all rows of a session are assumed to
@@ -161,7 +161,7 @@ namespace ECOPES.Model.Coaching
         }
         public CoachingSessionSmallGoalContext[] RetrieveScores(CoachingSessionRecord[] allCoachingSessionRecords)
         {
-            if (data is null) throw new InvalidOperationException("Supply data in `CoachingProgressScoreModel` first!");
+            if (data is null) throw new InvalidOperationException("Supply data in `CoachingEvaluationModel` first!");
             // Only interim and final sessions become chart columns; scores from other session
             // types are dropped by the join.
             var sessionIds = allCoachingSessionRecords.Where(s => s.sessionType is SessionType.INTERIM or SessionType.FINAL).Select(s => s.sessionId).ToHashSet();
@@ -250,7 +250,7 @@ namespace ECOPES.Model.Coaching
         }
         public CoachingSessionSummaryRecord[] RetrieveYearly(IEnumerable<object> coachingSessionSummarys)
         {
-            if (data is null) throw new InvalidOperationException("Supply data in `CoachingProgressScoreModel` first!");
+            if (data is null) throw new InvalidOperationException("Supply data in `CoachingEvaluationModel` first!");
             if (coachingSessionSummarys is null) throw new ArgumentException("`coachingSessionSummarys` must not be null!");
             // Each evaluation is matched to every summary with the same student ID, and the
             // summary is changed in place. With several evaluations per student, which
