@@ -82,7 +82,7 @@ namespace ECOPES.View.Parts
                 parentContext.SetPopMessage(("W472", null), ConfirmTerminate, true, message);
             }
         }
-        private void ConfirmAmend(object a) 
+        private void ConfirmAmend(object _) 
         {
             // The successor goal starts today and records the session that created it.
             CoachingSmallGoalRecord nextSmallGoal = new() 
@@ -115,7 +115,7 @@ namespace ECOPES.View.Parts
             }
             parentContext.SetPop(null, false, 1.1, 1.1);
         }
-        private void ConfirmTerminate(object a) 
+        private void ConfirmTerminate(object _) 
         {
             coachingSessionSmallGoalContext.continuity = Continuity.TERMINATED;
             CoachingSmallGoalModel.UpdatePartially(coachingSessionSmallGoalContext);

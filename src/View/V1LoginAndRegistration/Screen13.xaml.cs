@@ -138,7 +138,7 @@ namespace ECOPES.View.V1LoginAndRegistration {
 			windowBaseContext.panelId = "1";
 		}
 
-		private void NavigateBack(object? a = null) {
+		private void NavigateBack(object? _ = null) {
 			switch (creationType) {
 				case CreationType.SupervisorOne:
 				case CreationType.SupervisorTwo:

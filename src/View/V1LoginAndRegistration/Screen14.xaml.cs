@@ -104,12 +104,12 @@ namespace ECOPES.View.V1LoginAndRegistration
         /// The parameter lets this method serve as an Action&lt;object&gt; popup callback; its
         /// value is ignored.
         /// </summary>
-        private void NavigateBack(object a = null)
+        private void NavigateBack(object _ = null)
         {
             Navigate(new Screen15());
         }
 
-        private void LogOut(object a)
+        private void LogOut(object _)
         {
             Session.Clear();
             Navigate(new Screen11());

@@ -150,7 +150,7 @@ namespace ECOPES.View.V2StudentProfile {
 			Navigate(new Screen15());
 		}
 
-		private void NavigateBack(object? a = null) {
+		private void NavigateBack(object? _ = null) {
 			Navigate(new Screen15());
 		}
 

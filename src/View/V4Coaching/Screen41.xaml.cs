@@ -252,7 +252,7 @@ namespace ECOPES.View.V4Coaching
 			windowBaseContext.SetPopMessageOnDispatcher(status, null, true);
 		}
 
-		private void NavigateBack(object a = null)
+		private void NavigateBack(object _ = null)
 		{
 			Navigate(new Screen22(studentId));
 		}

@@ -328,7 +328,7 @@ namespace ECOPES.View.V4Coaching
             NavigateBack();
         }
 
-        private void NavigateBack(object a = null)
+        private void NavigateBack(object _ = null)
         {
             this.Navigate(new Screen22(this.studentId));
         }

@@ -278,7 +278,7 @@ namespace ECOPES.View.V4Coaching
         /// <summary>
         /// The parameter lets this method serve directly as a message callback.
         /// </summary>
-        private void NavigateBack(object a = null)
+        private void NavigateBack(object _ = null)
         {
             Navigate(new Screen22(studentId));
         }

@@ -119,7 +119,7 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			});
 		}
 
-		private void NavigateBack(object a = null)
+		private void NavigateBack(object _ = null)
 		{
 			Navigate(new Screen15());
 		}
@@ -267,12 +267,12 @@ namespace ECOPES.View.V5ProgrammeEvaluation
 			windowBaseContext.SetPop(new ExportFile(exportContext));
 		}
 
-		private void NavigateBack(object a = null)
+		private void NavigateBack(object _ = null)
 		{
 			Navigate(new Screen51());
 		}
 
-		private void SubmitPage(object a)
+		private void SubmitPage(object _)
 		{
 			var status = programmeEvaluationModelCollation.Save(programmeEvaluationContext, true);
 
