@@ -23,8 +23,8 @@ namespace ECOPES.View.Parts
             // Screen52 window, or the cast throws.
             parentWindow ??= (Screen52)System.Windows.Window.GetWindow(this);
             // The CommandParameter is the row's temporaryId, which DeleteDifficulty expects.
-            int index = (int)((Button)sender).CommandParameter;
-            parentWindow.DeleteDifficulty(index);
+            int temporaryId = (int)((Button)sender).CommandParameter;
+            parentWindow.DeleteDifficulty(temporaryId);
         }
     }
 }

@@ -130,8 +130,8 @@ namespace ECOPES.View.V1LoginAndRegistration {
 			}
 
 			// headingIdentifier must be one of the keys of SUCCESS_CODES, or the lookup throws.
-			var id = SUCCESS_CODES[createAccountRecord.headingIdentifier];
-			windowBaseContext.SetPopMessage((id, null), NavigateBack, true);
+			var successCode = SUCCESS_CODES[createAccountRecord.headingIdentifier];
+			windowBaseContext.SetPopMessage((successCode, null), NavigateBack, true);
 		}
 
 		private void Back_Click(object sender, RoutedEventArgs e) {

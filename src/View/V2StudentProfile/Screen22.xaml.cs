@@ -41,8 +41,8 @@ namespace ECOPES.View.V2StudentProfile {
 		}
 
 		private void NeedsAssessmentRubric_Click(object sender, RoutedEventArgs e) {
-			var assessmentType = (int)(sender as Button).CommandParameter;
-			Navigate(new Screen31(studentId, assessmentType));
+			var areaOfConcernId = (int)(sender as Button).CommandParameter;
+			Navigate(new Screen31(studentId, areaOfConcernId));
 		}
 
 		private void Navigate_Click(object sender, RoutedEventArgs e) {
@@ -60,8 +60,8 @@ namespace ECOPES.View.V2StudentProfile {
 
 			// "32" and "41" open their screens directly and never query sessions; the type
 			// computed above is unused for them.
-			if (selector is string point) {
-				switch (point) {
+			if (selector is string screenId) {
+				switch (screenId) {
 					case "32": Navigate(new Screen32(studentId)); return;
 					case "41": Navigate(new Screen41(studentId)); return;
 				};
@@ -132,13 +132,13 @@ namespace ECOPES.View.V2StudentProfile {
 		private void ViewAttainmentChart_Click(object sender, RoutedEventArgs e) {
 			// The small goals are copied into a new collection so the chart works on its own list
 			// rather than the profile's.
-			var smallGoalRecord = new BothGoalContext {
+			var bothGoalContext = new BothGoalContext {
 				bigGoalContext = studentProfileRecord.bigGoal,
 				smallGoals = new(studentProfileRecord.smallGoals)
 			};
 
-			var attainment = new GoalAttainmentChart(2, smallGoalRecord);
-			windowBaseContext.SetPop(attainment, false, 7, 6);
+			var chart = new GoalAttainmentChart(2, bothGoalContext);
+			windowBaseContext.SetPop(chart, false, 7, 6);
 		}
 
 		private void Export_Click(object sender, RoutedEventArgs e) {

@@ -145,13 +145,13 @@ namespace ECOPES.View.V4Coaching
 
 			var smallGoalCount = goalSettingAndPlanningRecord.bothGoalContext.smallGoals.Count;
 
-			var DataTemplate = SmallGoalInfoCollection.ItemTemplate;
+			var dataTemplate = SmallGoalInfoCollection.ItemTemplate;
 			for (int i = 0; i < smallGoalCount; i++)
 			{
 				var containerPresenter = (ContentPresenter)SmallGoalInfoCollection.ItemContainerGenerator.ContainerFromIndex(i);
 				// The item template is looked up inside each generated container to reach that
 				// goal's own controls.
-				var smallGoalInfo = (SmallGoalInfo)DataTemplate.FindName("SmallGoalInfoControl", containerPresenter);
+				var smallGoalInfo = (SmallGoalInfo)dataTemplate.FindName("SmallGoalInfoControl", containerPresenter);
 
 				bindingExpressionArray.Add(smallGoalInfo.SmallGoal.GetBindingExpression(TextBox.TextProperty));
 				bindingExpressionArray.Add(smallGoalInfo.StartDate.GetBindingExpression(DatePicker.SelectedDateProperty));

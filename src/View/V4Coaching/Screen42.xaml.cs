@@ -155,8 +155,8 @@ namespace ECOPES.View.V4Coaching
             // to the student screen.
             windowBaseContext.SetPopMessage("W433", (_) =>
             {
-                var _status = coachingSessionModelCollation.Submit(coachingSessionContext);
-                windowBaseContext.SetPopMessage(_status.SuccessAs("M434"), NavigateBack);
+                var status = coachingSessionModelCollation.Submit(coachingSessionContext);
+                windowBaseContext.SetPopMessage(status.SuccessAs("M434"), NavigateBack);
             });
         }
 

@@ -237,25 +237,25 @@ namespace ECOPES.View.V4Coaching
                 // ContainerFromIndex returns a container only for items already generated; the
                 // cast and FindName assume every small goal's container exists when Validate runs.
                 var presenter = (ContentPresenter)this.SmallGoalEvaluationCollection.ItemContainerGenerator.ContainerFromIndex(i);
-                var eStmallGoalControl = (GoalEvaluation)template.FindName("SmallGoalEvaluationControl", presenter);
+                var smallGoalEvaluationControl = (GoalEvaluation)template.FindName("SmallGoalEvaluationControl", presenter);
                 // A visible lower border marks a goal shown in evaluation mode, so its progress,
                 // attainment and continue choice are checked; otherwise the goal's own text and
                 // start date are checked instead.
-                if (eStmallGoalControl.LowerBorder.Visibility == Visibility.Visible)
+                if (smallGoalEvaluationControl.LowerBorder.Visibility == Visibility.Visible)
                 {
-                    allBindExpression.Add(eStmallGoalControl.Progress.GetBindingExpression(TextBox.TextProperty));
-                    allBindExpression.Add(eStmallGoalControl.Attainment.GetBindingExpression(Selector.SelectedIndexProperty));
-                    allBindExpression.Add(eStmallGoalControl.ContinueRadioPanel.GetBindingExpression(Common.BooleanProperty));
+                    allBindExpression.Add(smallGoalEvaluationControl.Progress.GetBindingExpression(TextBox.TextProperty));
+                    allBindExpression.Add(smallGoalEvaluationControl.Attainment.GetBindingExpression(Selector.SelectedIndexProperty));
+                    allBindExpression.Add(smallGoalEvaluationControl.ContinueRadioPanel.GetBindingExpression(Common.BooleanProperty));
                 }
                 else
                 {
-                    allBindExpression.Add(eStmallGoalControl.SmallGoal.GetBindingExpression(TextBox.TextProperty));
-                    allBindExpression.Add(eStmallGoalControl.StartDate.GetBindingExpression(Placeholder.ErrorFlagProperty));
+                    allBindExpression.Add(smallGoalEvaluationControl.SmallGoal.GetBindingExpression(TextBox.TextProperty));
+                    allBindExpression.Add(smallGoalEvaluationControl.StartDate.GetBindingExpression(Placeholder.ErrorFlagProperty));
                 }
             }
 
             var allSuccess = true;
-            FrameworkElement fristFailControl = null;
+            FrameworkElement firstFailControl = null;
             // Every expression is pushed and checked, not just up to the first failure, so all
             // invalid fields show their errors at once; only the first failing one is scrolled
             // into view.
@@ -264,12 +264,12 @@ namespace ECOPES.View.V4Coaching
                 var bindExpr = allBindExpression[i];
                 bindExpr.UpdateSource();
                 allSuccess &= !bindExpr.HasValidationError;
-                if(fristFailControl == null && bindExpr.HasValidationError)
+                if(firstFailControl == null && bindExpr.HasValidationError)
                 {
-                    fristFailControl = bindExpr.Target as FrameworkElement;
+                    firstFailControl = bindExpr.Target as FrameworkElement;
                 }
             }
-            fristFailControl?.BringIntoView();
+            firstFailControl?.BringIntoView();
             // Only the first small goal's minStartDate is read; an empty smallGoals list has none
             // and fails the goal check below with E447.
             var nextSessionDate = (this.coachingSessionContext.bothGoalContext.smallGoals.FirstOrDefault() as CoachingSessionSmallGoalContext)?.minStartDate ?? DateTime.MaxValue;

@@ -314,8 +314,8 @@ namespace ECOPES.View.V4Coaching
         private void ViewAttainmentChart_Click(object sender, RoutedEventArgs e)
         {
             // CommandParameter must be an int in XAML; a string would fail this cast.
-            var step = (int)((Button)sender).CommandParameter;
-            var control = new GoalAttainmentChart(step, this.coachingSessionContext.bothGoalContext);
+            var isBigGoalOnly = (int)((Button)sender).CommandParameter;
+            var control = new GoalAttainmentChart(isBigGoalOnly, this.coachingSessionContext.bothGoalContext);
             windowBaseContext.SetPop(control, false, 7, 6);
         }
 
