@@ -282,7 +282,7 @@ namespace ECOPES.View.V4Coaching
             {
                 Owner = this,
                 panelId = targetName
-            }.ShowInCenter(RenderSize, 0.6666666666666666) as Screen45;
+            }.ShowInCenter(RenderSize, 2.0 / 3.0) as Screen45;
         }
 
         private void ShowToolbox_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -293,7 +293,7 @@ namespace ECOPES.View.V4Coaching
             {
                 Owner = this,
                 DataContext = coachingSessionContext.toolCategoryDetailRecords
-            }.ShowInCenter(RenderSize, 0.7777777777777778) as Screen48;
+            }.ShowInCenter(RenderSize, 7.0 / 9.0) as Screen48;
             // The toolbox follows later language changes through this binding, in addition to
             // ReplaceLanguageForScreen.
             toolboxWindow.SetBinding(Common.LanguageCodeProperty, new Binding(nameof(windowBaseContext.languageCode)) { Source = windowBaseContext });

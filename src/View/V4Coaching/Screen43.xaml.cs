@@ -370,9 +370,9 @@ namespace ECOPES.View.V4Coaching
         private void ShowToolbox_Click(object sender, RoutedEventArgs e)
         {
             toolboxWindow?.Close();
-            // The toolbox opens at 0.7777777777777778 of this window's size, and its language code
+            // The toolbox opens at 7/9 of this window's size, and its language code
             // is bound to this window's so it follows language switches.
-            toolboxWindow = (new Screen48 { Owner = this, DataContext = this.coachingSessionContext.toolCategoryDetailRecords }).ShowInCenter(this.RenderSize, 0.7777777777777778) as Screen48;
+            toolboxWindow = (new Screen48 { Owner = this, DataContext = this.coachingSessionContext.toolCategoryDetailRecords }).ShowInCenter(this.RenderSize, 7.0 / 9.0) as Screen48;
             toolboxWindow.SetBinding(Common.LanguageCodeProperty, new Binding(nameof(this.windowBaseContext.languageCode)) { Source = this.windowBaseContext });
         }
 
