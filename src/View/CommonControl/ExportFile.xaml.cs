@@ -171,7 +171,7 @@ namespace ECOPES.View.CommonControl
 
         private (string, string) GenerateExporting(string password)
         {
-            // With no preparation step set, the export counts as successful.
+            // With no preparation step set, the preparation counts as successful.
             var preparationStatus = exportContext.preparation?.Invoke(exportContext) ??
                 StatusExtension.SUCCESS;
             if (!preparationStatus.IsSuccess()) return preparationStatus;

@@ -18,8 +18,8 @@ namespace ECOPES.View.CommonControl
 
         private int screenId;
         /// <summary>
-        /// The module is the screen id without its last digit. For example, screen 221 gives module
-        /// 22, which loads S22.&lt;language&gt;.xaml.
+        /// The module is the screen id without its last digit. For example, screen 22 gives module
+        /// 2, which loads S2.&lt;language&gt;.xaml.
         /// </summary>
         private int moduleId => screenId / 10;
 
@@ -117,7 +117,7 @@ namespace ECOPES.View.CommonControl
             };
 
         /// <summary>
-        /// because ReplaceLanguageForScreen called inside the class, so we need to make publlic access to reload popup according value.
+        /// ReplaceLanguageForScreen is protected, so this public wrapper lets a screen relabel the child windows it owns.
         /// </summary>
         public void ReplaceLanguageForScreenPublic() { ReplaceLanguageForScreen(); }
     }

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace ECOPES.View.Parts
 {
     /// <summary>
-    /// ReviewStudent.xaml 的 상호 작용 논리
+    /// ReviewStudent.xaml 的互動邏輯
     /// </summary>
     public partial class ReviewStudent : UserControl
     {

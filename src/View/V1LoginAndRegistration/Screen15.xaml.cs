@@ -75,8 +75,8 @@ namespace ECOPES.View.V1LoginAndRegistration
         }
 
         /// <summary>
-        /// Any code other than "F0" counts as success. The message is posted through the dispatcher
-        /// because this may be called from outside the UI thread.
+        /// Any code other than "F0" goes through SuccessAs with M132. The message is posted through
+        /// the dispatcher because this may be called from outside the UI thread.
         /// </summary>
         protected void ShowReportStatus((string code, string value) status)
         {

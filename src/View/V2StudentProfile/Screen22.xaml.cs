@@ -155,8 +155,8 @@ namespace ECOPES.View.V2StudentProfile {
 		}
 
 		private void ShowReportStatus((string, string) status) {
-			// "F0" becomes error E210 with its detail kept; every other result is reported as
-			// success M209.
+			// "F0" becomes error E210 with its detail kept; every other result goes through
+			// SuccessAs with M209.
 			status = status.Item1 == "F0" ? ("E210", status.Item2) : status.SuccessAs("M209");
 			// Dispatcher variant because the export may finish off the UI thread.
 			windowBaseContext.SetPopMessageOnDispatcher(status, null, true);

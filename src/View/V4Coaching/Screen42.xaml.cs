@@ -45,7 +45,7 @@ namespace ECOPES.View.V4Coaching
 
             InitializeComponent();
 
-            // The OneWay ErrorFlag binding does not validate on its own, so pushing it once after
+            // The explicit ErrorFlag binding does not validate on its own, so pushing it once after
             // InitializeComponent shows the date error state as soon as the screen opens.
             SessionDate.GetBindingExpression(Placeholder.ErrorFlagProperty).UpdateSource();
         }
@@ -91,7 +91,7 @@ namespace ECOPES.View.V4Coaching
 
         private void SessionDate_SourceUpdated(object sender, DataTransferEventArgs e)
         {
-            // A OneWay binding with ValidatesOnDataErrors only re-checks when pushed explicitly,
+            // The explicit ErrorFlag binding only re-checks when pushed,
             // so the flag is refreshed here before deciding whether to persist; an invalid date is
             // kept on screen but never saved.
             var bindingExpression = SessionDate.GetBindingExpression(Placeholder.ErrorFlagProperty);

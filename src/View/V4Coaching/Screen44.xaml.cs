@@ -255,7 +255,7 @@ namespace ECOPES.View.V4Coaching
                 dataType = typeof(EvaluationSessionRecord),
                 finalAction = ShowReportStatus
             };
-            // The export dialog is shown without the option given as false, sized 3 by 3.
+            // The export dialog opens in the pop layer, not the top layer, sized 3 by 3.
             windowBaseContext.SetPop(new ExportFile(exportContext), false, 3, 3);
         }
 
