@@ -69,7 +69,7 @@ namespace ECOPES.View.Parts
 
             BindingExpression bindingExpression = SelectionContainer.GetBindingExpression(Placeholder.ErrorFlagProperty);
             bindingExpression.UpdateSource();
-            return bindingExpression.HasError ? false : true;
+            return !bindingExpression.HasError;
         }
     }
 }
