@@ -78,11 +78,11 @@ namespace ECOPES.View.V1LoginAndRegistration {
 		}
 
 		private void Complete_Click(object sender, RoutedEventArgs e) {
-			var id = CompleteButton.CommandParameter.ToString()!;
+			var panelId = CompleteButton.CommandParameter.ToString()!;
 			// The app shuts down after the completion message, so the next start reloads the
 			// stored keys.
 			windowBaseContext.SetPopMessage(("M105", null), WindowBaseContext.ShutdownAction, true);
-			windowBaseContext.panelId = id;
+			windowBaseContext.panelId = panelId;
 		}
 
 		private static CreationType GetParameter(object button) {
