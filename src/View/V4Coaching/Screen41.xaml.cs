@@ -56,13 +56,11 @@ namespace ECOPES.View.V4Coaching
 
 		private void AddSmallGoal_Click(object sender, RoutedEventArgs e)
 		{
-			bool passed = goalSettingAndPlanningRecord.bothGoalContext.AddSmallGoal(null);
-			if(!passed)
+			if(!goalSettingAndPlanningRecord.bothGoalContext.AddSmallGoal(null))
 			{
 				windowBaseContext.status = ("E406", null);
 				return;
 			}
-			return;
 		}
 
 		private void Save_Click(object sender, RoutedEventArgs e)
