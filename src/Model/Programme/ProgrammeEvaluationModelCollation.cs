@@ -49,12 +49,12 @@ namespace ECOPES.Model.Programme {
             this.schoolYear = ProgrammeEvaluationModel.GetSchoolYear(id);
             // Session keys pair USER_ID with the offset plus ID. For ID 42 the evaluation key sits
             // at (1000, 1000042) and the difficulty key at (1000, 2000042).
-            var sessionKey = (USER_ID, 1000000 + id);
+            var sessionKey = (USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE + id);
             // The session entry is replaced by the 32-byte result, so later lookups see the
             // shortened key.
             Session.userKeys[sessionKey].Shorten(out evaluationKey, 32);
             Session.userKeys[sessionKey] = evaluationKey;
-            sessionKey = (USER_ID, 2000000 + id);
+            sessionKey = (USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE + id);
             Session.userKeys[sessionKey].Shorten(out difficultyKey, 32);
             Session.userKeys[sessionKey] = difficultyKey;
         }
@@ -233,14 +233,14 @@ namespace ECOPES.Model.Programme {
             programmeEvaluationContext.UpdateSequence(programmeEvaluation.sequence, id);
             if (pendingEvaluationKey != null) {
                 evaluationKey = pendingEvaluationKey;
-                Session.userKeys[(USER_ID, 1000000 + id)] = pendingEvaluationKey;
+                Session.userKeys[(USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE + id)] = pendingEvaluationKey;
             }
             if (pendingDifficultyKey != null) {
                 difficultyKey = pendingDifficultyKey;
-                Session.userKeys[(USER_ID, 2000000 + id)] = pendingDifficultyKey;
+                Session.userKeys[(USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE + id)] = pendingDifficultyKey;
             }
             if (pendingStudentKeys != null && pendingStudentKeys.Count > 0) {
-                var sequence = 1000000 + id;
+                var sequence = ProgrammeStudent.KEY_SEQUENCE_BASE + id;
                 foreach (var i in pendingStudentKeys.Keys) {
                     // Only newly generated student keys are added. Reused keys are already in the
                     // session.
@@ -266,9 +266,9 @@ namespace ECOPES.Model.Programme {
                 ProgrammeEvaluationModel.UpsertDeleteCommand(programmeEvaluationDeleted),
                 ProgrammeDifficultyModel.DeleteCommand(id),
                 ProgrammeStudentModel.DeleteCommand(id),
-                UserRecoveryModel.DeleteCommand(USER_ID, 1000000 + id),
-                UserRecoveryModel.DeleteCommand(USER_ID, 2000000 + id),
-                StudentRecoveryModel.DeleteBySequenceCommand(1000000 + id)
+                UserRecoveryModel.DeleteCommand(USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE + id),
+                UserRecoveryModel.DeleteCommand(USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE + id),
+                StudentRecoveryModel.DeleteBySequenceCommand(ProgrammeStudent.KEY_SEQUENCE_BASE + id)
             });
             var status = agent.Execute(readOnly: false);
             if (!status.IsSuccess()) {
@@ -309,9 +309,9 @@ namespace ECOPES.Model.Programme {
             // Offsets 1000000 and 2000000 separate the evaluation key from the difficulty key
             // under the one USER_ID. They must match the session keys used in the constructor,
             // Save and Delete.
-            userRecoveryModel.GenerateUserKeyRecoverys(USER_ID, 1000000,
+            userRecoveryModel.GenerateUserKeyRecoverys(USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE,
                 pendingEvaluationKey, supervisors);
-            userRecoveryModel.GenerateUserKeyRecoverys(USER_ID, 2000000,
+            userRecoveryModel.GenerateUserKeyRecoverys(USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE,
                 pendingDifficultyKey, supervisors);
             return userRecoveryModel.data;
         }
@@ -342,7 +342,7 @@ namespace ECOPES.Model.Programme {
             }
             // Student keys are filed under (studentId, 1000000 + evaluation ID), the same offset
             // Save and Delete use. For evaluation 7 that is 1000007.
-            var sequence = 1000000 + programmeEvaluationId;
+            var sequence = ProgrammeStudent.KEY_SEQUENCE_BASE + programmeEvaluationId;
             allStudentKeys= new Dictionary<int, byte[]>(reviewStudentRecords.Length);
             pendingStudentKeys = new Dictionary<int, byte[]>(reviewStudentRecords.Length);
             var studentRecoveryModel = new StudentRecoveryModel {
@@ -360,7 +360,7 @@ namespace ECOPES.Model.Programme {
                     allStudentKeys[studentId] = studentKey;
                     pendingStudentKeys[studentId] = studentKey;
                     studentRecoveryModel.PrepareStudentKeyRecoverys(studentId,
-                        1000000,
+                        ProgrammeStudent.KEY_SEQUENCE_BASE,
                         USER_ID, studentKey);
                 } else { // was being evaluated, given its key in session
                     allStudentKeys[studentId] = Session.studentKeys[studentKeySessionKey];
@@ -377,8 +377,8 @@ namespace ECOPES.Model.Programme {
         /// <param name="id">ID of programme evaluation which was committed.</param>
         private static void ClearSessionSecrets(int id) {
             foreach (var sessionKey in new[] {
-                (USER_ID, 1000000 + id),
-                (USER_ID, 2000000 + id)
+                (USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE + id),
+                (USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE + id)
             }) {
                 var pendingKey = Session.userKeys[sessionKey];
                 // The bytes are zeroed before removal, so other holders of the same array
@@ -386,7 +386,7 @@ namespace ECOPES.Model.Programme {
                 Array.Clear(pendingKey, 0, pendingKey.Length);
                 Session.userKeys.Remove(sessionKey);
             }
-            var sequence = 1000000 + id;
+            var sequence = ProgrammeStudent.KEY_SEQUENCE_BASE + id;
             // ToArray snapshots the matching keys, so entries can be removed from the dictionary
             // inside the loop.
             foreach (var sessionKey in Session.studentKeys.Keys.Where(k => k.Item2 == sequence).ToArray()) {

@@ -134,7 +134,7 @@ namespace ECOPES.Model.Programme
             int programmeEvaluationId = data.Select((s) => s.programmeEvaluationId).Distinct().Single();
             // Keys are looked up by studentId with a sequence of 1000000 plus the evaluation id,
             // so evaluation 7 uses sequence 1000007.
-            int keySequence = 1000000 + programmeEvaluationId;
+            int keySequence = ProgrammeStudent.KEY_SEQUENCE_BASE + programmeEvaluationId;
             PrepareExactKeys(keySequence);
 
             var programmeStudentRecords = new ConcurrentBag<ProgrammeStudentRecord>();
