@@ -41,7 +41,7 @@ namespace ECOPES.Model.Rubric
         {
             // Each area of concern gets its own key slot, separate from the slot used when no area
             // is given: area 3 uses slot 13, and an area of 0 or below uses slot 10.
-            get => areaOfConcernId > 0 ? 10 + areaOfConcernId : 10;
+            get => areaOfConcernId > 0 ? StudentRubricQuestion.KEY_SEQUENCE_BASE + areaOfConcernId : StudentRubric.KEY_SEQUENCE;
         }
 
         public StudentRubricModelCollation(int studentId, int areaOfConcernId)

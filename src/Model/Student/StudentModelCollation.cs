@@ -57,7 +57,7 @@ namespace ECOPES.Model.Student
             var taskTwo = Task.Run(() => studentRecoverys = new StudentRecoveryModel 
                 {allPublicKeys = Session.allPublicKeys}
                 .PrepareStudentKeyRecoverys(
-                id, 1, 
+                id, StudentDetail.KEY_SEQUENCE, 
                 coachId, studentKey
             ));
 
@@ -70,7 +70,7 @@ namespace ECOPES.Model.Student
             new RepositoryAgent(
             [
                 StudentDetailModel.UpsertCommand(studentDetail!),
-                StudentRecoveryModel.DeleteCommandBeforeUpsert(studentDetail!.id, 1),
+                StudentRecoveryModel.DeleteCommandBeforeUpsert(studentDetail!.id, StudentDetail.KEY_SEQUENCE),
                 StudentRecoveryModel.UpsertCommand(studentRecoverys!, studentDetail),
             ]).Execute(false);
 
@@ -79,7 +79,7 @@ namespace ECOPES.Model.Student
             int studentId = studentDetail!.id;
             // The new key replaces any old one in the session only after the commit, so a failed
             // save keeps the previous key usable.
-            Session.studentKeys[(studentId, KEY_SEQUENCE: 1)] = studentKey;
+            Session.studentKeys[(studentId, StudentDetail.KEY_SEQUENCE)] = studentKey;
             Session.studentBriefs[studentId] = studentDetailModel.GetStudentBrief(createStudentRecord);
 
             return status;

@@ -153,7 +153,7 @@ public class UserModelCollation {
     // Exactly two supervisor slots are filled here, matching the two rows of pendingKeys. Column 1
     // of each row feeds verification, column 0 the recovery at sequence 1 and column 2 the
     // recovery at sequence 11.
-    for (int index = 0; index < 2; ++index) {
+    for (int index = 0; index < SupervisorModel.SUPERVISOR_COUNT; ++index) {
       // user verification and recovery of supervisors
       int id = SupervisorModel.SUPERVISOR_ID[index];
       UserBundle? pendingCreation = SupervisorModel.WithSupervisorId(pendingSupervisors[index]!, id);
@@ -166,8 +166,8 @@ public class UserModelCollation {
       // The supervisor's own id is passed as a padding slot to both recovery calls, and both calls
       // share this one set.
       HashSet<int> paddingSlots = [id];
-      userRecoveryModel.GenerateUserKeyRecoverys(id, 1, pendingKeys[index, 0]!, paddingSlots);
-      userRecoveryModel.GenerateUserKeyRecoverys(id, 11, pendingKeys[index, 2]!, paddingSlots);
+      userRecoveryModel.GenerateUserKeyRecoverys(id, User.KEY_SEQUENCE, pendingKeys[index, 0]!, paddingSlots);
+      userRecoveryModel.GenerateUserKeyRecoverys(id, UserDetail.KEY_SEQUENCE, pendingKeys[index, 2]!, paddingSlots);
       pendingCreation.userRecoverys!.AddRange(userRecoveryModel.data);
     }
     

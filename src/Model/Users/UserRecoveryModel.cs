@@ -176,7 +176,7 @@ namespace ECOPES.Model.Users
             // A null or 0 userId falls back to the supervisorId of the first loaded row. Single
             // throws unless exactly one sequence-1 row exists for that user.
             var realUserId = userId.HasValue && userId != 0 ? userId.Value : queryable.First().supervisorId;
-            var userRecovery = queryable.Where(r => r.sequence == 1 && r.userId == realUserId).Single();
+            var userRecovery = queryable.Where(r => r.sequence == KEY_SEQUENCE_PRIVATE_KEY && r.userId == realUserId).Single();
             try
             {
                 userRecovery.DecryptProperty(default, masterKey, out privateEncryptionKey);
@@ -197,7 +197,7 @@ namespace ECOPES.Model.Users
         {
             // Drops the self-owned sequence-1 rows, which are the master-key copies of the private
             // encryption key.
-            _data.RemoveAll(r => r.sequence == 1 && r.userId == r.supervisorId);
+            _data.RemoveAll(r => r.sequence == KEY_SEQUENCE_PRIVATE_KEY && r.userId == r.supervisorId);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace ECOPES.Model.Users
 
                 // Sequence-1 keys are the private-key copies. They are wiped at once and never
                 // kept in userKeys. All other sequences are kept by (userId, sequence).
-                if (userRecovery.sequence == 1)
+                if (userRecovery.sequence == KEY_SEQUENCE_PRIVATE_KEY)
                     Array.Clear(key, 0, key.Length);
                 else
                     userKeys.Add((userRecovery.userId, userRecovery.sequence), key);
@@ -241,7 +241,7 @@ namespace ECOPES.Model.Users
         {
             // Sequence 2 is the verification (HMAC) key. It is removed after reading, so a second
             // call for the same user throws KeyNotFoundException.
-            var pair = (userId, 2);
+            var pair = (userId, UserVerification.KEY_SEQUENCE_HMAC);
             HMACkey = userKeys[pair];
             userKeys.Remove(pair);
         }
