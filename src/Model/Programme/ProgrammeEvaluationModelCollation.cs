@@ -52,10 +52,10 @@ namespace ECOPES.Model.Programme {
             var sessionKey = (USER_ID, ProgrammeEvaluation.KEY_SEQUENCE_BASE + id);
             // The session entry is replaced by the 32-byte result, so later lookups see the
             // shortened key.
-            Session.userKeys[sessionKey].Shorten(out evaluationKey, 32);
+            Session.userKeys[sessionKey].Shorten(out evaluationKey, EncryptionEngine.AES_KEY_SIZE);
             Session.userKeys[sessionKey] = evaluationKey;
             sessionKey = (USER_ID, ProgrammeDifficulty.KEY_SEQUENCE_BASE + id);
-            Session.userKeys[sessionKey].Shorten(out difficultyKey, 32);
+            Session.userKeys[sessionKey].Shorten(out difficultyKey, EncryptionEngine.AES_KEY_SIZE);
             Session.userKeys[sessionKey] = difficultyKey;
         }
 
@@ -300,8 +300,8 @@ namespace ECOPES.Model.Programme {
                 pendingDifficultyKey = null;
                 return null;
             }
-            EncryptionEngine.GenerateRandomBytes(32, out pendingEvaluationKey);
-            EncryptionEngine.GenerateRandomBytes(32, out pendingDifficultyKey);
+            EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out pendingEvaluationKey);
+            EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out pendingDifficultyKey);
             var supervisors = new HashSet<int> { USER_ID };
             var userRecoveryModel = new UserRecoveryModel {
                 allPublicKeys = Session.allPublicKeys
@@ -355,7 +355,7 @@ namespace ECOPES.Model.Programme {
                 // record tied to this evaluation reuses the key already in the session, and that
                 // session entry must exist.
                 if (rs.programmeEvaluationId == default) { // was last year's student, generate anew
-                    EncryptionEngine.GenerateRandomBytes(32,
+                    EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE,
                                                          out var studentKey);
                     allStudentKeys[studentId] = studentKey;
                     pendingStudentKeys[studentId] = studentKey;

@@ -356,7 +356,7 @@ namespace ECOPES.Model.Rubric
             if (displayIndex != 1) throw new ArgumentException($"Student key is not generated from the first question!");
             // This is a 32-byte random key. Recovery records are prepared from every known public
             // key so that the key can be restored for this student and slot.
-            EncryptionEngine.GenerateRandomBytes(32, out pendingStudentKey!);
+            EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out pendingStudentKey!);
             StudentRecoveryModel studentRecoveryModel = new() { allPublicKeys = Session.allPublicKeys };
             var studentRecoverys = studentRecoveryModel.PrepareStudentKeyRecoverys(studentId, SEQUENCE, userId, pendingStudentKey);
             return studentRecoverys;

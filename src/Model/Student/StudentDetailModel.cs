@@ -373,7 +373,7 @@ namespace ECOPES.Model.Student
             {
                 var key = (student.id, KEY_SEQUENCE);
                 var studentKey = Session.studentKeys[key];
-                studentKey.Shorten(out var exactKey, 32);
+                studentKey.Shorten(out var exactKey, EncryptionEngine.AES_KEY_SIZE);
                 Session.studentKeys[key] = exactKey;
             }
         }
