@@ -76,9 +76,9 @@ namespace ECOPES.Model.Users
             var dict = RetrieveBriefs();
             if (dict == null) return null;
             // The caller's own brief moves to key 0. A missing selfId throws KeyNotFoundException.
-            var demo = dict[selfId];
+            var selfBrief = dict[selfId];
             dict.Remove(selfId);
-            dict[0] = demo;
+            dict[0] = selfBrief;
             return dict;
         }
 

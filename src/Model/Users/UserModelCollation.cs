@@ -163,11 +163,11 @@ public class UserModelCollation {
       pendingCreation.userVerifications!.AddRange(userVerifications);
 
       UserRecoveryModel userRecoveryModel = new() { allPublicKeys = allPublicKeys! };
-      // The supervisor's own id is passed as a padding slot to both recovery calls, and both calls
+      // The supervisor's own id is excluded from both recovery calls, and both calls
       // share this one set.
-      HashSet<int> paddingSlots = [id];
-      userRecoveryModel.GenerateUserKeyRecoverys(id, User.KEY_SEQUENCE, pendingKeys[index, 0]!, paddingSlots);
-      userRecoveryModel.GenerateUserKeyRecoverys(id, UserDetail.KEY_SEQUENCE, pendingKeys[index, 2]!, paddingSlots);
+      HashSet<int> excludedIds = [id];
+      userRecoveryModel.GenerateUserKeyRecoverys(id, User.KEY_SEQUENCE, pendingKeys[index, 0]!, excludedIds);
+      userRecoveryModel.GenerateUserKeyRecoverys(id, UserDetail.KEY_SEQUENCE, pendingKeys[index, 2]!, excludedIds);
       pendingCreation.userRecoverys!.AddRange(userRecoveryModel.data);
     }
     
@@ -311,7 +311,7 @@ public class UserModelCollation {
       UserVerificationModel? userVerificationModel,
       UserDetailModel? userDetailModel,
       StudentRecoveryModel? studentRecoveryModel,
-      StudentDetailModel? studentDetailModel) = RetrieveUserAndStudentInfomation(userModel.datum.id, out status);
+      StudentDetailModel? studentDetailModel) = RetrieveUserAndStudentInformation(userModel.datum.id, out status);
       if (!status.IsSuccess()) {
         return status;
       }
@@ -342,7 +342,7 @@ public class UserModelCollation {
 
   private static (UserRecoveryModel?, UserVerificationModel?, UserDetailModel?,
     StudentRecoveryModel?, StudentDetailModel?)
-    RetrieveUserAndStudentInfomation(int id, out (string, string?) status) {
+    RetrieveUserAndStudentInformation(int id, out (string, string?) status) {
     // The result-set indexes 0 to 4 below depend on this command order.
     RepositoryAgent repositoryAgent = new([
       UserRecoveryModel.SelectCommand(id, onlyOne: false),
@@ -398,7 +398,7 @@ public class UserModelCollation {
     // An empty search lists every coach, including coaches with no students, whose student list is
     // then null. Ids up to 1000 are left out as non-coach accounts.
     if (searchText == "") {
-      CoachAndStudentsRecord[] cack = Session.userBriefs!.Values.AsParallel()
+      CoachAndStudentsRecord[] allCoachAndStudentsRecords = Session.userBriefs!.Values.AsParallel()
         .Where(coach => coach.id > 1000)
         .GroupJoin(Session.studentBriefs!.Values.AsParallel(),
           coach => coach.id, student => student.coachId, 
@@ -415,7 +415,7 @@ public class UserModelCollation {
             : null
         })
         .ToArray();
-      return cack;
+      return allCoachAndStudentsRecords;
     }
 
     var result = Session.studentBriefs!.Values.AsParallel()

@@ -30,7 +30,7 @@ internal class UserModelDisposable : IDisposable
 	private const int KEY_SIZE = 32, HMAC_SIZE = RSA_LENGTH_BASE >> 5,
 	RSA_LENGTH_BASE = 4096, RSA_LENGTH_STEP = 64, RSA_LENGTH_COACH = RSA_LENGTH_BASE + 5 * RSA_LENGTH_STEP,
 	PRIVATE_KEY_SEQUENCE = 1, VERIFICATION_SEQUENCE = PRIVATE_KEY_SEQUENCE + 1, USER_DETAIL_SEQUENCE = PRIVATE_KEY_SEQUENCE + 10,
-	PROGEAMME_KEY_SEQUENCE_BASE = 1_000_000;
+	PROGRAMME_KEY_SEQUENCE_BASE = 1_000_000;
 
 	internal async Task<UserBundle> PrepareSupervisor(UserDetailRecord userDetailRecord, CreationType creationType, byte[] password)
 	{
@@ -43,8 +43,8 @@ internal class UserModelDisposable : IDisposable
 
 		// Two hashes of the same password run in parallel: one (false) is stored for login checks,
 		// the other (true) becomes the master key that wraps every recovery record.
-		Task taskOne = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, false, out passwordHash));
-		Task taskThree = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, true, out secret_masterKey));
+		Task passwordHashTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, false, out passwordHash));
+		Task masterKeyTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, true, out secret_masterKey));
 
 		EncryptionEngine.GenerateRsaKeyPair(out var rsaPublicKey, out secret_rsaPrivateKey, RSA_LENGTH_BASE + (RSA_LENGTH_STEP * supervisorIndex));
 		EncryptionEngine.GenerateRandomBytes(KEY_SIZE, out secret_privateEncryptionKey);
@@ -57,7 +57,7 @@ internal class UserModelDisposable : IDisposable
 
 		// The master key is needed from here on to build the recovery records, so this wait cannot
 		// move below them.
-		await taskThree;
+		await masterKeyTask;
 
 		var userRecoveryModel = new UserRecoveryModel() { allPublicKeys = ObtainPublicKeysForSelf(rsaPublicKey) };
 		userRecoveryModel.GenerateUserKeyRecoverys(0, PRIVATE_KEY_SEQUENCE, secret_privateEncryptionKey, UserRecoveryModel.NO_ONE, secret_masterKey);
@@ -66,7 +66,7 @@ internal class UserModelDisposable : IDisposable
 
 		// The stored hash is only needed by SupplementDatum, so the wait is held back until just
 		// before it.
-		await taskOne;
+		await passwordHashTask;
 
 		userModel.SupplementDatum(passwordHash, rsaPublicKey);
 
@@ -84,8 +84,8 @@ internal class UserModelDisposable : IDisposable
 		byte[] passwordHash = null;
 		var userModel = UserModel.CreateNew(userDetailRecord.username, Role.COACH);
 
-		Task taskOne = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, false, out passwordHash));
-		Task taskThree = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, true, out secret_masterKey));
+		Task passwordHashTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, false, out passwordHash));
+		Task masterKeyTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(password, true, out secret_masterKey));
 
 		EncryptionEngine.GenerateRsaKeyPair(out var rsaPublicKey, out secret_rsaPrivateKey, RSA_LENGTH_COACH);
 		EncryptionEngine.GenerateRandomBytes(KEY_SIZE, out secret_privateEncryptionKey);
@@ -99,7 +99,7 @@ internal class UserModelDisposable : IDisposable
 		var userVerifications = new UserVerificationModel(0) { allPublicKeys = allPublicKeys }.Generate(secret_HMACkey);
 		var userDetail = new UserDetailModel().GenerateSingle(userDetailRecord, secret_userDetailKey);
 
-		await taskThree;
+		await masterKeyTask;
 
 		var userRecoveryModel = new UserRecoveryModel() { allPublicKeys = allPublicKeys };
 		userRecoveryModel.GenerateUserKeyRecoverys(0, PRIVATE_KEY_SEQUENCE, secret_privateEncryptionKey, UserRecoveryModel.NO_ONE, secret_masterKey);
@@ -108,7 +108,7 @@ internal class UserModelDisposable : IDisposable
 		// its recipient set.
 		userRecoveryModel.GenerateUserKeyRecoverys(0, USER_DETAIL_SEQUENCE, secret_userDetailKey, null, secret_masterKey);
 
-		await taskOne;
+		await passwordHashTask;
 
 		userModel.SupplementDatum(passwordHash, rsaPublicKey);
 
@@ -128,13 +128,13 @@ internal class UserModelDisposable : IDisposable
 
 	internal async Task<bool> VerifyPassword(UserModel userModel, bool forSelf, byte[] password)
 	{
-		Task<bool> taskOne = Task.Run(() => userModel.VerifyPassword(password));
+		Task<bool> verificationTask = Task.Run(() => userModel.VerifyPassword(password));
 		// The master key is derived even when the password turns out wrong, so both tasks always
 		// finish before returning.
-		Task taskTwo = Task.Run(() => userModel.GeneratePasswordHash(password, true, out secret_operatorMasterKey));
+		Task masterKeyTask = Task.Run(() => userModel.GeneratePasswordHash(password, true, out secret_operatorMasterKey));
 
-		bool isValid = await taskOne;
-		await taskTwo;
+		bool isValid = await verificationTask;
+		await masterKeyTask;
 
 		if (!isValid) return false;
 
@@ -197,11 +197,11 @@ internal class UserModelDisposable : IDisposable
 
 		userVerificationModel.allPublicKeys = allPublicKeys;
 
-		var boolResult = userVerificationModel.Verify(secret_HMACkey);
+		var verificationResult = userVerificationModel.Verify(secret_HMACkey);
 
 		// A null result means no verification rows were found; false means they do not match the
 		// current public keys.
-		if (boolResult != true) return ("F011", boolResult == null ? "Verification information cannot be found." : "Public key mismatch.");
+		if (verificationResult != true) return ("F011", verificationResult == null ? "Verification information cannot be found." : "Public key mismatch.");
 
 		// Keys are published to the session before the briefs are decrypted, because
 		// RetrieveBriefs relies on them. On failure Session.Clear undoes this.
@@ -231,11 +231,11 @@ internal class UserModelDisposable : IDisposable
 		// id is assigned later in PreparePasswordResetFinalize.
 		var userModel = UserModel.CreateNew(null, isSupervisor ? Role.SUPERVISOR : Role.COACH);
 
-		Task taskOne = Task.Run(() => userModel.GeneratePasswordHashAndSalt(newPassword, false, out passwordHash));
-		Task taskTwo = Task.Run(() => userModel.GeneratePasswordHashAndSalt(newPassword, true, out secret_masterKey));
+		Task passwordHashTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(newPassword, false, out passwordHash));
+		Task masterKeyTask = Task.Run(() => userModel.GeneratePasswordHashAndSalt(newPassword, true, out secret_masterKey));
 
-		await taskOne;
-		await taskTwo;
+		await passwordHashTask;
+		await masterKeyTask;
 
 		userModel.datum.passwordHash = passwordHash;
 		this.userModel = userModel;
@@ -337,7 +337,7 @@ internal class UserModelDisposable : IDisposable
 
 			// A coach keeps only their own user keys and the keys of students assigned to them.
 			// Sequences at or above 1,000,000 are programme keys and are left out.
-			studentKeys = Session.studentKeys.Where(p => studentIds.Contains(p.Key.id) && p.Key.sequence < PROGEAMME_KEY_SEQUENCE_BASE).ToDictionary(p => p.Key, p => p.Value);
+			studentKeys = Session.studentKeys.Where(p => studentIds.Contains(p.Key.id) && p.Key.sequence < PROGRAMME_KEY_SEQUENCE_BASE).ToDictionary(p => p.Key, p => p.Value);
 		}
 
 
