@@ -51,10 +51,10 @@ namespace ECOPES.Model.Student
             StudentDetail? studentDetail = default;
             StudentRecovery[]? studentRecoverys = default;
 
-            var taskOne = Task.Run(() => 
+            var detailTask = Task.Run(() => 
             studentDetail = studentDetailModel.Prepare(createStudentRecord, studentKey));
 
-            var taskTwo = Task.Run(() => studentRecoverys = new StudentRecoveryModel 
+            var recoveryTask = Task.Run(() => studentRecoverys = new StudentRecoveryModel 
                 {allPublicKeys = Session.allPublicKeys}
                 .PrepareStudentKeyRecoverys(
                 id, StudentDetail.KEY_SEQUENCE, 
@@ -63,8 +63,8 @@ namespace ECOPES.Model.Student
 
             // Both tasks must finish before their results are used; awaiting one at a time still
             // surfaces the first exception.
-            await taskOne;
-            await taskTwo;
+            await detailTask;
+            await recoveryTask;
 
             (string code, string? message) status = 
             new RepositoryAgent(

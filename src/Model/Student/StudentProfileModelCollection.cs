@@ -43,13 +43,13 @@ namespace ECOPES.Model.Student
             var areaOfConcernViewers = new RubricAreaOfConcernModel().SupplyData(repositoryAgent.resultSets[0])
                 .RetrieveAsViewers();
 
-            var subtotalScores = new BasicModel().SupplyData(repositoryAgent.resultSets[1])
+            var answeredAreaIds = new BasicModel().SupplyData(repositoryAgent.resultSets[1])
                 .intValues
                 .ToHashSet();
 
             var studentRubricQuestionnaireRecords = new StudentRubricQuestionnaireModel()
                 .SupplyData(repositoryAgent.resultSets[2])
-                .RetrieveAsProgress(id, areaOfConcernViewers, subtotalScores);
+                .RetrieveAsProgress(id, areaOfConcernViewers, answeredAreaIds);
 
             // null means there is no goal-setting record; false means one exists but has not been
             // submitted.
