@@ -60,11 +60,11 @@ namespace ECOPES.Model.Rubric
         public NeedsAssessmentRubricContext? RetrieveQuestion(int? questionId, out (string code, string message) status)
         {
             var offset = 0;
-            List<object> questionnaireIdSource = [], questionIdSource = [], questionSource = [];
+            List<object> completedQuestionIdSource = [], questionIdSource = [], questionSource = [];
             var commands = new List<Command>(8) {
                 RubricFormattedTextModel.EnquireQuestionSetCommand(areaOfConcernId, questionIdSource),
-                StudentRubricQuestionModel.EnquireProgressCommand(studentId, areaOfConcernId, questionnaireIdSource),
-                RubricFormattedTextModel.SelectCommand(StudentRubricQuestionModel.GetNextQuestionId(questionIdSource, questionnaireIdSource, questionId), questionSource),
+                StudentRubricQuestionModel.EnquireProgressCommand(studentId, areaOfConcernId, completedQuestionIdSource),
+                RubricFormattedTextModel.SelectCommand(StudentRubricQuestionModel.GetNextQuestionId(questionIdSource, completedQuestionIdSource, questionId), questionSource),
                 StudentRubricQuestionModel.SelectCommand(studentId, questionSource),
                 StudentRubricQuestionnaireModel.SelectCommand(studentId, areaOfConcernId),
                 RubricAreaOfConcernModel.SelectCommand(areaOfConcernId),
@@ -101,7 +101,7 @@ namespace ECOPES.Model.Rubric
             // rating of 0 and an empty remark.
             var studentQuestionRecord = studentQuestionRecords.SingleOrDefault();
             var rating = studentQuestionRecord?.rating ?? 0;
-            var idSourceSet = new BasicModel().SupplyData(resultSets[1 + offset]).intValues.ToHashSet();
+            var completedQuestionIds = new BasicModel().SupplyData(resultSets[1 + offset]).intValues.ToHashSet();
             var questionnaire = new StudentRubricQuestionnaireModel().SupplyData(resultSets[4 + offset]).datum;
             var (question, ratingDescriptions) = new RubricFormattedTextModel().SupplyData(resultSets[2 + offset]).RetrieveAsDescriptions(rating);
 
@@ -119,7 +119,7 @@ namespace ECOPES.Model.Rubric
             {
                 // Progress on later calls is rebuilt from the cached question ids and executive
                 // skills, with only the answered-question ids re-read.
-                needsAssessmentRubricContext.executiveSkillProgresses = StudentRubricQuestionModel.GenerateExecutiveSkillProgresses(allQuestionIds, idSourceSet, executiveSkills);
+                needsAssessmentRubricContext.executiveSkillProgresses = StudentRubricQuestionModel.GenerateExecutiveSkillProgresses(allQuestionIds, completedQuestionIds, executiveSkills);
                 return needsAssessmentRubricContext;
             }
 
@@ -140,7 +140,7 @@ namespace ECOPES.Model.Rubric
             needsAssessmentRubricContext.isCoach = SupervisorModel.IsCoach(Session.currentUserId);
             needsAssessmentRubricContext.isInstructionRead = questionnaire?.isInstructionRead ?? false;
 
-            needsAssessmentRubricContext.executiveSkillProgresses = StudentRubricQuestionModel.GenerateExecutiveSkillProgresses(allQuestionIds, idSourceSet, executiveSkills);
+            needsAssessmentRubricContext.executiveSkillProgresses = StudentRubricQuestionModel.GenerateExecutiveSkillProgresses(allQuestionIds, completedQuestionIds, executiveSkills);
 
             return needsAssessmentRubricContext;
         }
@@ -163,12 +163,12 @@ namespace ECOPES.Model.Rubric
             // instance and to the session only after the write succeeds.
             var studentRubricQuestion = new StudentRubricQuestionModel().GenerateSingle(studentQuestionRecord, studentKey ?? pendingStudentKey!);
             var isLastQuestion = needsAssessmentRubricContext.currentQuestionDisplayIndex == needsAssessmentRubricContext.questionCount;
-            List<object> idSource = [];
-            // The questionnaire select fills idSource, and the question upsert depends on it, so
+            List<object> questionnaireSource = [];
+            // The questionnaire select fills questionnaireSource, and the question upsert depends on it, so
             // those two commands must keep this order.
             List<Command> commands = new(4) {
-                StudentRubricQuestionnaireModel.SelectCommand(studentId, areaOfConcernId, idSource),
-                StudentRubricQuestionModel.UpsertCommand(studentRubricQuestion, idSource)
+                StudentRubricQuestionnaireModel.SelectCommand(studentId, areaOfConcernId, questionnaireSource),
+                StudentRubricQuestionModel.UpsertCommand(studentRubricQuestion, questionnaireSource)
             };
             if (studentRecoverys != null)
             {
@@ -314,9 +314,9 @@ namespace ECOPES.Model.Rubric
             // Ratings are ordered by executive skill so the bars line up.
             return studentQuestionnaireRatingRecords
                 .GroupJoin(studentRubricQuestionnaires, a => a.areaOfConcernId, s => s.areaOfConcernId, (a, questionnaireGroup) => new { a, questionnaireGroup })
-                .GroupJoin(studentExecutiveSkillRatingRecords, obj => obj.a.areaOfConcernId, r => r.areaOfConcernId, (obj, ratingGroup) => new { obj.a, obj.questionnaireGroup, ratingGroup })
-                .OrderBy(obj => obj.a.areaOfConcernId)
-                .Select(obj => obj.a.With(obj.questionnaireGroup.DefaultIfEmpty().SingleOrDefault()?.submissionTime, obj.ratingGroup?.OrderBy(r => r?.executiveSkillId ?? 0).ToArray()))
+                .GroupJoin(studentExecutiveSkillRatingRecords, joined => joined.a.areaOfConcernId, r => r.areaOfConcernId, (joined, ratingGroup) => new { joined.a, joined.questionnaireGroup, ratingGroup })
+                .OrderBy(joined => joined.a.areaOfConcernId)
+                .Select(joined => joined.a.With(joined.questionnaireGroup.DefaultIfEmpty().SingleOrDefault()?.submissionTime, joined.ratingGroup?.OrderBy(r => r?.executiveSkillId ?? 0).ToArray()))
                 .ToArray()
             ;
         }

@@ -120,11 +120,11 @@ namespace ECOPES.Model.Rubric {
 
                 allSet.ExceptWith(completedSet);
 
-                var questionIdToRetturn = allSet.Count != 0
+                var nextQuestionId = allSet.Count != 0
                     ? allSet.Min()
                     : completedSet.Max();
 
-                return [questionIdToRetturn];
+                return [nextQuestionId];
             });
         }
 
@@ -213,8 +213,8 @@ namespace ECOPES.Model.Rubric {
         /// 1 or 2; anything else throws.
         /// </summary>
         public static Dictionary<string, object> TransformToDictionary(int filterIndex, StudentQuestionRecord[] studentQuestionRecords, StudentBrief studentBrief, DateTime submissionTime, string emptyPlaceholders) {
-            var timePlaceholders = emptyPlaceholders.Split(';');
-            var emptyPlaceholder = timePlaceholders[filterIndex - 1];
+            var placeholders = emptyPlaceholders.Split(';');
+            var emptyPlaceholder = placeholders[filterIndex - 1];
             var dictionary = new Dictionary<string, object>(50) {
                 [nameof(StudentBrief.studentName)] = studentBrief.studentName,
                 ["date"] = submissionTime.ToString("dd/MMM/yyyy", new System.Globalization.CultureInfo("en-GB")),
@@ -232,13 +232,13 @@ namespace ECOPES.Model.Rubric {
             foreach (var remarkByGroup in studentQuestionRecords
                 .GroupBy(q => q.executiveSkillId)
                 .Select(executiveSkillGroup => (
-                 q: executiveSkillGroup.Key,
-                 r: executiveSkillGroup.All(es => string.IsNullOrEmpty(es.remark))
+                 skillId: executiveSkillGroup.Key,
+                 remarks: executiveSkillGroup.All(es => string.IsNullOrEmpty(es.remark))
                     ? emptyPlaceholder
                     : string.Join("\n",
                          executiveSkillGroup.Where(q => !string.IsNullOrWhiteSpace(q.remark))
                                             .Select(q => $"{q.executiveSkillId}.{q.questionNumber}  {q.remark}"))))
-                 .ToDictionary(es => $"Remarks {es.q}", es => es.r)) {
+                 .ToDictionary(es => $"Remarks {es.skillId}", es => es.remarks)) {
                 dictionary[remarkByGroup.Key] = remarkByGroup.Value;
             }
 

@@ -135,14 +135,14 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
             };
             // A null ratings array or null entries are skipped, leaving those rating properties at
             // their defaults.
-            foreach (var estSkill in qr.ratings ?? new StudentExecutiveSkillRatingRecord[0]) {
-                if (estSkill == null) continue;
+            foreach (var skillRating in qr.ratings ?? new StudentExecutiveSkillRatingRecord[0]) {
+                if (skillRating == null) continue;
 
                 // Each skill id is mapped by reflection to a property named rating plus that id,
                 // e.g. skill 3 sets rating3; an id with no such property makes GetProperty return
                 // null and SetValue throw.
-                string executiveSkillKey = $"rating{estSkill.executiveSkillId}";
-                type.GetProperty(executiveSkillKey).SetValue(averageRating, (float)estSkill.rating);
+                string executiveSkillKey = $"rating{skillRating.executiveSkillId}";
+                type.GetProperty(executiveSkillKey).SetValue(averageRating, (float)skillRating.rating);
             }
             averageRatings[i] = averageRating;
         }
