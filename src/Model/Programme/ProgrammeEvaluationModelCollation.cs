@@ -471,16 +471,16 @@ namespace ECOPES.Model.Programme {
             // Extra student rows repeat the last difficulty's fields, so every row carries
             // difficulty values. In the 5-and-2 example, rows 3 to 5 copy row 2.
             if (studentCount > difficultyCount && difficultyCount > 0) {
-                var onlyProgrammeEvaluationReportRecord = reportRecords[difficultyCount - 1];
+                var lastDifficultyRecord = reportRecords[difficultyCount - 1];
                 for (var i = difficultyCount; i < maxCount; i++) {
-                    onlyProgrammeEvaluationReportRecord.CopyPropertiesTo(reportRecords[i], ProgrammeDifficultyModel.PROPERTY_NAMES_REPORT);
+                    lastDifficultyRecord.CopyPropertiesTo(reportRecords[i], ProgrammeDifficultyModel.PROPERTY_NAMES_REPORT);
                 }
             }
             // In the opposite case, extra difficulty rows repeat the last student's fields.
             if (difficultyCount > studentCount && studentCount > 0) {
-                var onlyReportRecord = reportRecords[studentCount - 1];
+                var lastStudentRecord = reportRecords[studentCount - 1];
                 for (var i = studentCount; i < maxCount; i++) {
-                    onlyReportRecord.CopyPropertiesTo(reportRecords[i], ProgrammeStudentModel.PROPERTY_NAME_REPORT);
+                    lastStudentRecord.CopyPropertiesTo(reportRecords[i], ProgrammeStudentModel.PROPERTY_NAME_REPORT);
                 }
             }
             return reportRecords;

@@ -109,18 +109,18 @@ namespace ECOPES.Model.Programme
         /// </summary>
         public ProgrammeStudent[] Generate(ReviewStudentRecord[] reviewStudentRecords, Dictionary<int, byte[]> exactKeys, bool withSubmission)
         {
-            IEnumerable<ProgrammeStudent> programmeDetailStudentEncrypteds = null;
+            IEnumerable<ProgrammeStudent> encryptedProgrammeStudents = null;
             if (withSubmission)
             {
-                programmeDetailStudentEncrypteds = reviewStudentRecords.AsParallel().Select((s) =>
+                encryptedProgrammeStudents = reviewStudentRecords.AsParallel().Select((s) =>
                     s.CopyPropertiesTo(new ProgrammeStudent(), PROPERTY_NAMES).EncryptFrom(s, exactKeys[s.studentId]));
             }
-            else programmeDetailStudentEncrypteds = reviewStudentRecords.AsParallel().Select((s) =>
+            else encryptedProgrammeStudents = reviewStudentRecords.AsParallel().Select((s) =>
                 new ProgrammeStudent { studentId = s.studentId, goalAttainmentProgress = int.MaxValue }
                     .EncryptFrom(new ReviewStudentRecord() { progress = s.progress, followUp = s.followUp }, exactKeys[s.studentId]));
             // The parallel query gives no order, so rows are sorted by studentId to keep the array
             // stable.
-            return data = programmeDetailStudentEncrypteds.OrderBy((s) => s.studentId).ToArray();
+            return data = encryptedProgrammeStudents.OrderBy((s) => s.studentId).ToArray();
         }
 
         public ProgrammeStudentRecord[] Retrieve()
