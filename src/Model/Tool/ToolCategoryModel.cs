@@ -166,12 +166,12 @@ namespace ECOPES.Model.Tool
         /// </summary>
         public static void RefreshSelected(ToolCategoryDetailRecord[] toolCategoryDetailRecords, Int32[] selectedIds)
         {
-            foreach (ToolCategoryDetailRecord cateR in toolCategoryDetailRecords)
+            foreach (ToolCategoryDetailRecord categoryRecord in toolCategoryDetailRecords)
             {
-                Boolean isExpanded = Array.IndexOf(selectedIds, cateR.executiveSkillId) >= 0;
-                foreach (ToolSubCategoryContext subCateC in cateR.toolSubCategoryContexts)
+                Boolean isExpanded = Array.IndexOf(selectedIds, categoryRecord.executiveSkillId) >= 0;
+                foreach (ToolSubCategoryContext subCategoryContext in categoryRecord.toolSubCategoryContexts)
                 {
-                    subCateC.isExpanded = isExpanded;
+                    subCategoryContext.isExpanded = isExpanded;
                 }
             }
         }
