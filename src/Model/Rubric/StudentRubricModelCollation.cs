@@ -326,7 +326,7 @@ namespace ECOPES.Model.Rubric
             (
                 [.. studentQuestionnaireRatingRecords
                 .Where(s => s.submissionTime > DateTime.MinValue && s.isSelected)
-                .Select(s => Extension.ChartHelper.PlotHelper.AsBarSeries([.. s.ratings.Select(r => (double)r.rating)], s.colour))],
+                .Select(s => Extension.ChartHelper.PlotHelper.AsBarSeries([.. s.ratings.Select(r => r.rating)], s.colour))],
                 0, 4, 1
             );
 

@@ -154,11 +154,10 @@ namespace ECOPES.Model.Student
         {
             // The student ids for the IN clause come from an earlier result set, picked by
             // studentsSetNumber.
-            var b = new Option { fromPrevious = (p, _) => StudentDetailModel.UsePreviousStudents(p, studentsSetNumber) };
             return new Command(Manipulations.Delete<StudentRecovery>,
                                     $" $.studentId IN ",
                                         null,
-                                        b);
+                                        new Option { fromPrevious = (p, _) => StudentDetailModel.UsePreviousStudents(p, studentsSetNumber) });
         }
 
         public static Command SelectCommand(int id)

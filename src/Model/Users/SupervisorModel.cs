@@ -35,8 +35,6 @@ namespace ECOPES.Model.Users
 
         public static (string status, string message) AcquirePublicKeys()
         {
-            string _ = string.Join(", ", SUPERVISOR_ID);
-
             User[] supervisors = RepositoryAgent.Read<User>(SelectCommand(), out (string status, string message) result);
 
             if (supervisors is null) return result;
