@@ -23,7 +23,7 @@ public class RubricFormattedTextModel : IBaseModel<RubricFormattedText, RubricFo
     /// Returns one key per question in the area: rows are grouped by a packed area, skill and
     /// question number, so each question appears once however many rating or language rows it has.
     /// </summary>
-    public static Command /*static*/ EnquireQuestionSetCommand(int areaOfConcernId, List<object> result) => new Command(
+    public static Command EnquireQuestionSetCommand(int areaOfConcernId, List<object> result) => new Command(
         Manipulations.SQL<Basic>, 
         String.Format(
             "SELECT @key AS intValue FROM {0} WHERE $.areaOfConcernId = {1} GROUP BY $.areaOfConcernId * 1000 + $.executiveSkillId * 10 + $.questionNumber;",
@@ -32,7 +32,7 @@ public class RubricFormattedTextModel : IBaseModel<RubricFormattedText, RubricFo
         new Option { result = result }
     );
 
-    public static Command /*static*/ SelectCommand(Lazy<IEnumerable<object>> parameters, List<object> result) => new Command(
+    public static Command SelectCommand(Lazy<IEnumerable<object>> parameters, List<object> result) => new Command(
         Manipulations.Find<RubricFormattedText>,
         " $.questionId = @0 ", 
         parameters,
@@ -88,25 +88,25 @@ public class RubricFormattedTextModel : IBaseModel<RubricFormattedText, RubricFo
         );
     #endregion
     #region Static methods
-    public static int /*static*/ GetQuestionId(int areaOfConcernId, int executiveSkillId, int questionNumber)
+    public static int GetQuestionId(int areaOfConcernId, int executiveSkillId, int questionNumber)
         => RubricFormattedText.GetQuestionId(areaOfConcernId, executiveSkillId, questionNumber);
 
     /// <summary>
     /// Formatted text ids carry the question id above four decimal digits, e.g. 1234567 / 10000
     /// gives question 123.
     /// </summary>
-    public static int /*static*/ GetQuestionId(int formattedTextId)
+    public static int GetQuestionId(int formattedTextId)
         => formattedTextId / 10000;
     /// <summary>
     /// Question 1234 gives skill (1234 / 10) % 100 = 23; the skill takes two digits and the
     /// question number the last one.
     /// </summary>
-    public static int /*static*/ GetExecutiveSkillId(int questionId)
+    public static int GetExecutiveSkillId(int questionId)
         => (questionId / 10) % 100;
     /// <summary>
     /// The question number is a single digit, so e.g. 1234 gives 4.
     /// </summary>
-    public static int /*static*/ GetQuestionNumber(int questionId)
+    public static int GetQuestionNumber(int questionId)
         => questionId % 10;
     #endregion
     #region Fluent setter

@@ -21,7 +21,7 @@ public class RubricLevelModel : IBaseModel<RubricLevel, RubricLevelModel> {
         "description"
     ];
 
-    public static Command /*static*/ SelectCommand() => new Command(
+    public static Command SelectCommand() => new Command(
         Manipulations.Find<RubricLevel>, null, null, null
     );
 

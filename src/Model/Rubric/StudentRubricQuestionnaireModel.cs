@@ -18,7 +18,7 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
 
 
     #region Enquiry
-    public static Command /*static*/ SelectCommand(int studentId, int? areaOfConcernId = null, List<object> result = null) => new Command(
+    public static Command SelectCommand(int studentId, int? areaOfConcernId = null, List<object> result = null) => new Command(
         Manipulations.Find<StudentRubricQuestionnaire>,
         $" $.studentId = {studentId} " + (areaOfConcernId == null ? "" : $" AND $.areaOfConcernId = {areaOfConcernId} "),
         null,
@@ -43,7 +43,7 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
     );
     #endregion
     #region Deletion
-    public static Command /*static*/ DeleteCommand(int studentId) => new Command(
+    public static Command DeleteCommand(int studentId) => new Command(
         Manipulations.Delete<StudentRubricQuestionnaire>,
         $" $.studentId = {studentId} ",
         null,
