@@ -241,10 +241,10 @@ namespace ECOPES.Model.Programme {
             }
             if (pendingStudentKeys != null && pendingStudentKeys.Count > 0) {
                 var sequence = ProgrammeStudent.KEY_SEQUENCE_BASE + id;
-                foreach (var i in pendingStudentKeys.Keys) {
+                foreach (var studentId in pendingStudentKeys.Keys) {
                     // Only newly generated student keys are added. Reused keys are already in the
                     // session.
-                    Session.studentKeys[(i, sequence)] = pendingStudentKeys[i]; // allStudentKeys is superset
+                    Session.studentKeys[(studentId, sequence)] = pendingStudentKeys[studentId]; // allStudentKeys is superset
                 }
             }
             return status;
