@@ -261,7 +261,7 @@ namespace ECOPES.Model.Programme
         }
 
 
-        public static ProgrammeEvaluation GeneratedDeleted(int id)
+        public static ProgrammeEvaluation GenerateDeleted(int id)
         {
             // Rebuilds the entity from the id alone; the check below relies on the entity deriving
             // its id from schoolYear and sequence, so an id whose parts do not round-trip is

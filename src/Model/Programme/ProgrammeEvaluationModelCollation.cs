@@ -261,7 +261,7 @@ namespace ECOPES.Model.Programme {
             }
             // The evaluation row is upserted as deleted, while its child rows and recovery rows
             // are removed outright.
-            var programmeEvaluationDeleted = ProgrammeEvaluationModel.GeneratedDeleted(id);
+            var programmeEvaluationDeleted = ProgrammeEvaluationModel.GenerateDeleted(id);
             var agent = new RepoAgent(new RepoCommand[] {
                 ProgrammeEvaluationModel.UpsertDeleteCommand(programmeEvaluationDeleted),
                 ProgrammeDifficultyModel.DeleteCommand(id),

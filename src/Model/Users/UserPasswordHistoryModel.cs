@@ -33,8 +33,8 @@ public class UserPasswordHistoryModel : IBaseModel<UserPasswordHistory, UserPass
 	/// </summary>
 	public static Command UpdateCommand(int id) => new(Update<UserPasswordHistory>, $"SET {{history: $.history + 1}} WHERE $.userId = {id}");
 	public static Command SelectCommand(int id) => Command.Create(Find<UserPasswordHistory>, $" $.userId = {id} ");
-	public static Command DeleteCommand(int id, bool obseleted) => new(Delete<UserPasswordHistory>, $" $.userId = {id} "
-		+ (obseleted ? $" AND $.history > {HISTORY_COUNT - 1} " : ""));
+	public static Command DeleteCommand(int id, bool obsoleteOnly) => new(Delete<UserPasswordHistory>, $" $.userId = {id} "
+		+ (obsoleteOnly ? $" AND $.history > {HISTORY_COUNT - 1} " : ""));
 
 	/// <summary>
 	/// Returns true only when the new password matches none of the loaded entries, checking each
