@@ -3,7 +3,7 @@ using System;
 namespace ECOPES.Record.Coaching
 {
     /// <summary>
-    /// Session header row used in session lists; its flags are derived only from the ids.
+    /// Session header row used in session lists; its flags are derived from the ids and the type.
     /// </summary>
     public class CoachingSessionBrief
     {

@@ -290,7 +290,7 @@ namespace ECOPES.Record._ViewModel {
                 _previousRegularCoachingDate = value;
                 // A goal created in this session is always unsettled. Otherwise it is unsettled
                 // only for a small goal in an interim session whose start is still after the
-                // previous coaching date and that is discontinued in a later session.
+                // previous coaching date and that is not discontinued by this session.
                 isStartDateUnsettled = createdSessionId == sessionId ? true :
                     !isBigGoal && sessionType == SessionType.INTERIM && startDate > value && sessionId < discontinuedSessionId;
 
