@@ -40,7 +40,7 @@ namespace ECOPES.Model.Coaching
         /// </summary>
         private const int KEY_SEQUENCE_BASE = 200;
         public static Command SelectCommand(int studentId, int sessionId) => new Command(Manipulations.Find<CoachingEvaluation>, $" $.studentId = {studentId} AND $.sessionId <= {sessionId} ");
-        public static Command UpsertCommand(params CoachingEvaluation[] coachingProgressScores) => Command.Create(Manipulations.Upsert<CoachingEvaluation>, null, coachingProgressScores);
+        public static Command UpsertCommand(params CoachingEvaluation[] coachingEvaluations) => Command.Create(Manipulations.Upsert<CoachingEvaluation>, null, coachingEvaluations);
         public static Command DeleteCommand(int studentId, int sessionId) => new Command(Manipulations.Delete<CoachingEvaluation>, $" $.studentId = {studentId} AND $.sessionId = {sessionId} ");
         /// <summary>
         /// The filter comes from an earlier result set (index i - 1) of summary records and matches

@@ -130,15 +130,15 @@ namespace ECOPES.Model.Coaching
 
         private static string UsePreviousStudents(List<object[]> previousResults, int resultSetNumber)
         {
-            HashSet<int> students = previousResults[resultSetNumber]
+            HashSet<int> studentIds = previousResults[resultSetNumber]
                 .Cast<StudentDetail>()
                 .Select(s => s.id)
                 .ToHashSet();
             
-            if (students.Count == 0)
+            if (studentIds.Count == 0)
                 return " 1 = 0 "; // none will be selected as `LiteDB` cannot handle `[]` properly
             else
-                return " $._id IN [" + string.Join(", ", students) + "] ";
+                return " $._id IN [" + string.Join(", ", studentIds) + "] ";
         }
 
 

@@ -154,10 +154,10 @@ namespace ECOPES.Model.Coaching {
 			// pendingStudentKeys is null when no key was missing, so nothing is adopted in that
 			// case.
 			for (int i = 0; i < SEQUENCES.Length; i++) {
-				var value = pendingStudentKeys?[i];
-				if (value != null) {
-					studentKeys[i] = value;
-					Session.studentKeys[new(studentId, SEQUENCES[i])] = value;
+				var pendingStudentKey = pendingStudentKeys?[i];
+				if (pendingStudentKey != null) {
+					studentKeys[i] = pendingStudentKey;
+					Session.studentKeys[new(studentId, SEQUENCES[i])] = pendingStudentKey;
 				}
 			}
 

@@ -95,10 +95,10 @@ namespace ECOPES.Model.Coaching
 		public static Command[] RevertTemporaryCommands(int studentId, int nextSessionId)
 		{
 			var deleteCommand = new Command(Manipulations.Delete<CoachingSmallGoal>, $" $.studentId = {studentId} AND $.createdSessionId = {nextSessionId} ");
-			var suspendCommand = Command.Create(Manipulations.Update<CoachingSmallGoal>, $" SET {{discontinuedSessionId: {Int32.MaxValue}}} WHERE $.studentId = {studentId} AND $.discontinuedSessionId = {nextSessionId} ", (IEnumerable<object>)null);
-			var proposeCommand = Command.Create(Manipulations.Update<CoachingSmallGoal>, $" SET {{proposedStartDate: null, continuity: @0 }} WHERE $.studentId = {studentId} AND $.discontinuedSessionId = {Int32.MaxValue} ", new object[] { Continuity.NIL.ToString() });
+			var reopenCommand = Command.Create(Manipulations.Update<CoachingSmallGoal>, $" SET {{discontinuedSessionId: {Int32.MaxValue}}} WHERE $.studentId = {studentId} AND $.discontinuedSessionId = {nextSessionId} ", (IEnumerable<object>)null);
+			var clearProposalCommand = Command.Create(Manipulations.Update<CoachingSmallGoal>, $" SET {{proposedStartDate: null, continuity: @0 }} WHERE $.studentId = {studentId} AND $.discontinuedSessionId = {Int32.MaxValue} ", new object[] { Continuity.NIL.ToString() });
 
-			return new Command[] { deleteCommand, suspendCommand, proposeCommand };
+			return new Command[] { deleteCommand, reopenCommand, clearProposalCommand };
 		}
 
 		public static Command DeleteCommand(int studentId)
