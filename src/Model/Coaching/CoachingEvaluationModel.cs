@@ -255,14 +255,13 @@ namespace ECOPES.Model.Coaching
             // Each evaluation is matched to every summary with the same student ID, and the
             // summary is changed in place. With several evaluations per student, which
             // latestAttainment stays is not fixed under parallel execution.
-            var results = data.AsParallel()
+            return data.AsParallel()
                               .Join(
                                   coachingSessionSummarys.Cast<CoachingSessionSummaryRecord>().AsParallel(),
                                   p => p.studentId,
                                   s => s.studentId,
                                   (p, s) => s.With(_s => { _s.latestAttainment = p.attainment; })
                               ).ToArray();
-            return results;
         }
         private static DateTimeOffset? GetDiscontinuedDate(int discontinuedSessionId, int sessionId, CoachingSessionBrief[] viewableSessionBriefs)
         {

@@ -92,7 +92,7 @@ namespace ECOPES.Model.Coaching
 		{
 			int studentId = coachingSessionContext.studentBrief.id;
 			// Reward plans use their own key sequence, separate from the small goals' one.
-			var keys = (studentId, CoachingRewardPlan.KEY_SEQUENCE); var exactKey = Session.studentKeys[keys];
+			var exactKey = Session.studentKeys[(studentId, CoachingRewardPlan.KEY_SEQUENCE)];
 
 			var coachingRewardPlan = new CoachingRewardPlan { studentId = studentId, sessionId = coachingSessionContext.sessionId }
 				.EncryptFrom(coachingSessionContext, exactKey);

@@ -463,8 +463,7 @@ namespace ECOPES.Model.Coaching
         public static (string, string) UpdatePartially(int studentId, int sessionId,
             string propertyName, object newValue)
         {
-            var command = UpdateCommand(studentId, sessionId, propertyName, newValue);
-            return RepositoryAgent.Run(command);
+            return RepositoryAgent.Run(UpdateCommand(studentId, sessionId, propertyName, newValue));
         }
 
         public static (string, string) AutoUpsert(int studentId,

@@ -221,7 +221,7 @@ namespace ECOPES.Model.Coaching
 			int studentId = coachingSessionSmallGoalContext.studentId;
 			// Throws KeyNotFoundException if no coach key for this student is loaded in the
 			// session.
-			var keys = (studentId, CoachingSmallGoal.KEY_SEQUENCE); var exactKey = Session.studentKeys[keys];
+			var exactKey = Session.studentKeys[(studentId, CoachingSmallGoal.KEY_SEQUENCE)];
 
 			var coachingSmallGoalRecord = new CoachingSmallGoalRecord { smallGoal = coachingSessionSmallGoalContext.smallGoal };
 			// Only the text is encrypted into the entity; UpdateTextCommand writes just the cipher

@@ -108,8 +108,7 @@ namespace ECOPES.Model.Extension
         {
             // MemberwiseClone is protected on object, so it is reached through reflection;
             // reference fields are shared with the source, not duplicated.
-            T target = (T)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(source, null);
-            return target;
+            return (T)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(source, null);
         }
 
         /// <summary>
