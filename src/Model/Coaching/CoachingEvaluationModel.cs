@@ -15,8 +15,8 @@ namespace ECOPES.Model.Coaching
     public class CoachingEvaluationModel : IBaseModel<CoachingEvaluation, CoachingEvaluationModel>
     {
         /// <summary>
-        /// Property names passed to DecryptAll when reading scores back into records; the order and
-        /// spelling must match the CoachingEvaluationRecord members they fill.
+        /// Property names passed to DecryptAll when reading scores back into records; each name
+        /// must match the CoachingEvaluationRecord member it fills.
         /// </summary>
         private static readonly string[] PROPERTY_NAMES = { "studentId", "sessionId", "smallGoalId", "attainment" };
         /// <summary>
@@ -136,7 +136,7 @@ namespace ECOPES.Model.Coaching
                 // Goals with no stored scores still get a chart with every session slot set to -1
                 // (no point), so each chart has the same number of slots.
                 if (result.chartAttainments is null || result.chartAttainments.Count == 0) result.chartAttainments = new SortedList<int, int>(evaluationSessionIds.ToDictionary(id => id, id => -1));
-                if (hasCurrentSessionSubmitted && result.continuity == Continuity.NIL) result.continuity = Continuity.CONTINUING;  //  Use continuing for newly added small goals in case of incomplete session
+                if (hasCurrentSessionSubmitted && result.continuity == Continuity.NIL) result.continuity = Continuity.CONTINUING;  //  Use continuing for newly added small goals once the session is submitted
             }
             return results.ToList();
         }

@@ -100,7 +100,7 @@ namespace ECOPES.Model.Utility
         }
 
         /// <summary>
-        /// Verify the inclusion of Special Character.<br/>
+        /// Verify the exclusion of space.<br/>
         /// Restricts to use hollow space.
         /// </summary>
         /// <returns></returns>
