@@ -85,21 +85,21 @@ namespace ECOPES.Engine.WordReporting.ContentControlComponent
 
         private static Range[] GenerateChilds(this ContentControl contentControl, int count)
         {
-            var paragraphRanges = new Range[count];
+            var childRanges = new Range[count];
             // Item 1 already exists; each further item is inserted after the one before, giving
             // count items in order.
-            paragraphRanges[0] = contentControl.RepeatingSectionItems[1].Range;
+            childRanges[0] = contentControl.RepeatingSectionItems[1].Range;
             for (int i = 1; i < count; ++i)
-                paragraphRanges[i] = contentControl.RepeatingSectionItems[i].InsertItemAfter().Range;
+                childRanges[i] = contentControl.RepeatingSectionItems[i].InsertItemAfter().Range;
             // Row-level sections widen each range to the whole table row.
             if (contentControl.Level == WdContentControlLevel.wdContentControlLevelRow)
             {
                 for (int i = 0; i < count; ++i)
-                    paragraphRanges[i].Expand(WdUnits.wdRow);
+                    childRanges[i].Expand(WdUnits.wdRow);
             }
             // The section control is removed while its generated content stays.
             contentControl.Delete(false);
-            return paragraphRanges;
+            return childRanges;
         }
 
         private static Range[] DeleteParagraphMarks(Range[] childRanges)
