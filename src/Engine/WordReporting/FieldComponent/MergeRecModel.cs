@@ -62,9 +62,9 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             SeriesCollection series = chart.SeriesCollection();
             for (int i = 1; i <= series.Count; i++)
             {
-                Series c = series[i];
+                Series seriesItem = series[i];
                 // Series names must be unique, since Add throws on a duplicate key.
-                outcome.Add(c.Name, c.Format.Fill.ForeColor.RGB);
+                outcome.Add(seriesItem.Name, seriesItem.Format.Fill.ForeColor.RGB);
             }
             return outcome;
         }
@@ -111,11 +111,11 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             SeriesCollection series = chart.SeriesCollection();
             for (int i = 1; i <= series.Count; i++)
             {
-                Series c = series[i];
+                Series seriesItem = series[i];
                 // Series with no saved colour keep whatever colour they now have.
-                if (presetColours.TryGetValue(c.Name, out int color))
+                if (presetColours.TryGetValue(seriesItem.Name, out int color))
                 {
-                    c.Format.Fill.ForeColor.RGB = color;
+                    seriesItem.Format.Fill.ForeColor.RGB = color;
                 }
             }
             return chart;
