@@ -89,7 +89,7 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             {
                 // Surplus columns are cleared only within C to Z, so data is expected to keep at
                 // least two columns and stay within Z.
-                worksheet.Range[$"C:Z"].ClearContents();
+                worksheet.Range["C:Z"].ClearContents();
             }
             worksheet.Range["A1", worksheet.Cells[rowMax, colMax]].Value = values;
             // The pauses give the embedded workbook time to take the new values before the table
