@@ -109,9 +109,9 @@ namespace ECOPES.Repository {
 
             // Raw SQL rows are mapped with a fresh default mapper, not the global one tuned in
             // RepositoryAgent.
-            var facts = LiteDB.BsonDataReaderExtensions.ToArray(context.database.Execute(sql, values));
+            var documents = LiteDB.BsonDataReaderExtensions.ToArray(context.database.Execute(sql, values));
             var bsonMapper = new LiteDB.BsonMapper();
-            var rows = facts.Select(r => bsonMapper.Deserialize<Entity>(r)).Cast<object>().ToArray();
+            var rows = documents.Select(r => bsonMapper.Deserialize<Entity>(r)).Cast<object>().ToArray();
 
             if (option?.result is {Count: 0}) {
                 option.result.AddRange(rows);
