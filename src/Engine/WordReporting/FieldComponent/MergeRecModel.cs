@@ -36,7 +36,7 @@ namespace ECOPES.Engine.WordReporting.FieldComponent
             }
             chart.UpdateChartData(values).ApplySeriesColors(presetColors);
 
-            // The paragraph holding the chart is removed once it has been filled.
+            // The field's paragraph, the first in the range, is removed once the chart is filled.
             next.Paragraphs[1].Range.Delete();
         }
 
