@@ -71,8 +71,9 @@ namespace ECOPES.View.CommonControl
             // twice.
             exportContext.saveLocation = hasSetExtension ? saveFileDialog.FileName : saveFileDialog.FileName + extension;
 
-            // The export runs in the background and is not awaited. finalAction always gets a
-            // status, including on failure. The password box is read here, on the UI thread.
+            // The export runs in the background and is not awaited. finalAction gets a status,
+            // failures included, unless preparing or building the grid data throws. The password
+            // box is read here, on the UI thread.
             string password = Password.Password;
             _ = Task.Run(() =>
             {

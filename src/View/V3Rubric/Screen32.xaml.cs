@@ -180,7 +180,7 @@ namespace ECOPES.View.V3Rubric
         const string WARNING_CODE = "W311";
         private void UpdateWarningCodes()
         {
-            // The null check is needed because the context may not exist yet when this runs.
+            // The null check is needed because the context is null when loading it failed.
             if (needsAssessmentResultContext?.isEditing ?? false)
             {
                 windowBaseContext.shutdownMessageCode = WARNING_CODE;

@@ -212,8 +212,8 @@ namespace ECOPES.View.V4Coaching
 
         private bool Validate()
         {
-            // The order of this list is the order in which the first failing control is chosen, so
-            // it follows the screen from top to bottom with small goals appended last.
+            // The order of this list is the order in which the first failing control is chosen;
+            // the fixed fields come first and the small goals are appended last.
             var allBindExpression = new List<BindingExpression>(40)
             {
                 this.SessionDate.GetBindingExpression(Placeholder.ErrorFlagProperty),

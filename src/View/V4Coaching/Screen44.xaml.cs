@@ -191,8 +191,8 @@ namespace ECOPES.View.V4Coaching
 
         private bool Validate()
         {
-            // Fixed fields first, then two expressions per small goal, so the first invalid
-            // control found follows screen order.
+            // Fixed fields first, then two expressions per small goal; the first invalid control
+            // in this order is the one brought into view.
             var bindingExpressions = new List<BindingExpression>(30)
             {
                 SessionDate.GetBindingExpression(Placeholder.ErrorFlagProperty),
