@@ -72,14 +72,14 @@ namespace ECOPES.View.Parts
             // Marking the event handled keeps the radio from checking itself; continuity changes
             // only after the confirmation popup is accepted.
             e.Handled = true;
-            string message = ((RadioButton)sender).CommandParameter.ToString();
+            string confirmTextKey = ((RadioButton)sender).CommandParameter.ToString();
             if (sender == AmendRadio) 
             {
-                parentContext.SetPopMessage(("W471", null), ConfirmAmend, true, message);
+                parentContext.SetPopMessage(("W471", null), ConfirmAmend, true, confirmTextKey);
             }
             else 
             {
-                parentContext.SetPopMessage(("W472", null), ConfirmTerminate, true, message);
+                parentContext.SetPopMessage(("W472", null), ConfirmTerminate, true, confirmTextKey);
             }
         }
         private void ConfirmAmend(object _) 
