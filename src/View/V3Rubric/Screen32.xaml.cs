@@ -174,7 +174,7 @@ namespace ECOPES.View.V3Rubric
             base.ReplaceLanguageForScreen();
 
             var isChinese = Session.languageCode == LanguageCode.ZH;
-            ((Content as Panel).Resources)["chart"] = isChinese ? new Thickness(120, 0, 70, 0) : new Thickness(156, 0, 70, 0);
+            (Content as Panel).Resources["chart"] = isChinese ? new Thickness(120, 0, 70, 0) : new Thickness(156, 0, 70, 0);
         }
 
         const string WARNING_CODE = "W311";

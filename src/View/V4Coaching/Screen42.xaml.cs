@@ -175,7 +175,7 @@ namespace ECOPES.View.V4Coaching
             var smallGoalCount = coachingSessionContext.bothGoalContext.smallGoals.Count;
             for (var i = 0; i < smallGoalCount; i++)
             {
-                var dataTemplate = (SmallGoalReviewCollection.ItemTemplate);
+                var dataTemplate = SmallGoalReviewCollection.ItemTemplate;
                 var container = (System.Windows.Controls.ContentPresenter)SmallGoalReviewCollection.ItemContainerGenerator.ContainerFromIndex(i);
                 // Containers for items not yet generated come back null, and hidden ones are
                 // skipped, so only visible small goals are validated.
@@ -185,7 +185,7 @@ namespace ECOPES.View.V4Coaching
                     bindingExpressions.Add(control.ParticipationGroup.GetBindingExpression(System.Windows.Controls.Primitives.Selector.SelectedIndexProperty));
                 }
 
-                dataTemplate = (SmallGoalPlanCollection.ItemTemplate);
+                dataTemplate = SmallGoalPlanCollection.ItemTemplate;
                 container = (System.Windows.Controls.ContentPresenter)SmallGoalPlanCollection.ItemContainerGenerator.ContainerFromIndex(i);
                 if (container != null && container.Visibility == System.Windows.Visibility.Visible)
                 {
