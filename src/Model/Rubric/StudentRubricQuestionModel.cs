@@ -140,9 +140,9 @@ namespace ECOPES.Model.Rubric {
                                                                  .AsParallel();
 
             return rubricExecutiveSkills.AsParallel()
-                                        .GroupJoin(remainingExecutiveSkillIds, ef => ef.id, r => r, (ef, remainingGroup) => new { ef, remainingGroup })
-                                        .OrderBy(a => a.ef.id)
-                                        .Select(a => a.ef.CopyStructuredPropertiesTo(new StudentExecutiveSkillProgress { isCompleted = a.remainingGroup.Count() == 0 }, RubricExecutiveSkillModel.PROPERTY_NAMES))
+                                        .GroupJoin(remainingExecutiveSkillIds, skill => skill.id, r => r, (skill, remainingGroup) => new { skill, remainingGroup })
+                                        .OrderBy(a => a.skill.id)
+                                        .Select(a => a.skill.CopyStructuredPropertiesTo(new StudentExecutiveSkillProgress { isCompleted = a.remainingGroup.Count() == 0 }, RubricExecutiveSkillModel.PROPERTY_NAMES))
                                         .ToArray();
         }
 

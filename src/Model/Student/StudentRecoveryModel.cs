@@ -188,14 +188,14 @@ namespace ECOPES.Model.Student
 
         public static string Verify(IList<StudentRecovery> studentRecoverys, List<object[]> resultSets, int setNumber)
         {
-            var setTotal = resultSets[setNumber].Cast<StudentRecovery>()
+            var deletedKeys = resultSets[setNumber].Cast<StudentRecovery>()
                                                 .Select(r => (r.studentId, r.sequence, r.userId))
                                                 .ToHashSet();
             // Compared as sets, so order and duplicates do not matter; only the distinct keys must
             // match.
-            var newTotal = studentRecoverys.Select(r => (r.studentId, r.sequence, r.userId))
+            var pendingKeys = studentRecoverys.Select(r => (r.studentId, r.sequence, r.userId))
                                             .ToHashSet();
-            if (!setTotal.SetEquals(newTotal))
+            if (!deletedKeys.SetEquals(pendingKeys))
             { throw new DataIntegrityException("Error: Must delete identical keys as pending inserting StudentRecovery items."); }
 
             return string.Empty;

@@ -144,12 +144,12 @@ namespace ECOPES.Model.Users
         {
             foreach (UserDetail userDetail in data)
             {
-                (int id, int key) = (userDetail.id, UserDetail.KEY_SEQUENCE);
-                var fullKey = Session.userKeys[(id, key)];
+                (int id, int sequence) = (userDetail.id, UserDetail.KEY_SEQUENCE);
+                var fullKey = Session.userKeys[(id, sequence)];
                 // Shorten is given a length of 32, e.g. a 128-byte stored key becomes the 32-byte
                 // decryption key.
                 fullKey.Shorten(out var shortKey, 32);
-                Session.userKeys[(id, key)] = shortKey;
+                Session.userKeys[(id, sequence)] = shortKey;
             }
         }
 

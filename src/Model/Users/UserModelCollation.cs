@@ -418,17 +418,17 @@ public class UserModelCollation {
       return allCoachAndStudentsRecords;
     }
 
-    var result = Session.studentBriefs!.Values.AsParallel()
+    var matchedStudents = Session.studentBriefs!.Values.AsParallel()
       .Where(s => s.studentName.Contains(searchText));
     // A search that matches no students returns null rather than an empty array. Coaches without a
     // matching student are dropped by the inner join.
-    if (result.Count() == 0) {
+    if (matchedStudents.Count() == 0) {
       return null;
     }
 
     CoachAndStudentsRecord[] coachAndStudentsRecords = Session.userBriefs!.Values.AsParallel()
       .Where(coach => coach.id > 1000)
-      .Join(result, 
+      .Join(matchedStudents, 
         coach => coach.id, student => student.coachId, 
         (coach, student) => new { coach, student }
       )
