@@ -358,8 +358,7 @@ namespace ECOPES.Model.Rubric
             // key so that the key can be restored for this student and slot.
             EncryptionEngine.GenerateRandomBytes(EncryptionEngine.AES_KEY_SIZE, out pendingStudentKey!);
             StudentRecoveryModel studentRecoveryModel = new() { allPublicKeys = Session.allPublicKeys };
-            var studentRecoverys = studentRecoveryModel.PrepareStudentKeyRecoverys(studentId, SEQUENCE, userId, pendingStudentKey);
-            return studentRecoverys;
+            return studentRecoveryModel.PrepareStudentKeyRecoverys(studentId, SEQUENCE, userId, pendingStudentKey);
         }
     }
 }

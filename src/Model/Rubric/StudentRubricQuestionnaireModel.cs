@@ -91,10 +91,8 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
             int areaOfConcernId = srq.areaOfConcernId;
             areaOfConcern_id_record[areaOfConcernId].submissionTime = srq.submissionTime;
         }
-        var records = areaOfConcern_id_record.Values
+        return areaOfConcern_id_record.Values
             .OrderBy(r => r.areaOfConcernId).ToArray();
-
-        return records;
     }
 
 
