@@ -148,7 +148,7 @@ namespace ECOPES.Model.Users
                 var fullKey = Session.userKeys[(id, sequence)];
                 // Shorten is given a length of 32, e.g. a 128-byte stored key becomes the 32-byte
                 // decryption key.
-                fullKey.Shorten(out var shortKey, 32);
+                fullKey.Shorten(out var shortKey, Engine.Encryption.EncryptionEngine.AES_KEY_SIZE);
                 Session.userKeys[(id, sequence)] = shortKey;
             }
         }
