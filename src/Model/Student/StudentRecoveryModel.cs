@@ -282,20 +282,20 @@ namespace ECOPES.Model.Student
         public List<StudentRecovery> RetrieveSupervisedKeys(byte[] masterKey, byte[] rsaPrivateKey)
         {
             this.studentKeys = new();
-            List<StudentRecovery> supervisedRecords = new();
+            List<StudentRecovery> refreshedRecords = new();
             foreach (var sr in data)
             {
                 byte[] studentKey = null;
-                bool isStudentKeyRecord;
+                bool isRefreshed;
                 try
                 {
-                    isStudentKeyRecord = sr.TransformEncryption(masterKey,
-                                                                rsaPrivateKey,
-                                                                out studentKey);
+                    isRefreshed = sr.TransformEncryption(masterKey,
+                                                         rsaPrivateKey,
+                                                         out studentKey);
                 }
                 catch
                 {
-                    supervisedRecords = null;
+                    refreshedRecords = null;
                     ClearKey();
                     break;
                 }
@@ -303,15 +303,15 @@ namespace ECOPES.Model.Student
                 // A duplicate (studentId, sequence) pair throws here, outside the try, so earlier
                 // keys are not cleared on that path.
                 studentKeys.Add((sr.studentId, sr.sequence), studentKey);
-                // Every decrypted key is kept, but only records marked as student key records are
-                // returned as supervised.
-                if (isStudentKeyRecord)
+                // Every decrypted key is kept, but only records whose encryption was changed are
+                // returned, to be saved again.
+                if (isRefreshed)
                 {
-                    supervisedRecords.Add(sr);
+                    refreshedRecords.Add(sr);
                 }
             }
 
-            return supervisedRecords;
+            return refreshedRecords;
         }
 
         public StudentRecoveryModel SupplyData(IEnumerable<object> data)

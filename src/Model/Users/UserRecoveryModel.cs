@@ -203,7 +203,7 @@ namespace ECOPES.Model.Users
         /// <summary>
         /// Gets userKey and remaining verifcationalKey.
         /// </summary>
-        /// <returns>All UserRecovery items for SQL ON CONFLICT. Null if failed to decrypt <paramref name="rsaPrivateKey"/>.</returns>
+        /// <returns>The UserRecovery items whose encryption was changed, to be saved again. Null if failed to decrypt <paramref name="rsaPrivateKey"/>.</returns>
         public List<UserRecovery> RetrieveSupervisedKeys(byte[] masterKey, byte[] rsaPrivateKey)
         {
             userKeys = new(_data.Count);
@@ -211,12 +211,12 @@ namespace ECOPES.Model.Users
             foreach (var userRecovery in _data!)
             {
                 byte[] key = null;
-                bool isRequested;
+                bool isRefreshed;
                 try
                 {
                     // A failure on any row stops the loop, clears every key collected so far and
                     // returns null.
-                    isRequested = userRecovery.TransformEncryption(masterKey, rsaPrivateKey, out key);
+                    isRefreshed = userRecovery.TransformEncryption(masterKey, rsaPrivateKey, out key);
                 }
                 catch (Exception)
                 {
@@ -224,7 +224,7 @@ namespace ECOPES.Model.Users
                     ClearKey();
                     break;
                 }
-                if (isRequested)
+                if (isRefreshed)
                     userRecoverys.Add(userRecovery);
 
                 // Sequence-1 keys are the private-key copies. They are wiped at once and never
