@@ -109,7 +109,7 @@ namespace ECOPES.Model.Users
         /// Assigns `UserRecoverys` and return them.
         /// </summary>
         /// <param name="masterKey">
-        /// The separate admin key (if any) for encrypting the `UserRecovery` item referring to common sequence 1 for the existing coach(es) at the moment.
+        /// A master key (if any); the self row at index 0 also gets a copy of the key encrypted with it.
         /// </param>
         public UserRecovery[] GenerateUserKeyRecoverys(int userId, int sequence, byte[] userKey, HashSet<int> excludes = null, byte[] masterKey = null)
         {
