@@ -76,7 +76,7 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
     /// stored row whose area is missing from areaOfConcernViewers throws KeyNotFoundException, and
     /// duplicate area ids make ToDictionary throw.
     /// </summary>
-    public StudentRubricQuestionnaireRecord[] RetrieveAsProgress(int studentId, AreaOfConcernViewer[] areaOfConcernViewers, HashSet<int> hasAnswers) {
+    public StudentRubricQuestionnaireRecord[] RetrieveAsProgress(int studentId, AreaOfConcernViewer[] areaOfConcernViewers, HashSet<int> answeredAreaIds) {
         if (this.data == null) throw new InvalidOperationException("Supply data in `StudentRubricQuestionnaireModel` first!");
 
         var areaOfConcern_id_record = areaOfConcernViewers
@@ -85,7 +85,7 @@ public class StudentRubricQuestionnaireModel : IBaseModel<StudentRubricQuestionn
                 areaOfConcernId = a.id,
                 abbreviation = a.abbreviation,
                 name = a.name,
-                isEmpty = !hasAnswers.Contains(a.id)
+                isEmpty = !answeredAreaIds.Contains(a.id)
             }).ToDictionary(r => r.areaOfConcernId);
         foreach (var srq in this.data) {
             int areaOfConcernId = srq.areaOfConcernId;
