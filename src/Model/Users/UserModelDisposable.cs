@@ -161,7 +161,8 @@ internal class UserModelDisposable : IDisposable
 			throw new InvalidOperationException("`this.userModel` must be supplied via `VerifyPassword` first!");
 		}
 
-		// Passing null skips the private key when no student recovery needs it. A null result
+		// When no student recovery needs the private key, null is passed and the user recovery rows
+		// decide: with none of them RSA-wrapped, the key is skipped. A null result
 		// means decryption failed, true means the key was retrieved, and false means it was not
 		// needed.
 		var privateKeyRetrievalResult = userRecoveryModel.RetrievePrivateEncryptionKeyIfNeeded(studentRecoveryModel.IsPrivateKeyNeeded ? 0 : null,
