@@ -291,7 +291,7 @@ namespace ECOPES.Record._ViewModel {
                 // A goal created in this session is always unsettled. Otherwise it is unsettled
                 // only for a small goal in an interim session whose start is still after the
                 // previous coaching date and that is not discontinued by this session.
-                isStartDateUnsettled = createdSessionId == sessionId ? true :
+                isStartDateUnsettled = createdSessionId == sessionId ||
                     !isBigGoal && sessionType == SessionType.INTERIM && startDate > value && sessionId < discontinuedSessionId;
 
                 // A goal is charted only once its start date is on or before the previous coaching
